@@ -1,0 +1,40 @@
+using System;
+using System.Diagnostics;
+
+namespace BRANENO.Lib.Debug
+{
+    //! メモリの状況を計測する
+    public class CoreDebugMemory
+    {
+        private PerformanceCounter PerCnts;
+
+        //! 初期化
+        public CoreDebugMemory()
+        {
+            PerCnts = new PerformanceCounter();
+            PerCnts.CategoryName = "Memory";
+            PerCnts.CounterName = "Available KBytes";
+            PerCnts.NextValue();
+        }
+
+        //! メモリの計測
+        public long GetMemory()
+        {
+            return (long)PerCnts.NextValue();
+        }
+
+        //! 開放可能なメモリを評価
+        public long GetGCMemory(int colectionGeneration)
+        {
+            //	世代Nが残存しているリソースを破棄
+            if (colectionGeneration >= 0)
+            {
+                colectionGeneration = Math.Min(2, colectionGeneration);
+                GC.Collect(colectionGeneration);
+            }
+            //	残存メモリ量を表示
+            return GC.GetTotalMemory(false);
+        }
+
+    }
+}

@@ -1,0 +1,4 @@
+namespace BRANENO.Vp.Base
+{
+    public delegate void DelegateProgress(int percent);
+}

@@ -1,0 +1,1187 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using System.Drawing;
+using BRANENO.Lib.Bitmap;
+using BRANENO.Lib.MathEx;
+using BRANENO.Lib.Color;
+using BRANENO.Lib.Noise;
+using BRANENO.Vp.Brush;
+using BRANENO.Vp.Base;
+
+namespace BRANENO.Vp.Stroke
+{
+	public partial class VpStroke
+	{
+		private VpBrush Brush = new VpBrush();
+		private CoreBitmapLayer LayerBrush = new CoreBitmapLayer( 10 );
+		private CoreColor Color = new CoreColor( 1 );
+
+		private RandomMD Random = new RandomMD();
+		private CoreStat StatX = new CoreStat();
+		private CoreStat StatY = new CoreStat();
+
+		private const int RandomMagic = 127;
+
+		public const int BRUSH_WAVE = 7;
+
+		//スキャンディレクション
+
+		public const int DOWN_RIGHT = 0x00;
+		public const int UP_RIGHT = 0x01;
+		public const int DOWN_LEFT = 0x02;
+		public const int UP_LEFT = 0x03;
+
+		//マスキングモード
+
+		public const int MASK_OFF = 0x00;
+		public const int MASK_ON = 0x01;
+		public const int MASK_OVER = 0x02;
+
+		//ツイストモード
+
+		public const int TWIST_OFF = 0x00;
+		public const int TWIST_TOP = 0x01;
+		public const int TWIST_BOTTOM = 0x02;
+		public const int TWIST_BOTH = 0x03;
+
+		//コントラストモード
+
+		public const int CONTRAST_OFF = 0x00;
+		public const int CONTRAST_RGB = 0x01;
+		public const int CONTRAST_LIGHT = 0x02;
+
+		//メイン描画機能の追加設定
+
+		public int BrushPixel = 0;
+
+		//ブラシのダイレクト設定データ
+
+		private byte[] BrushCode = new byte[256];
+		private int[] BrushRunStart = new int[256];
+		private int[] BrushRunLength = new int[256];
+		private int[] BrushRunSkip = new int[256];
+
+		//ブラシ転送時の条件設定
+
+		private int SizeX = 0;
+		private int SizeY = 0;
+
+		private CoreBitmapLayer Canvas = null;
+
+		//ブラシ作成情報
+
+		private int BrushSizeX = 0;
+		private int BrushSizeY = 0;
+		private int BrushRunWaveNum = 0;
+		private int BrushIndexNum = 0;
+		private int BrushIndexStart = 0;
+		private bool BrushIsXrun = false;
+
+		//筆先の乱れ発生装置
+
+		private int[] BrushRunWave = new int[256];
+		private byte[] BrushRunWaveFrac = new byte[256];
+
+		//パレット有効配列
+
+		private bool[] PalValid = new bool[256];
+
+		//ブラシ作成時のオプション設定
+
+		private bool DoAntiAlias = false;								//ブラシのアンチエイリアスを行う
+		private bool DoMasking = false;									//ブラシにマスクキングを指定
+		private bool DoOverMask = false;								//ブラシに指定したマスキングを無視
+
+		//ブラシオプション定数
+
+		private int[] TblMaxVariance = new int[256];						//上限しきい値
+		private int[] TblMinVariance = new int[256];						//下限しきい値
+
+		//1piに対する全体の描画確率
+
+		private int[] TblSkipProb = new int[256];							//Size当たりの１ipスキップ確率
+
+		//スキャンオプション設定
+
+		private int ModeContrast = 0;										//輝度の表現
+		private bool DoHCL = false;											//HSL処理が発生
+
+		//スキャンオプション定数
+		private byte[] TblContrast = new byte[256];							//コントラストテーブル
+
+		private byte[] TblTexture = new byte[256];							//テクスチャテーブル
+		private bool IsValidTblTexture = false;
+
+		//スキャン範囲
+
+		private int ScanMinF = 0;					//サンプリングフレーム下限
+		private int ScanMaxF = 0;					//サンプリングフレーム上限
+		private int ScanMinL = 0;					//サンプリング範囲下限
+		private int ScanMaxL = 0;					//サンプリング範囲上限
+
+		//ランダム範囲指定
+
+		private int ScanRandomRGB = 0;				//RGBランダム
+
+		private int ScanRandomHue = 0;				//ランダム色相幅
+		private int ScanRandomCroma = 0;			//ランダム彩度幅
+		private int ScanRandomLightUp = 0;			//ランダム明度幅アップ
+		private int ScanRandomLightDown = 0;		//ランダム明度幅ダウン
+
+		private byte[] TblColorH = new byte[256];
+		private byte[] TblColorC = new byte[256];
+		private byte[] TblColorL = new byte[256];
+
+		private byte[] TblColorHU = new byte[256];
+		private byte[] TblColorHD = new byte[256];
+		private byte[] TblColorLU = new byte[256];
+		private byte[] TblColorLD = new byte[256];
+
+		//RGB色相・彩度・明度加算(経験による加算の場合に有効)
+
+		private int ScanAddHue = 0;					//スキャン時色相加算
+		private int ScanAddCroma = 0;				//スキャン時彩度加算
+		private int ScanAddLight = 0;				//スキャン時明度加算
+
+		//エスケープ
+
+		private bool DoEsc = false;							//エスケープが発生
+		private int EscCode = 0;							//テクスチャの紙色を指定
+		private int EscWight = 0;							//描画エスケープの強さ指定
+		private int EscTexture = 0;							//テクスチャエスケープの強さ指定
+
+		//ディザマトリクス
+
+		private int[] DitherBase = new int[]{
+			-382, 26, -280, 128,
+			230, -178, 332, -76,
+			-230, 178, -332, 76,
+			382, -26, 280, -128 };
+
+		private int[] Dither = new int[16];							//ディザバッファ
+
+		//初期化
+
+		public void Setup( VpCommonParam param )
+		{
+			BrushPixel = 0;
+
+			Random.Randomize( param.ImageID + RandomMagic );
+
+			Canvas = param.Canvas;
+			SizeX = param.Canvas.SizeX;
+			SizeY = param.Canvas.SizeY;
+		}
+
+		//ブラシの作成と作成オプションの設定
+
+		public unsafe int SetupBrush( VpStrokeBrushParam param )
+		{
+			Setup( param.Common );
+
+			//ブラシのロード
+
+			double cb = (double)param.ScalePower / 1000.0;
+
+			double sz = (double)param.Common.Canvas.SizeR * (double)param.Scale / 1000.0;
+
+			int b = (int)System.Math.Pow( sz, cb );
+
+			if( Brush.Load( param.Common.FileData, $"{param.Name}.brs", LayerBrush, b, param.MinLength ) == false ) return -1;
+
+			int sizex = LayerBrush.SizeX;
+			int sizey = LayerBrush.SizeY;
+
+			if( sizex < sizey )
+			{
+				BrushIsXrun = true;
+				BrushIndexNum = sizey;
+			}
+			else
+			{
+				BrushIsXrun = false;
+				BrushIndexNum = sizex;
+			}
+
+			BrushRunWaveNum = BrushIndexNum * BRUSH_WAVE;
+
+			CoreMath.InitArray( ref BrushCode, (byte)0, 2 * sizex * sizey );
+			CoreMath.InitArray( ref BrushRunStart, 0, BrushIndexNum );
+			CoreMath.InitArray( ref BrushRunLength, 0, BrushIndexNum );
+			CoreMath.InitArray( ref BrushRunSkip, 0, BrushIndexNum );
+			CoreMath.InitArray( ref BrushRunWave, 0, BrushRunWaveNum );
+			CoreMath.InitArray( ref BrushRunWaveFrac, (byte)0, BrushRunWaveNum );
+			
+			//スキャニングの初期化
+
+			int ps = CoreMath.MinMax( 256 * param.Wight / 100, 0, 256 );
+			int ts = CoreMath.Max( 0, 256 * param.TexPow / 100 );
+			int numj;
+			int numi;
+
+			if( BrushIsXrun == true )
+			{
+				numj = sizey;
+				numi = sizex;
+			}
+			else
+			{
+				numj = sizex;
+				numi = sizey;
+			}
+
+			StatX.Init();
+			StatY.Init();
+
+			fixed(byte* ptrsrc = &LayerBrush.Bitmap[0], ptrdst = &BrushCode[0] )
+			{
+				BrushPixel = 0;
+
+				int x = 0;
+				int y = 0;
+
+				byte* ptrs;
+
+				byte* ptrd  = ptrdst;
+
+				for( int j = 0; j < numj; j++ )
+				{
+					if( BrushIsXrun == true )
+					{
+						y = j;
+					}
+					else
+					{
+						x = j;
+					}
+
+					int s0 = numi;
+					int s1 = 0;
+
+					for( int i = 0; i < numi; i++ )
+					{
+						if( BrushIsXrun == true )
+						{
+							x = i;
+						}
+						else
+						{
+							y = i;
+						}
+
+						ptrs = ptrsrc + LayerBrush.GetIndex( x, y, 0 );
+
+						if( ptrs[ 2 ] > 32 )
+						{
+							CoreMath.MaxLimit( ref s0, i );
+							CoreMath.MinLimit( ref s1, i );
+
+							StatX.Set( x );
+							StatY.Set( y );
+						}
+					}
+
+					int rl = s1 - s0 + 1;
+					if( rl < 0 ) rl = 0;
+
+					for( int i = s0; i <= s1; i++ )
+					{
+						if( BrushIsXrun == true )
+						{
+							x = i;
+						}
+						else
+						{
+							y = i;
+						}
+
+						ptrs = ptrsrc + LayerBrush.GetIndex( x, y, 0 );
+
+						int f = ps * ptrs[ 2 ] / 256;
+
+						int g = 128 + ( ptrs[ 1 ] - 128 ) * ts / 256;
+
+						CoreMath.MinMaxLimit( ref g, 0, 255 );
+
+						*ptrd++ = (byte)f;
+						*ptrd++ = (byte)g;
+					}
+
+					BrushRunLength[ j ] = rl;
+					BrushRunStart[ j ] = s0;
+
+					BrushPixel += rl;
+				}
+			}
+
+			if( BrushPixel <= 0 ) return -1;
+
+
+			//位置補正
+
+			if( BrushPixel > 0 )
+			{
+				int statcx = StatX.Sum / BrushPixel;
+				int statcy = StatY.Sum / BrushPixel;
+
+				if( BrushIsXrun == true )
+				{
+					BrushIndexStart = -statcy;
+				}
+				else
+				{
+					BrushIndexStart = -statcx;
+				}
+
+				for( int n = 0; n < BrushIndexNum; n++ )
+				{
+					if( BrushIsXrun == true )
+					{
+						BrushRunStart[ n ] -= statcx;
+					}
+					else
+					{
+						BrushRunStart[ n ] -= statcy;
+					}
+				}
+
+				BrushSizeX = StatX.Length();
+				BrushSizeY = StatY.Length();
+			}
+
+
+			//オプション処理・スキャンフレーム
+
+			DoAntiAlias = ( param.DoAntiAlias != 0 );
+			DoMasking = ( param.MaskingMode != MASK_OFF );
+			if( param.MaskingMode == MASK_OVER )
+			{
+				DoOverMask = true;
+			}
+			else
+			{
+				DoOverMask = false;
+			}
+
+			ModeContrast = param.ContrastMode;
+
+			EscCode = param.Common.Palette.BackCode;
+			EscWight = param.EscWight;
+			EscTexture = param.EscTexture;
+
+			if( DoMasking == true && ( EscWight != 0 || EscTexture != 0 ) )
+			{
+				DoEsc = true;
+			}
+			else
+			{
+				DoEsc = false;
+			}
+
+			ScanMinF = param.MinF;
+			ScanMaxF = param.MaxF;
+			ScanMinL = param.MinL * 6 - 0x17E;
+			ScanMaxL = param.MaxL * 6 - 0x17E;
+
+			ScanRandomRGB = CoreMath.Max( 0, param.RandRGB );
+
+			ScanRandomHue = CoreMath.Max( 0, param.RandH );
+			ScanRandomCroma = CoreMath.Max( 0, param.RandC );
+			ScanRandomLightUp = CoreMath.Max( 0, param.RandLU );
+			ScanRandomLightDown = CoreMath.Max( 0, param.RandLD );
+
+			ScanAddHue = param.AddH;
+			ScanAddCroma = param.AddC;
+			ScanAddLight = param.AddL;
+
+			if(
+				ScanRandomHue != 0 || ScanRandomCroma != 0 || ScanRandomLightUp != 0 || ScanRandomLightDown != 0 ||
+				ScanAddHue != 0 || ScanAddCroma != 0 || ScanAddLight != 0 )
+			{
+				DoHCL = true;
+
+				for( int i = 0; i < 256; i++ )
+				{
+					TblColorH[ i ] = (byte)CoreMath.Circular( i + ScanAddHue, 252 );
+
+					int vc = i + ScanAddCroma;
+					CoreMath.MinMaxLimit( ref vc, 0, 255 );
+					TblColorC[ i ] = (byte)vc;
+
+					int vl = i + ScanAddLight;
+					CoreMath.MinMaxLimit( ref vl, 0, 255 );
+					TblColorL[ i ] = (byte)vl;
+
+					TblColorHU[ i ] = (byte)CoreMath.Circular( i + ScanAddHue + ScanRandomHue, 252 );
+					TblColorHD[ i ] = (byte)CoreMath.Circular( i + ScanAddHue - ScanRandomHue, 252 );
+					int vlu = i + ScanAddLight + ScanRandomLightUp;
+					CoreMath.MinMaxLimit( ref vlu, 0, 255 );
+					TblColorLU[ i ] = (byte)vlu;
+					int vld = i + ScanAddLight - ScanRandomLightDown;
+					CoreMath.MinMaxLimit( ref vld, 0, 255 );
+					TblColorLD[ i ] = (byte)vld;
+				}
+			}
+			else
+			{
+				DoHCL = false;
+
+				for( int i = 0; i < 256; i++ )
+				{
+					TblColorH[ i ] = (byte)i;
+					TblColorC[ i ] = (byte)i;
+					TblColorL[ i ] = (byte)i;
+					TblColorHU[ i ] = (byte)i;
+					TblColorHD[ i ] = (byte)i;
+					TblColorLU[ i ] = (byte)i;
+					TblColorLD[ i ] = (byte)i;
+				}
+			}
+
+
+			param.TblContrast.Out( TblContrast );
+			param.TblTexture.Out( TblTexture );
+			IsValidTblTexture = param.TblTexture.IsValid;
+
+
+			//筆運びの初期化
+
+			if( param.WaveAmp > 0 ) SetSinWave( param.WaveAmp * 0.01, param.WaveFrq * 0.01 );
+
+			return 0;
+		}
+
+		//筆運びのユニファイド初期化
+
+		public void SetSinWave( double amp, double frq )
+		{
+			if( BrushIsXrun == true )
+			{
+				amp *= BrushSizeX;
+			}
+			else
+			{
+				amp *= BrushSizeY;
+			}
+
+			frq *= 6.28;
+
+			int begin;
+			int end;
+
+			double num = 0;
+
+			begin = 0;
+			end = BrushIndexNum * 4;
+
+			double dt;
+			double d;
+			double ampbuf;
+
+			double start = amp / 1;
+			double last = amp / 2;
+
+			dt = frq / ( end - begin );
+
+			for( int i = begin; i < end; i++ )
+			{
+				d = start + ( last - start ) * ( i - begin ) / ( end - begin );
+				ampbuf = d * System.Math.Sin( num );
+				BrushRunWave[ i ] = (int)ampbuf;
+
+				int b = (int)( 256.0 * ( ampbuf - System.Math.Floor( ampbuf ) ) );
+				BrushRunWaveFrac[ i ] = (byte)b;
+
+				num += dt;
+			}
+
+			begin = end;
+			end += BrushIndexNum * 2;
+
+			start = last;
+			last = amp / 4;
+
+			dt = frq / ( end - begin );
+
+			for( int i = begin; i < end; i++ )
+			{
+				d = start + ( last - start ) * ( i - begin ) / ( end - begin );
+				ampbuf = d * System.Math.Sin( num );
+				BrushRunWave[ i ] = (int)ampbuf;
+
+				int b = (int)( 256.0 * ( ampbuf - System.Math.Floor( ampbuf ) ) );
+				BrushRunWaveFrac[ i ] = (byte)b;
+
+				num += dt;
+			}
+
+			begin = end;
+			end += BrushIndexNum ;
+
+			start = last;
+			last = amp / 8;
+
+			dt = frq / ( end - begin );
+
+			for( int i = begin; i < end; i++ )
+			{
+				d = start + ( last - start ) * ( i - begin ) / ( end - begin );
+				ampbuf = d * System.Math.Sin( num );
+				BrushRunWave[ i ] = (int)ampbuf;
+
+				int b = (int)( 256.0 * ( ampbuf - System.Math.Floor( ampbuf ) ) );
+				BrushRunWaveFrac[ i ] = (byte)b;
+
+				num += dt;
+			}
+		}
+
+		//スキャニング（ブラシ転送）
+
+		public unsafe void Scan( VpStrokeScanParam param )
+		{
+			int vector = param.SkipVector;
+			int vnoise = param.NoiseF;
+
+			int offx = CoreMath.Max( 1, BrushSizeX * param.StepX / 100 );
+			int offy = CoreMath.Max( 1, BrushSizeY * param.StepY / 100 );
+			int rndx = offx * param.RandX / 100;
+			int rndy = offy * param.RandY / 100;
+			int sincs;
+
+			if( BrushPixel <= 0 ) return;
+
+			sincs = CoreMath.Max( 1, param.DitherDivide );
+
+			//ディザマトリックスの割り算
+
+			for( int i = 0; i < 16; i++ )
+			{
+				Dither[ i ] = DitherBase[ i ] / sincs;
+			}
+
+
+			//フレーム、スキップ確率、ランダム幅の算出
+
+			int numv = (int)( 65536.0 * param.Probably / 100.0 );
+
+			int maxskip = 65536 * param.MinSkipProb / 100;
+			int minskip = 65536 * param.MaxSkipProb / 100;
+
+			for( int i = 0; i < 256; i++ )
+			{
+				TblSkipProb[ i ] = maxskip + ( minskip - maxskip ) * param.TblSkipProb.Tbl[ i ] / 256;
+
+				if( param.TblMinVariance.IsValid == true )
+				{
+					TblMinVariance[ i ] = param.TblMinVariance.Tbl[ i ] * param.TblMinVariance.Tbl[ i ] * 3;
+				}
+				else
+				{
+					TblMinVariance[ i ] = 0;
+				}
+
+				if( param.TblMaxVariance.IsValid == true && param.TblMaxVariance.Tbl[ i ] < 0xff )
+				{
+					TblMaxVariance[ i ] = param.TblMaxVariance.Tbl[ i ] * param.TblMaxVariance.Tbl[ i ] * 3;
+				}
+				else
+				{
+					TblMaxVariance[ i ] = 0x7fffffff;
+				}
+			}
+
+
+			int stepx;
+			int fromx;
+			int tox;
+			int sizex;
+
+			int stepy;
+			int fromy;
+			int toy;
+			int sizey;
+
+			switch( param.Direction )
+			{
+				case 0x00:
+					stepx = offx;
+					fromx = 0;
+					tox = SizeX + BrushSizeX / 2;
+					stepy = -offy;
+					fromy = SizeY + BrushSizeY / 2;
+					toy = -BrushSizeY / 2;
+					break;
+				case 0x01:
+					stepx = offx;
+					fromx = -BrushSizeX / 2;
+					tox = SizeX + BrushSizeX / 2;
+					stepy = offy;
+					fromy = -BrushSizeY / 2;
+					toy = SizeY + BrushSizeY / 2;
+					break;
+				case 0x02:
+					stepx = -offx;
+					fromx = SizeX + BrushSizeX / 2;
+					tox = -BrushSizeX / 2;
+					stepy = -offy;
+					fromy = SizeY + BrushSizeY / 2;
+					toy = -BrushSizeY / 2;
+					break;
+				case 0x03:
+					stepx = -offx;
+					fromx = SizeX + BrushSizeX / 2;
+					tox = -BrushSizeX / 2;
+					stepy = offy;
+					fromy = -BrushSizeY / 2;
+					toy = SizeY + BrushSizeY / 2;
+					break;
+				default:
+					return;
+			}
+
+			sizex = Math.Abs( tox - fromx ) / offx + 1;
+			sizey = Math.Abs( toy - fromy ) / offy + 1;
+
+			int cx = SizeX / 2;
+			int cy = SizeY / 2;
+
+			int frac = 0;
+
+			int mask = -1;
+
+			fixed( byte* ptrdst = &Canvas.Bitmap[ 0 ], ptrsrc = &BrushCode[ 0 ] )
+			{
+				int i;
+				int j;
+
+				for( int n = 0; n < sizey; n++ )
+				{
+					for( int m = 0; m < sizex; m++ )
+					{
+						if( Random.RandomShift( 16 ) <= numv )
+						{
+							//座標確定
+
+							int px = fromx + stepx * m;
+							int py = fromy + stepy * n;
+		
+							int x = px + rndx * Random.RandomInt( 0x100 ) / 0x200 - rndx / 4;
+							int y = py + rndy * Random.RandomInt( 0x100 ) / 0x200 - rndy / 4;
+
+							//雛形ブラシ波あて
+
+							int offset = ( BrushRunWaveNum - BrushIndexNum ) * Random.RandomShift( 16 ) / 0x10000;
+
+							//ブラシを当てる座標の算出
+
+							int bxs = CoreMath.MinMax( x, 0, SizeX - 1 );
+							int bys = CoreMath.MinMax( y, 0, SizeY - 1 );
+
+							if( param.TblPeripheralProb.IsValid == true )
+							{
+								int idc = CoreMath.Min( 0xff, 256 * Math.Abs( x - cx ) / SizeX + 256 * Math.Abs( y - cy ) / SizeY );
+								if( Random.RandomInt( 256 ) > param.TblPeripheralProb.Tbl[ idc ] ) goto next;
+							}
+
+							byte* ptrs = ptrdst + Canvas.GetIndex( bxs, bys, 0 );
+
+							int timg = ptrs[ 9 ];
+
+							int paintprob = TblSkipProb[ timg ];
+
+
+							//塗りのピクセルの取得
+
+							long sdc = 0;
+							int stx = 0;
+							int sty = 0;
+							int stl = 255;
+							int sth = 0;
+							int cnt = 0;
+							int csr = 0;
+							int csg = 0;
+							int csb = 0;
+							int sr = 0;
+							int sg = 0;
+							int sb = 0;
+							int sv;
+							int ry;
+							int rx;
+							int step;
+							int von;
+							int mah;
+							int cr;
+							int cg;
+							int cb;
+							int wgt;
+							int tex;
+							int sum = 0;
+
+							mask = -1;
+							if( DoMasking == true ) mask = ptrs[ 6 ];
+
+							if( paintprob > 0 )
+							{
+								for( j = 0; j < BrushIndexNum; j++ )
+								{
+									BrushRunSkip[ j ] = 0;
+								}
+							}
+
+							for( j = 0; j < BrushIndexNum; j++ )
+							{
+								if( j > 0 && BrushRunSkip[ j - 1 ] == 0 && Random.RandomShift( 16 ) < paintprob )
+								{
+									BrushRunSkip[ j ] = 1;
+									stx++;
+								}
+								else if( BrushIsXrun == true )
+								{
+									//Xランスキャン
+
+									ry = y + BrushIndexStart - stx + j;
+									if( ry >= 0 && ry < SizeY )
+									{
+										sv = CoreMath.Max( 0, x + BrushRunStart[ j ] + BrushRunWave[ offset + j ] - stx * vector );
+										von = CoreMath.Min( SizeX, sv + BrushRunLength[ j ] );
+
+										ptrs = ptrdst + Canvas.GetIndex( sv, ry, 0 );
+
+										for( i = sv; i < von; i++ )
+										{
+											//編集可能フレームチェック
+
+											int fmah = ptrs[ 9 ];
+
+											if( fmah < ScanMinF || fmah > ScanMaxF )
+											{
+												goto next;
+											}
+
+											if( mask < 0 || ptrs[ 6 ] == mask )
+											{
+												cb = ptrs[ 3 ];
+												cg = ptrs[ 4 ];
+												cr = ptrs[ 5 ];
+
+												csb += cb;
+												csg += cg;
+												csr += cr;
+
+												sdc += cb * cb + cg * cg + cr * cr;
+
+												cnt++;
+
+												sum += fmah;
+
+												CoreMath.MinLimit( ref sth, fmah );
+												CoreMath.MaxLimit( ref stl, fmah );
+											}
+
+											ptrs += Canvas.SizeP;
+										}
+									}
+								}
+								else
+								{
+									//Yランスキャン
+
+									rx = x + BrushIndexStart - stx + j;
+									if( rx >= 0 && rx < SizeX )
+									{
+										sv = CoreMath.Max( 0, y + BrushRunStart[ j ] + BrushRunWave[ offset + j ] - stx * vector );
+										von = CoreMath.Min( SizeY, sv + BrushRunLength[ j ] );
+
+										for( i = sv; i < von; i++ )
+										{
+											ptrs = ptrdst + Canvas.GetIndex( rx, i, 0 );
+
+											//編集可能フレームチェック
+
+											int fmah = ptrs[ 9 ];
+
+											if( fmah < ScanMinF || fmah > ScanMaxF )
+											{
+												goto next;
+											}
+
+											if( mask < 0 || ptrs[ 6 ] == mask )
+											{
+												cb = ptrs[ 3 ];
+												cg = ptrs[ 4 ];
+												cr = ptrs[ 5 ];
+
+												csb += cb;
+												csg += cg;
+												csr += cr;
+
+												sdc += cb * cb + cg * cg + cr * cr;
+
+												cnt++;
+
+												sum += fmah;
+
+												CoreMath.MinLimit( ref sth, fmah );
+												CoreMath.MaxLimit( ref stl, fmah );
+											}
+										}
+									}
+								}
+
+								sty++;
+							}
+
+							if( cnt > 0 )
+							{
+								sr = csr / cnt;
+								sg = csg / cnt;
+								sb = csb / cnt;
+
+								//編集明度をフレームチェック
+
+								int sc = sr + sg + sb + Dither[ ( m & 0x03 ) + ( ( n & 0x03 ) << 2 ) ];
+								if( sc < ScanMinL || sc > ScanMaxL )
+								{
+									goto next;
+								}
+		
+
+								//ブラシの明度
+	
+								int scy = sum / cnt;
+
+								if( vnoise > 0 )
+								{
+									scy += Random.RandomPlusMinus( vnoise );
+									CoreMath.MinMaxLimit( ref scy, 0, 255 );
+								}
+
+								//しきい値
+	
+								if( param.TblMinVariance.IsValid == true || param.TblMaxVariance.IsValid == true )
+								{
+									sdc = ( sdc - cnt * ( sr * sr + sg * sg + sb * sb ) ) / cnt;
+		
+									if( sdc > TblMaxVariance[ sth ] || sdc < TblMinVariance[ stl ] )
+									{
+										goto next;
+									}
+								}
+	
+
+								//コントラストテーブルで変化
+
+								if( ModeContrast == VpStroke.CONTRAST_RGB )
+								{
+									sr = TblContrast[ sr ];
+									sg = TblContrast[ sg ];
+									sb = TblContrast[ sb ];
+								}
+								else if( ModeContrast == VpStroke.CONTRAST_LIGHT )
+								{
+									Color.SetRgb( sr, sg, sb );
+									Color.SetHsl( Color.H, Color.S, TblContrast[ Color.L ] );
+
+									sr = Color.R;
+									sg = Color.G;
+									sb = Color.B;
+								}
+
+
+								//HSL処理
+
+								if( DoHCL == true )
+								{
+									Color.SetRgb( sr, sg, sb );
+
+									switch( ( m & 0x01 ) + ( ( n & 0x01 ) << 1 ) )
+									{
+										case 0:
+											Color.H = TblColorHU[ Color.H ];
+											Color.S = TblColorC[ Color.S ];
+											Color.L = TblColorL[ Color.L ];
+											break;
+										case 1:
+											Color.H = TblColorH[ Color.H ];
+											Color.S = TblColorC[ Color.S ];
+											Color.L = TblColorLU[ Color.L ];
+											break;
+										case 2:
+											Color.H = TblColorH[ Color.H ];
+											Color.S = TblColorC[ Color.S ];
+											Color.L = TblColorLD[ Color.L ];
+											break;
+										case 3:
+											Color.H = TblColorHD[ Color.H ];
+											Color.S = TblColorC[ Color.S ];
+											Color.L = TblColorL[ Color.L ];
+											break;
+									}
+
+									Color.SetHsl( Color.H, Color.S, Color.L );
+
+									sr = Color.R;
+									sg = Color.G;
+									sb = Color.B;
+								}
+
+
+								//RGB要素のランダム変化
+
+								if( ScanRandomRGB > 0 )
+								{
+									sr += Random.RandomPlusMinus( ScanRandomRGB );
+									sg += Random.RandomPlusMinus( ScanRandomRGB );
+									sb += Random.RandomPlusMinus( ScanRandomRGB );
+								}
+							
+								//ランランループ・制御は最初に
+
+								mah = 0;
+
+								fixed( byte* ptrwc = &BrushCode[ 0 ] )
+								{
+									byte* ptrw = ptrwc;
+
+									for( i = 0; i < sty; i++ )
+									{
+										if( paintprob > 0 && BrushRunSkip[ i ] != 0 )
+										{
+											mah++;
+
+											ptrw += 2 * BrushRunLength[ i ];
+										}
+										else if( BrushIsXrun == true )
+										{
+											ry = y + BrushIndexStart - mah + i;
+
+											if( ry >= 0 && ry < SizeY )
+											{
+												//フラクセット
+
+												step = BrushRunWave[ offset + i ];
+												frac = BrushRunWaveFrac[ offset + i ];
+
+												//X方向スタートポジション
+
+												sv = x + BrushRunStart[ i ] + step - mah * vector;
+
+												//転送ピクセル数
+
+												von = sv + BrushRunLength[ i ];
+
+												for( j = sv; j < von; j++ )
+												{
+													ptrs = ptrdst + Canvas.GetIndex( j, ry, 0 );
+
+													if( j >= 0 && j < SizeX )
+													{
+														if( DoOverMask == true || mask < 0 || ptrs[ 6 ] == mask )
+														{
+															wgt = ptrw[ 0 ];
+															tex = ptrw[ 1 ];
+															if( DoAntiAlias == true )
+															{
+																if( step >= 0 )
+																{
+																	if( j > sv )
+																	{
+																		wgt = wgt + ( ptrw[ -2 ] - wgt ) * frac / 256;
+																		tex = tex + ( ptrw[ -1 ] - tex ) * frac / 256;
+																	}
+																}
+																else
+																{
+																	if( j < von - 1 )
+																	{
+																		wgt = wgt + ( ptrw[ 2 ] - wgt ) * ( 256 - frac ) / 256;
+																		tex = tex + ( ptrw[ 3 ] - tex ) * ( 256 - frac ) / 256;
+																	}
+																}
+															}
+	
+															tex -= 128;
+
+															if( IsValidTblTexture == true )
+															{
+																tex = tex * TblTexture[ ptrs[ 9 ] ] / 256;
+															}
+
+															//エスケープ処理
+
+															if( DoEsc == true )
+															{
+																if( mask == EscCode )
+																{
+																	if( EscTexture > 0 )
+																	{
+																		tex = tex * ( 256 - EscTexture ) / 256;
+																	}
+																	if( EscWight > 0 )
+																	{
+																		wgt = wgt * ( 256 - EscWight ) / 256;
+																	}
+																}
+																else
+																{
+																	if( EscTexture < 0 )
+																	{
+																		tex = tex * ( 256 + EscTexture ) / 256;
+																	}
+																	if( EscWight < 0 )
+																	{
+																		wgt = wgt * ( 256 + EscWight ) / 256;
+																	}
+																}
+															}
+
+															cr = CoreMath.MinMax( sr + tex, 0, 255 );
+															cg = CoreMath.MinMax( sg + tex, 0, 255 );
+															cb = CoreMath.MinMax( sb + tex, 0, 255 );
+
+															ptrs[ 0 ] = (byte)( ptrs[ 0 ] + ( cb - ptrs[ 0 ] ) * wgt / 256 );
+															ptrs[ 1 ] = (byte)( ptrs[ 1 ] + ( cg - ptrs[ 1 ] ) * wgt / 256 );
+															ptrs[ 2 ] = (byte)( ptrs[ 2 ] + ( cr - ptrs[ 2 ] ) * wgt / 256 );
+														}
+													}
+
+													ptrw += 2;
+												}
+											}
+											else
+											{
+												ptrw += 2 * BrushRunLength[ i ];
+											}
+										}
+										else
+										{
+											rx = x + BrushIndexStart - mah + i;
+
+											if( rx >= 0 && rx < SizeX )
+											{
+												//フラクセット
+
+												step = BrushRunWave[ offset + i ];
+												frac = BrushRunWaveFrac[ offset + i ];
+
+												//Y方向スタートポジション
+
+												sv = y + BrushRunStart[ i ] + step - mah * vector;
+
+												//転送ピクセル数
+												von = sv + BrushRunLength[ i ];
+
+												for( j = sv; j < von; j++ )
+												{
+													ptrs = ptrdst + Canvas.GetIndex( rx, j, 0 );
+
+													if( j >= 0 && j < SizeY )
+													{
+														if( DoOverMask == true || mask < 0 || ptrs[ 6 ] == mask )
+														{
+															wgt = ptrw[ 0 ];
+															tex = ptrw[ 1 ];
+															if( DoAntiAlias == true )
+															{
+																if( step >= 0 )
+																{
+																	if( j > sv )
+																	{
+																		wgt = wgt + ( ptrw[ -2 ] - wgt ) * frac / 256;
+																		tex = tex + ( ptrw[ -1 ] - tex ) * frac / 256;
+																	}
+																}
+																else
+																{
+																	if( j < von - 1 )
+																	{
+																		wgt = wgt + ( ptrw[ 2 ] - wgt ) * ( 256 - frac ) / 256;
+																		tex = tex + ( ptrw[ 3 ] - tex ) * ( 256 - frac ) / 256;
+																	}
+																}
+															}
+	
+															tex -= 128;
+
+															if( IsValidTblTexture == true )
+															{
+																tex = tex * TblTexture[ ptrs[ 9 ] ] / 256;
+															}
+
+															//エスケープ処理
+
+															if( DoEsc == true )
+															{
+																if( mask == EscCode )
+																{
+																	if( EscWight > 0 )
+																	{
+																		wgt = wgt * ( 256 - EscWight ) / 256;
+																	}
+																	if( EscTexture > 0 )
+																	{
+																		tex = tex * ( 256 - EscTexture ) / 256;
+																	}
+																}
+																else
+																{
+																	if( EscWight < 0 )
+																	{
+																		wgt = wgt * ( 256 + EscWight ) / 256;
+																	}
+																	if( EscTexture < 0 )
+																	{
+																		tex = tex * ( 256 + EscTexture ) / 256;
+																	}
+																}
+															}
+
+															cr = CoreMath.MinMax( sr + tex, 0, 255 );
+															cg = CoreMath.MinMax( sg + tex, 0, 255 );
+															cb = CoreMath.MinMax( sb + tex, 0, 255 );
+
+															ptrs[ 0 ] = (byte)( ptrs[ 0 ] + ( cb - ptrs[ 0 ] ) * wgt / 256 );
+															ptrs[ 1 ] = (byte)( ptrs[ 1 ] + ( cg - ptrs[ 1 ] ) * wgt / 256 );
+															ptrs[ 2 ] = (byte)( ptrs[ 2 ] + ( cr - ptrs[ 2 ] ) * wgt / 256 );
+														}
+													}
+												
+													ptrw += 2;
+												}
+											}
+											else
+											{
+												ptrw += 2 * BrushRunLength[ i ];
+											}
+										}
+									}
+								}
+							}
+						}
+
+						next: ;
+					}
+				}
+			}
+		}
+	
+		//エッジトレーサー
+
+		public void Trace( VpStrokeTraceParam param )
+		{
+			if( BrushPixel > 0 )
+			{
+				if( BrushIsXrun == true )
+				{
+					TwistX( param );
+				}
+				else
+				{
+					TwistY( param );
+				}
+			}
+		}
+	}
+}
