@@ -16,7 +16,6 @@ using System.IO;
 
 using BRANENO.Lib.ControlDT;
 using BRANENO.Lib.FileDT;
-using BRANENO.Lib.Log;
 using BRANENO.Lib.BitmapDT;
 using BRANENO.Vp.Score;
 using BRANENO.App.Vp6Desktop;

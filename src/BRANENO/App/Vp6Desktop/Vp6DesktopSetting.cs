@@ -1,9 +1,7 @@
 using System;
 using System.Xml.Serialization;
 using System.Drawing;
-using BRANENO.Interfaces.Apps.Motifsoft;
 using BRANENO.Lib.FileDT;
-using BRANENO.Interfaces.SysConvert;
 
 namespace BRANENO.App.Vp6Desktop
 {

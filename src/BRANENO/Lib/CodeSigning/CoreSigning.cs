@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 
 namespace BRANENO.Lib.CodeSigning {
+    using File = System.IO.File;
     public class CoreSigning {
         public static void CreateNewKey(string filename, out string publicKey, out string privateKey) {
             CreateKeys(out publicKey, out privateKey);

@@ -1,7 +1,6 @@
 using BRANENO.Lib.File;
 using BRANENO.Lib.Bitmap;
 using BRANENO.Lib.Noise;
-using BRANENO.Lib.Encode;
 using BRANENO.Lib.Geometric;
 using BRANENO.Lib.MathEx;
 using BRANENO.Lib.Table;

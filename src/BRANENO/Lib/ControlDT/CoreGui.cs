@@ -1,12 +1,12 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using BRANENO.Lib.ImageEx;
-using BRANENO.Lib.TaskEx;
 using BRANENO.Lib.Geometric;
 
 namespace BRANENO.Lib.ControlDT
 {
+    using Bitmap = System.Drawing.Bitmap;
+    using Color = System.Drawing.Color;
 
     public class CoreThumbnail
     {

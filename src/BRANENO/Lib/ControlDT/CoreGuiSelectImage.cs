@@ -10,6 +10,7 @@ using System.Windows.Forms;
 
 namespace BRANENO.Lib.ControlDT
 {
+    using Color = System.Drawing.Color;
     public class CoreGuiSelectImage
     {
         private PictureBox CntrolPicture;

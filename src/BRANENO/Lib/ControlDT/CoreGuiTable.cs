@@ -2,13 +2,13 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using BRANENO.Lib.ImageEx;
 using BRANENO.Lib.Geometric;
 using BRANENO.Lib.MathEx;
 
 
 namespace BRANENO.Lib.ControlDT
 {
+    using Color = System.Drawing.Color;
     public class CoreGuiTable
     {
         private const int MaxControlPoint = 16;

@@ -1,4 +1,3 @@
-using BRANENO.Lib.TaskEx;
 
 namespace BRANENO.Lib.ControlDT
 {

@@ -7,11 +7,13 @@ using System.Threading.Tasks;
 
 
 using BRANENO.Lib.Geometric;
-using BRANENO.Lib.MessageEx;
 using BRANENO.Lib.MathEx;
 
 namespace BRANENO.Lib.ControlDT
 {
+    using Bitmap = System.Drawing.Bitmap;
+    using Color = System.Drawing.Color;
+    using String = System.String;
     public class CoreProgressRing
     {
         private PictureBox PictureControl;

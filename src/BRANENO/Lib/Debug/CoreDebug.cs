@@ -6,6 +6,7 @@ using System.Windows.Forms;
 
 namespace BRANENO.Lib.Debug
 {
+    using String = System.String;
     //! デバッグ用処理をまとめたクラス
     public class CoreDebug
     {

@@ -4,6 +4,7 @@ using System.Text;
 
 namespace BRANENO.Lib.Debug
 {
+    using File = System.IO.File;
     public class CoreDebugLog
     {
 

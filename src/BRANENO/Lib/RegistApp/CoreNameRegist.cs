@@ -6,6 +6,7 @@ using System.IO;
 
 namespace BRANENO.Lib.RegistApp
 {
+    using File = System.IO.File;
     /// <summary>
     /// User registration by login name
     /// </summary>

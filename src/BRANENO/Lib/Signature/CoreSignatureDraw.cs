@@ -11,6 +11,7 @@ using BRANENO.Lib.Geometric;
 
 namespace BRANENO.Lib.Signature
 {
+    using Color = System.Drawing.Color;
     public class CoreSignatureDraw
     {
         /* --------------------------

@@ -5,7 +5,6 @@ using BRANENO.Lib.Table;
 using BRANENO.Lib.MathEx;
 using BRANENO.Lib.Color;
 using BRANENO.Lib.Noise;
-using BRANENO.Lib.Align;
 using BRANENO.Lib.Geometric;
 using System.Security.Cryptography;
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using BRANENO.Lib;
-using BRANENO.Lib.Files;
 using BRANENO.Lib.Geometric;
 using BRANENO.Lib.MathEx;
 using BRANENO.Lib.Noise;

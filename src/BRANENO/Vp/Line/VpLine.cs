@@ -1,8 +1,6 @@
 using System.Windows.Forms;
 using System.Drawing.Imaging;
 using BRANENO.Lib;
-using BRANENO.Lib.Drawing;
-using BRANENO.Lib.Files;
 using BRANENO.Lib.Geometric;
 using BRANENO.Lib.MathEx;
 using BRANENO.Lib.Noise;

@@ -3,7 +3,6 @@ using BRANENO.Lib.MathEx;
 using BRANENO.Lib.Bitmap;
 using BRANENO.Lib.Draw;
 using BRANENO.Lib.Geometric;
-using BRANENO.Lib.Def;
 using BRANENO.Lib.Noise;
 using BRANENO.Lib.Abstract;
 

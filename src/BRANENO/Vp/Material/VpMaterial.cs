@@ -5,7 +5,6 @@ using BRANENO.Lib.File;
 using BRANENO.Lib.FileDT;
 using BRANENO.Lib.Geometric;
 using BRANENO.Lib.MathEx;
-using BRANENO.Lib.Module;
 using BRANENO.Lib.Noise;
 using BRANENO.Lib.Table;
 using BRANENO.Vp.Base;
