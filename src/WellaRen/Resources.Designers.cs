@@ -243,9 +243,9 @@ namespace WellaRen {
             }
         }
         
-        internal static string MessageInvalidScoMessageInvalidScore {
+        internal static string MessageInvalidScore {
             get {
-                return ResourceManager.GetString("MessageInvalidScoMessageInvalidScore", resourceCulture);
+                return ResourceManager.GetString("MessageInvalidScore", resourceCulture);
             }
         }
         

@@ -43,6 +43,12 @@ namespace BRANENO.Lib.Abstract
 
 		public const int CONTOUR_BACK = 0;
 		public const int CONTOUR_FORE = 1;
+
+		// the level of analysis the painting engine asks for (Setup's level)
+		public static class EnumConstraint
+		{
+			public const int Constraint = LEVEL_MASK;
+		}
 		
 		public int Size;//生成可能最大サイズ
 		public int SizeR;//対角距離
@@ -973,6 +979,7 @@ namespace BRANENO.Lib.Abstract
 			{
 				fixed (byte* pb = &Abstract.Bitmap[0])
 				{
+					if (Region[NumberOfRegion] == null) Region[NumberOfRegion] = new AbstractRegionSt();//AbstractRegionSt is a class: the slots start empty
 					Region[NumberOfRegion].Status = 0;//未処理状態で初期化
 					Region[NumberOfRegion].Code = (byte)code;
 					Region[NumberOfRegion].IndexStroke = NumberOfStroke;
@@ -1158,6 +1165,326 @@ namespace BRANENO.Lib.Abstract
 			Abstract.CopyChannel(LAYER_MASK, LAYER_WORK1, 1, (CoreRect)null, (byte[])null);
 			Abstract.Gaussian(2, LAYER_MASK);
 			Abstract.And(MASK_CODE, LAYER_CODE);
+		}
+
+
+		//*** 焦点マップの生成 (LAYER_FOCUS) **********************************************************
+		// the eye goes to edges and skin, less to busy texture and less to the rim of the picture;
+		// the map is spread, stretched to 0-255 (max 255), and the user's ellipses lead where there are any
+
+		public void MakeFocus()
+		{
+			int x, y, v;
+			unsafe
+			{
+				fixed (byte* pb = &Abstract.Bitmap[0])
+				{
+					for (y = 0; y < SizeY; y++)
+					{
+						byte* ptr = pb + Abstract.GetIndex(0, y, 0);
+						int ry = Radius2[Size * y / SizeY];
+						for (x = 0; x < SizeX; x++)
+						{
+							int place = FocusTblDistU[255 - (Radius2[Size * x / SizeX] + ry) / 2];
+							v = CoreMath.Max(*(ptr + LAYER_EDGE), *(ptr + LAYER_SKIN));
+							v = v * FocusTblTexture[*(ptr + LAYER_TEXTURE)] / 255 * place / 255;
+							*(ptr + LAYER_FOCUS) = (byte)v;
+							ptr += Abstract.SizeP;
+						}
+					}
+				}
+			}
+			Abstract.Blur(CoreMath.Max(1, SizeR / 16), LAYER_FOCUS, LAYER_WORK1);//edges around a subject fill it
+
+			//伸張: a busy picture (high mean) keeps only its strongest parts (CorL), a plain one takes in more (CorH)
+			int[] hist = new int[256];
+			HistgramLayer(LAYER_FOCUS, hist);
+			int max = 1;
+			long sum = 0;
+			for (v = 0; v < 256; v++)
+			{
+				if (hist[v] > 0) max = v;
+				sum += (long)hist[v] * v;
+			}
+			max = CoreMath.Max(1, max);
+			int mean = CoreMath.MinMax((int)(sum * 255 / max / CoreMath.Max(1, SizeX * SizeY)), 0, 255);
+			byte[] tbl = new byte[256];
+			for (v = 0; v < 256; v++)
+			{
+				int n = CoreMath.Min(255, v * 255 / max);
+				tbl[v] = (byte)((FocusTblCorH[n] * (255 - mean) + FocusTblCorL[n] * mean) / 255);
+			}
+			Abstract.Table(LAYER_FOCUS, tbl);
+
+			if (NumberOfFocusRect > 0)
+			{
+				MakeFocusSpecify();
+			}
+		}
+
+		// the user's ellipses (FocusRect turned by FocusRotation degrees, as drawn on the screen; the
+		// abstract keeps the picture bottom row first): 255 inside, falling off outside over
+		// FocusRectScale/1000 of the radius; the picture's own focus counts half outside them
+		private void MakeFocusSpecify()
+		{
+			Table.Sigmoid(0.03, 0.5, 1.0, 0);
+			Table.Out(FocusTblSpecify);
+			double[] cx = new double[NumberOfFocusRect];
+			double[] cy = new double[NumberOfFocusRect];
+			double[] rx = new double[NumberOfFocusRect];
+			double[] ry = new double[NumberOfFocusRect];
+			double[] cs = new double[NumberOfFocusRect];
+			double[] sn = new double[NumberOfFocusRect];
+			int n;
+			for (n = 0; n < NumberOfFocusRect; n++)
+			{
+				cx[n] = (FocusRect[n].x1 + FocusRect[n].x2) / 2.0;
+				cy[n] = (FocusRect[n].y1 + FocusRect[n].y2) / 2.0;
+				rx[n] = Math.Max(1.0, Math.Abs(FocusRect[n].x2 - FocusRect[n].x1) / 2.0);
+				ry[n] = Math.Max(1.0, Math.Abs(FocusRect[n].y2 - FocusRect[n].y1) / 2.0);
+				cs[n] = Math.Cos(FocusRotation[n] * Math.PI / 180.0);
+				sn[n] = Math.Sin(FocusRotation[n] * Math.PI / 180.0);
+			}
+			double scale = 1000.0 / CoreMath.Max(1, FocusRectScale);
+			unsafe
+			{
+				fixed (byte* pb = &Abstract.Bitmap[0])
+				{
+					for (int y = 0; y < SizeY; y++)
+					{
+						byte* ptr = pb + Abstract.GetIndex(0, y, 0);
+						for (int x = 0; x < SizeX; x++)
+						{
+							int s = 0;
+							for (n = 0; n < NumberOfFocusRect; n++)
+							{
+								double dx = x - cx[n];
+								double dy = y - cy[n];
+								double u = (dx * cs[n] - dy * sn[n]) / rx[n];
+								double w = (dx * sn[n] + dy * cs[n]) / ry[n];
+								double d = Math.Sqrt(u * u + w * w);
+								int t = d <= 1.0 ? 0 : (int)Math.Min(255.0, (d - 1.0) * scale * 255.0);
+								s = CoreMath.Max(s, FocusTblSpecify[t]);
+							}
+							int f = *(ptr + LAYER_FOCUS);
+							*(ptr + LAYER_FOCUS) = (byte)(s + (255 - s) * f / 510);
+							ptr += Abstract.SizeP;
+						}
+					}
+				}
+			}
+		}
+
+		private void HistgramLayer(int indexLayer, int[] hist)
+		{
+			Array.Clear(hist, 0, hist.Length);
+			for (int y = 0; y < SizeY; y++)
+			{
+				int p = Abstract.GetIndex(0, y, indexLayer);
+				for (int x = 0; x < SizeX; x++)
+				{
+					hist[Abstract.Bitmap[p]]++;
+					p += Abstract.SizeP;
+				}
+			}
+		}
+
+
+		//*** 前景認識 (AwareRect) **********************************************************
+		// the focus map cut at its Otsu threshold; the connected parts with the most focus
+		// (at least 1/400 of the picture) are the aware rectangles, best first, with their share
+		// of focus in 1/1000; AwareWholeRect holds them all (the whole picture when none).
+		// AwareElement[CONTOUR_FORE] and [CONTOUR_BACK]: the codes most frequent inside and
+		// outside them (Pos the code, Score its share in 1/1000).
+
+		public void MakeAware()
+		{
+			int x, y, i, n;
+			int num = SizeX * SizeY;
+			int[] hist = new int[256];
+			HistgramLayer(LAYER_FOCUS, hist);
+			int th = CoreMath.MinMax(Otsu(hist), 32, 224);
+
+			byte[] focus = new byte[num];
+			byte[] code = new byte[num];
+			for (y = 0; y < SizeY; y++)
+			{
+				int p = Abstract.GetIndex(0, y, 0);
+				for (x = 0; x < SizeX; x++)
+				{
+					focus[y * SizeX + x] = Abstract.Bitmap[p + LAYER_FOCUS];
+					code[y * SizeX + x] = (byte)(Abstract.Bitmap[p + LAYER_CODE] & MASK_CODE);
+					p += Abstract.SizeP;
+				}
+			}
+
+			// connected parts over the threshold (4-neighbours)
+			int[] label = new int[num];
+			int[] stack = new int[num];
+			var parts = new System.Collections.Generic.List<long[]>();//id, score, pixels, x1, y1, x2, y2
+			long total = 0;
+			for (i = 0; i < num; i++)
+			{
+				if (focus[i] < th || label[i] != 0) continue;
+				int id = parts.Count + 1;
+				long[] part = new long[] { id, 0, 0, SizeX, SizeY, -1, -1 };
+				int sp = 0;
+				stack[sp++] = i;
+				label[i] = id;
+				while (sp > 0)
+				{
+					int q = stack[--sp];
+					x = q % SizeX;
+					y = q / SizeX;
+					part[1] += focus[q];
+					part[2]++;
+					part[3] = Math.Min(part[3], x);
+					part[4] = Math.Min(part[4], y);
+					part[5] = Math.Max(part[5], x);
+					part[6] = Math.Max(part[6], y);
+					if (x > 0) Push(q - 1, id, th, focus, label, stack, ref sp);
+					if (x < SizeX - 1) Push(q + 1, id, th, focus, label, stack, ref sp);
+					if (y > 0) Push(q - SizeX, id, th, focus, label, stack, ref sp);
+					if (y < SizeY - 1) Push(q + SizeX, id, th, focus, label, stack, ref sp);
+				}
+				total += part[1];
+				parts.Add(part);
+			}
+			parts.RemoveAll(part => part[2] < CoreMath.Max(1, num / 400));
+			parts.Sort((a, b) => b[1].CompareTo(a[1]));
+
+			NumberOfAwareRect = CoreMath.Min(MAX_RECT, parts.Count);
+			bool[] fore = new bool[parts.Count + 2];
+			AwareWholeRect.Set(0, 0, SizeX, SizeY);
+			for (n = 0; n < NumberOfAwareRect; n++)
+			{
+				long[] part = parts[n];
+				fore[part[0]] = true;
+				AwareRect[n].x1 = (int)part[3];
+				AwareRect[n].y1 = (int)part[4];
+				AwareRect[n].x2 = (int)part[5] + 1;
+				AwareRect[n].y2 = (int)part[6] + 1;
+				ScoreAwareRect[n] = (int)(1000 * part[1] / Math.Max(1, total));
+				if (n == 0)
+				{
+					AwareWholeRect.Set(AwareRect[0].x1, AwareRect[0].y1, AwareRect[0].x2, AwareRect[0].y2);
+				}
+				else
+				{
+					AwareWholeRect.x1 = CoreMath.Min(AwareWholeRect.x1, AwareRect[n].x1);
+					AwareWholeRect.y1 = CoreMath.Min(AwareWholeRect.y1, AwareRect[n].y1);
+					AwareWholeRect.x2 = CoreMath.Max(AwareWholeRect.x2, AwareRect[n].x2);
+					AwareWholeRect.y2 = CoreMath.Max(AwareWholeRect.y2, AwareRect[n].y2);
+				}
+			}
+
+			// colour lumps inside and outside
+			int[,] count = new int[2, 256];
+			int[] sideTotal = new int[2];
+			for (i = 0; i < num; i++)
+			{
+				int side = (label[i] != 0 && label[i] < fore.Length && fore[label[i]]) ? CONTOUR_FORE : CONTOUR_BACK;
+				count[side, code[i]]++;
+				sideTotal[side]++;
+			}
+			for (int side = 0; side < 2; side++)
+			{
+				NumberOfAwareElement[side] = 0;
+				bool[] used = new bool[256];
+				while (NumberOfAwareElement[side] < MAX_ELEMENT)
+				{
+					int best = -1;
+					for (int c = 0; c < 256; c++)
+					{
+						if (!used[c] && count[side, c] > 0 && (best < 0 || count[side, c] > count[side, best])) best = c;
+					}
+					if (best < 0) break;
+					used[best] = true;
+					AwareElement[side, NumberOfAwareElement[side]].Pos = best;
+					AwareElement[side, NumberOfAwareElement[side]].Score = 1000 * count[side, best] / CoreMath.Max(1, sideTotal[side]);
+					NumberOfAwareElement[side]++;
+				}
+			}
+		}
+
+		private static void Push(int q, int id, int th, byte[] focus, int[] label, int[] stack, ref int sp)
+		{
+			if (label[q] == 0 && focus[q] >= th)
+			{
+				label[q] = id;
+				stack[sp++] = q;
+			}
+		}
+
+		// Otsu's threshold of a histogram: the level that best parts it in two
+		private static int Otsu(int[] hist)
+		{
+			long num = 0, sum = 0;
+			for (int i = 0; i < 256; i++)
+			{
+				num += hist[i];
+				sum += (long)hist[i] * i;
+			}
+			long n0 = 0, s0 = 0;
+			double best = -1;
+			int th = 128;
+			for (int t = 1; t < 256; t++)
+			{
+				n0 += hist[t - 1];
+				s0 += (long)hist[t - 1] * (t - 1);
+				long n1 = num - n0;
+				if (n0 == 0 || n1 == 0) continue;
+				double d = (double)s0 / n0 - (double)(sum - s0) / n1;
+				double v = (double)n0 * n1 * d * d;
+				if (v > best)
+				{
+					best = v;
+					th = t;
+				}
+			}
+			return th;
+		}
+
+
+		//*** コンターの評価 **********************************************************
+		// paints LAYER_WORK1 255 over the regions whose Status is CONTOUR_FORE and 0 elsewhere, and
+		// scores that parting: pixels(fore) x pixels(back) / pixels x the gap of their mean focus,
+		// less up to a half for the share of the picture's border that the fore covers
+
+		public int ScoreContour()
+		{
+			long nF = 0, nB = 0, fF = 0, fB = 0, border = 0;
+			Abstract.Set(0, LAYER_WORK1, (CoreRect)null);
+			for (int i = 0; i < NumberOfRegion; i++)
+			{
+				if (Region[i].Status == CONTOUR_FORE)
+				{
+					nF += Region[i].Pixels;
+					fF += (long)Region[i].Focus * Region[i].Pixels;
+					for (int n = Region[i].IndexStroke; n < Region[i].IndexStroke + Region[i].NumberOfStroke; n++)
+					{
+						CoreStrokeSt st = Stroke[n];
+						int p = Abstract.GetIndex(st.x1, st.y, LAYER_WORK1);
+						for (int x = st.x1; x <= st.x2; x++)
+						{
+							Abstract.Bitmap[p] = 255;
+							p += Abstract.SizeP;
+						}
+						if (st.y == 0 || st.y == SizeY - 1) border += st.x2 - st.x1 + 1;
+						else border += (st.x1 == 0 ? 1 : 0) + (st.x2 == SizeX - 1 ? 1 : 0);
+					}
+				}
+				else
+				{
+					nB += Region[i].Pixels;
+					fB += (long)Region[i].Focus * Region[i].Pixels;
+				}
+			}
+			if (nF == 0 || nB == 0) return 0;
+			double gap = (double)fF / nF - (double)fB / nB;
+			double score = (double)nF * nB / (nF + nB) * gap;
+			double share = (double)border / Math.Max(1, 2 * (SizeX + SizeY) - 4);
+			return (int)(score * (1.0 - Math.Min(1.0, share) / 2));
 		}
 
 

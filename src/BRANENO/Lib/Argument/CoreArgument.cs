@@ -120,6 +120,51 @@ namespace BRANENO.Lib.Argument {
                 return defaults;
             }
         }
+        // reads the value of key into result (at most maxlen bytes; 0 or less: result's length)
+        // and ends it with a 0 where result has room; an item is [short key length][short value
+        // length][key][value] as Set writes it, and a key set twice reads as its last value.
+        // A key not found copies def into result (as far as both go) and gives false.
+        public bool Get(string key, byte[] def, byte[] result, int maxlen = 0) {
+            if (maxlen <= 0 || maxlen > result.Length) {
+                maxlen = result.Length;
+            }
+            byte[] bufkey = new byte[SIZE_KEY_MAX];
+            CoreAnsiText.SetString(bufkey, key);
+            int lenKey = CoreAnsiText.Length(bufkey, SIZE_KEY_MAX);
+            int found = -1, lenFound = 0;
+            int pos = 0;
+            while (pos + 4 <= Size) {
+                int lk = BitConverter.ToUInt16(Data, pos);
+                int lv = BitConverter.ToUInt16(Data, pos + 2);
+                int p = pos + 4;
+                if (p + lk + lv > Size) {
+                    break;
+                }
+                if (lk == lenKey) {
+                    int i = 0;
+                    while (i < lk && Data[p + i] == bufkey[i]) {
+                        i++;
+                    }
+                    if (i == lk) {
+                        found = p + lk;
+                        lenFound = lv;
+                    }
+                }
+                pos = p + lk + lv;
+            }
+            if (found < 0) {
+                if (def != null && def != result) {
+                    Array.Copy(def, result, Math.Min(maxlen, def.Length));
+                }
+                return false;
+            }
+            int len = Math.Min(lenFound, maxlen);
+            Array.Copy(Data, found, result, 0, len);
+            if (len < result.Length) {
+                result[len] = 0;
+            }
+            return true;
+        }
         public bool Load(string filename) {
             var d = new CoreFileDT();
             if (!d.Load(filename)) return false;
@@ -131,7 +176,8 @@ namespace BRANENO.Lib.Argument {
             return d.Save(filename);
         }
         public bool LoadCore(File.CoreFileData filedata) {
-            if (!filedata.CheckID("BRANENO Argument", 0)) return false;
+            // SaveCore's SetName keeps 15 letters and a 0 in its 16 bytes: check those 15
+            if (!filedata.CheckID("BRANENO Argumen", 0)) return false;
             filedata.InitPointer(16);
             int size = filedata.GetInt32();
             int numberOfItem = filedata.GetInt32();

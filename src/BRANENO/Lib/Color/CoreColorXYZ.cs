@@ -5,6 +5,13 @@ namespace BRANENO.Lib.Color
 {
 	public class CoreColorXYZ : CoreColor
 	{
+		// colour space the constructor's mode names: RGB works through HSL, HCL through hue, chroma, lightness
+		public static class COLOR_XYZ
+		{
+			public const int RGB = COLOR_SPACE_HSL;
+			public const int HCL = COLOR_SPACE_HCL;
+		}
+
 		public int				X, Y, Z;
 		public int				HH, SS, LL;
 		public int				ScaleZ;

@@ -167,12 +167,20 @@ namespace BRANENO.Lib.ControlDT
         }
         protected override void OnPaint(PaintEventArgs e)
         {
-            ProgressBarRenderer.DrawHorizontalBar(e.Graphics, this.ClientRectangle);
+            // Without visual styles (as under Mono) ProgressBarRenderer throws, so the trough and
+            // the chunks are drawn plainly instead.
+            if (ProgressBarRenderer.IsSupported)
+                ProgressBarRenderer.DrawHorizontalBar(e.Graphics, this.ClientRectangle);
+            else
+                ControlPaint.DrawBorder(e.Graphics, this.ClientRectangle, SystemColors.ControlDark, ButtonBorderStyle.Solid);
 
             double per = ((double)(Value - Minimum)) / ((double)(Maximum - Minimum));
             int pw = (int)((ClientSize.Width - 2) * per);
             Rectangle cr = new Rectangle(1, 1, pw, ClientSize.Height - 2);
-            ProgressBarRenderer.DrawHorizontalChunks(e.Graphics, cr);
+            if (ProgressBarRenderer.IsSupported)
+                ProgressBarRenderer.DrawHorizontalChunks(e.Graphics, cr);
+            else
+                e.Graphics.FillRectangle(Brushes.LimeGreen, cr);
 
             String t = String.Format("{0} %", (int)(per * 100));
             TextFormatFlags flg = TextFormatFlags.VerticalCenter

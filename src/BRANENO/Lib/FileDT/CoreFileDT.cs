@@ -39,7 +39,7 @@ namespace BRANENO.Lib.FileDT {
 				}
 				break;
 			}
-			fullpath = root;
+			fullpath = root.Replace('\\', System.IO.Path.DirectorySeparatorChar);
 			bool result = System.IO.Directory.Exists(fullpath);
 			return result;
 		}
@@ -63,7 +63,7 @@ namespace BRANENO.Lib.FileDT {
 				root = string.Format("{0}{1}", System.Environment.GetFolderPath (System.Environment.SpecialFolder.MyPictures), name);
 				break;
 			}
-			fullpath = root;
+			fullpath = root.Replace('\\', System.IO.Path.DirectorySeparatorChar);
 			bool result = System.IO.File.Exists(fullpath);
 			return result;
 		}
@@ -87,7 +87,7 @@ namespace BRANENO.Lib.FileDT {
 				root = string.Format("{0}{1}.{2}", System.Environment.GetFolderPath (System.Environment.SpecialFolder.MyPictures), name, ext);
 				break;
 			}
-			fullpath = root;
+			fullpath = root.Replace('\\', System.IO.Path.DirectorySeparatorChar);
 			bool result = System.IO.File.Exists(fullpath);
 			return result;
 		}

@@ -284,6 +284,200 @@ namespace BRANENO.Lib.Palette
         private CoreColorXYZ Color = new CoreColorXYZ(1);
         private CoreClustering Cluster = new CoreClustering();
         private CoreConstPalette ConstPalette = new CoreConstPalette();
+        //----
+        // builds the palette of a picture: its colours (every step-th pixel of layers R, G, B)
+        // clustered in XYZ space into at most numberOfColor codes (samples nearer than minDist
+        // count once; loops, merge and reso go to the clustering), or with useConstPalette the
+        // numberOfColor constant-palette colours most frequent in it. Code NumberOfColor is left
+        // for the back (white); NumberOfPalette counts it.
+        public unsafe void Setup(
+            CoreBitmapLayer bitmap,
+            int numberOfColor,
+            int layerR,
+            int layerG,
+            int layerB,
+            int step,
+            int minDist,
+            int loops,
+            int merge,
+            int reso,
+            bool useConstPalette)
+        {
+            numberOfColor = MathEx.CoreMath.MinMax(numberOfColor, 2, 254);
+            step = MathEx.CoreMath.Max(1, step);
+            int i, j, x, y;
+            int numSample = ((bitmap.SizeX + step - 1) / step) * ((bitmap.SizeY + step - 1) / step);
+            if (bitmap.Size <= 0 || numSample <= 0)
+                numSample = 0;
+
+            if (useConstPalette)
+            {
+                int[] count = new int[CoreConstPalette.CONST_PALETTE_RANGE];
+                if (numSample > 0)
+                {
+                    fixed (byte* pSrc = &bitmap.Bitmap[0])
+                    {
+                        for (y = 0; y < bitmap.SizeY; y += step)
+                        {
+                            byte* p = pSrc + bitmap.GetIndex(0, y);
+                            for (x = 0; x < bitmap.SizeX; x += step)
+                            {
+                                Color.SetRgb(p[layerR], p[layerG], p[layerB]);
+                                count[ConstPalette.SetHsl(Color.HH, Color.SS, Color.LL)]++;
+                                p += bitmap.SizeP * step;
+                            }
+                        }
+                    }
+                }
+                int[] order = new int[CoreConstPalette.CONST_PALETTE_RANGE];
+                for (i = 0; i < order.Length; i++)
+                    order[i] = i;
+                System.Array.Sort(order, (a, b) => count[a] != count[b] ? count[b] - count[a] : a - b);
+                int n = 0;
+                while (n < order.Length && n < numberOfColor && (count[order[n]] > 0 || n < 2))
+                    n++;
+                Cluster.Setup(3, n, 0, 10, 0);
+                for (i = 0; i < n; i++)
+                {
+                    int c = order[i];
+                    Color.SetRgb(ConstPalette.PalR[c], ConstPalette.PalG[c], ConstPalette.PalB[c]);
+                    Data[0] = (byte)Color.X;
+                    Data[1] = (byte)Color.Y;
+                    Data[2] = (byte)Color.Z;
+                    Cluster.SetFixed(i, Data);
+                    PalR[i] = ConstPalette.PalR[c];
+                    PalG[i] = ConstPalette.PalG[c];
+                    PalB[i] = ConstPalette.PalB[c];
+                }
+                Cluster.Optimize();
+                NumberOfColor = n;
+            }
+            else
+            {
+                Cluster.Setup(3, 0, numberOfColor, numSample, minDist, 3);
+                if (numSample > 0)
+                {
+                    fixed (byte* pSrc = &bitmap.Bitmap[0])
+                    {
+                        for (y = 0; y < bitmap.SizeY; y += step)
+                        {
+                            byte* p = pSrc + bitmap.GetIndex(0, y);
+                            for (x = 0; x < bitmap.SizeX; x += step)
+                            {
+                                Color.SetRgb(p[layerR], p[layerG], p[layerB]);
+                                Data[0] = (byte)Color.X;
+                                Data[1] = (byte)Color.Y;
+                                Data[2] = (byte)Color.Z;
+                                Cluster.AddSample(Data);
+                                p += bitmap.SizeP * step;
+                            }
+                        }
+                    }
+                }
+                Cluster.Exe(MathEx.CoreMath.Max(1, loops), merge, reso);
+                NumberOfColor = Cluster.NumberOfCluster;
+
+                // each code's colour: the mean of the picture's colours that take it
+                long[] sumR = new long[NumberOfColor];
+                long[] sumG = new long[NumberOfColor];
+                long[] sumB = new long[NumberOfColor];
+                int[] num = new int[NumberOfColor];
+                if (numSample > 0)
+                {
+                    fixed (byte* pSrc = &bitmap.Bitmap[0])
+                    {
+                        for (y = 0; y < bitmap.SizeY; y += step)
+                        {
+                            byte* p = pSrc + bitmap.GetIndex(0, y);
+                            for (x = 0; x < bitmap.SizeX; x += step)
+                            {
+                                int c = GetCode(p[layerR], p[layerG], p[layerB]);
+                                sumR[c] += p[layerR];
+                                sumG[c] += p[layerG];
+                                sumB[c] += p[layerB];
+                                num[c]++;
+                                p += bitmap.SizeP * step;
+                            }
+                        }
+                    }
+                }
+                for (i = 0; i < NumberOfColor; i++)
+                {
+                    if (num[i] > 0)
+                    {
+                        PalR[i] = (int)(sumR[i] / num[i]);
+                        PalG[i] = (int)(sumG[i] / num[i]);
+                        PalB[i] = (int)(sumB[i] / num[i]);
+                    }
+                    else
+                    {
+                        Color.SetXyz(Cluster.GetCluster(i, 0), Cluster.GetCluster(i, 1), Cluster.GetCluster(i, 2));
+                        PalR[i] = MathEx.CoreMath.MinMax(Color.R, 0, 255);
+                        PalG[i] = MathEx.CoreMath.MinMax(Color.G, 0, 255);
+                        PalB[i] = MathEx.CoreMath.MinMax(Color.B, 0, 255);
+                    }
+                }
+            }
+
+            // the back code
+            PalR[NumberOfColor] = PalG[NumberOfColor] = PalB[NumberOfColor] = 255;
+            NumberOfPalette = NumberOfColor + 1;
+            BackCode = NumberOfColor;
+            for (i = 0; i < NumberOfPalette; i++)
+            {
+                Color.SetRgb(PalR[i], PalG[i], PalB[i]);
+                PalH[i] = Color.H;
+                PalS[i] = Color.S;
+                PalL[i] = Color.L;
+                Histgram[i] = 0;
+            }
+
+            // distance of every two codes in XYZ space, 0-255
+            MaxDistance = 0;
+            for (i = 0; i < NumberOfPalette; i++)
+            {
+                Color.SetRgb(PalR[i], PalG[i], PalB[i]);
+                for (j = 0; j < NumberOfPalette; j++)
+                {
+                    int d = (int)System.Math.Sqrt(Color.Distance(PalR[j], PalG[j], PalB[j]));
+                    MaxDistance = MathEx.CoreMath.Max(MaxDistance, d);
+                    Distance[i, j] = (byte)MathEx.CoreMath.Min(255, d);
+                }
+            }
+        }
+
+        //----
+        // the back code: the code most frequent along the picture's border (lowest on a tie)
+        public unsafe void MakeBackCode(CoreBitmapLayer bitmap, int layerCode)
+        {
+            if (bitmap.Size <= 0)
+                return;
+            int[] count = new int[256];
+            int x, y;
+            fixed (byte* pSrc = &bitmap.Bitmap[0])
+            {
+                for (x = 0; x < bitmap.SizeX; x++)
+                {
+                    count[pSrc[bitmap.GetIndex(x, 0, layerCode)]]++;
+                    if (bitmap.SizeY > 1)
+                        count[pSrc[bitmap.GetIndex(x, bitmap.SizeY - 1, layerCode)]]++;
+                }
+                for (y = 1; y < bitmap.SizeY - 1; y++)
+                {
+                    count[pSrc[bitmap.GetIndex(0, y, layerCode)]]++;
+                    if (bitmap.SizeX > 1)
+                        count[pSrc[bitmap.GetIndex(bitmap.SizeX - 1, y, layerCode)]]++;
+                }
+            }
+            int best = 0;
+            for (int c = 1; c < 256; c++)
+            {
+                if (count[c] > count[best])
+                    best = c;
+            }
+            BackCode = best;
+        }
+
         public int GetCode(int r, int g, int b)
         {
             Color.SetRgb(r, g, b);

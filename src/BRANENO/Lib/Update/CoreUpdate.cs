@@ -87,7 +87,7 @@ namespace BRANENO.Lib.Update
                                 if (CoreFileDT.MakePath(out appDataSet, CoreFileDT.LocationType.AppDataRoot) == true)
                                 {
                                     // アプリが保存するフォルダ+ファイル名のファイルパスを生成 --> アップデート保存用のファイルパスに
-                                    LocalUpdateExe = System.String.Format(@"{0}\{1}", appDataSet, filename); 
+                                    LocalUpdateExe = System.IO.Path.Combine(appDataSet, filename);
                                     // アップデートメッセージを取得、設定
                                     UpdateMessage = GetValue(e.Result, "<UpdateMessage:", ">");
                                     // ダウンロードする

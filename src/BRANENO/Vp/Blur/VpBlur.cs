@@ -106,6 +106,88 @@ namespace BRANENO.Vp.Blur
 			Output(param);
 		}
 
+		// こすり: 格子点ごとに色のばらつきが最も小さい向きへ絵具を引きずる
+		// 長さ・間隔は対角 400 画素あたりの値、SlickMinLen より短い所と SlickCapa を超えて色が変わる所はこすらない
+		public unsafe void Slick(VpBlurParam param)
+		{
+			CoreAngle angle = new CoreAngle();
+			int numDir = CoreMath.MinMax(param.SlickDir, 1, 64);
+			int length = CoreMath.Max(1, CoreMath.Abs(param.SlickLen) * Bitmap.SizeR / 400);
+			int step = CoreMath.Max(1, param.SlickSkip * Bitmap.SizeR / 400);
+			int[] dirX = new int[numDir];
+			int[] dirY = new int[numDir];
+			for (int d = 0; d < numDir; d++)
+			{
+				dirX[d] = angle.CosX(256 * d / numDir, 256);
+				dirY[d] = angle.SinX(256 * d / numDir, 256);
+			}
+
+			fixed (byte* p = &Bitmap.Bitmap[0])
+			{
+				for (int loop = 0; loop < param.SlickLoop; loop++)
+				{
+					param.Common.CancelToken.ThrowIfCancellationRequested();
+					// 回ごとに格子をずらす
+					int ofs = step * loop / param.SlickLoop;
+					for (int y = ofs; y < SizeY; y += step)
+					{
+						for (int x = (ofs * 3) % step; x < SizeX; x += step)
+						{
+							byte* p0 = p + Bitmap.GetIndex(x, y, 0);
+							int len = length;
+							int capa = param.SlickCapa;
+							if (param.TblSlickLen.IsValid) len = len * param.TblSlickLen.Tbl[p0[9]] / 256;
+							if (param.TblSlickCapa.IsValid) capa = capa * param.TblSlickCapa.Tbl[p0[9]] / 256;
+							if (len < param.SlickMinLen || len < 1) continue;
+
+							// 最も色の変わらない向き
+							int best = -1;
+							int bestDev = 3 * capa * capa;
+							for (int d = 0; d < numDir; d++)
+							{
+								int dev = 0;
+								for (int s = 1; s <= 4; s++)
+								{
+									int sx = x + dirX[d] * len * s / 1024;
+									int sy = y + dirY[d] * len * s / 1024;
+									if (sx < 0 || sx >= SizeX || sy < 0 || sy >= SizeY)
+									{
+										dev = int.MaxValue;
+										break;
+									}
+									byte* ps = p + Bitmap.GetIndex(sx, sy, 0);
+									for (int i = 0; i < 3; i++)
+									{
+										dev += (ps[i] - p0[i]) * (ps[i] - p0[i]) / 4;
+									}
+								}
+								if (dev <= bestDev)
+								{
+									bestDev = dev;
+									best = d;
+								}
+							}
+							if (best < 0) continue;
+
+							// 始点の色を運びながら薄めていく
+							int cb = p0[0], cg = p0[1], cr = p0[2];
+							for (int k = 1; k <= len; k++)
+							{
+								byte* ps = p + Bitmap.GetIndex(x + dirX[best] * k / 256, y + dirY[best] * k / 256, 0);
+								int w = 128 * (len - k + 1) / len;
+								ps[0] = (byte)(ps[0] + (cb - ps[0]) * w / 256);
+								ps[1] = (byte)(ps[1] + (cg - ps[1]) * w / 256);
+								ps[2] = (byte)(ps[2] + (cr - ps[2]) * w / 256);
+								cb += (ps[0] - cb) / 4;
+								cg += (ps[1] - cg) / 4;
+								cr += (ps[2] - cr) / 4;
+							}
+						}
+					}
+				}
+			}
+		}
+
 		public unsafe void Output(VpBlurParam param)
 		{
 			// ソースのチャンネル

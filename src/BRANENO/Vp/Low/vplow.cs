@@ -163,6 +163,63 @@ namespace BRANENO.Vp.Low
 				}
 			}
 		}
+		//----
+		// 多数決フィルタ: 3x3 近傍で最も多いコードに置き換える (FilterMajor 回、TblFilter はフォーカス別の回数)
+		unsafe public void Major(VpLowParam param)
+		{
+			CoreBitmapLayer bitmap = param.Common.Canvas;
+			int[] ofs = {
+				-bitmap.SizeL - bitmap.SizeP, -bitmap.SizeL, -bitmap.SizeL + bitmap.SizeP,
+				-bitmap.SizeP, 0, bitmap.SizeP,
+				bitmap.SizeL - bitmap.SizeP, bitmap.SizeL, bitmap.SizeL + bitmap.SizeP };
+			int[] count = new int[256];
+			bool flgTbl = param.TblFilter.IsValid;
+
+			fixed (byte* pBitmap0 = &bitmap.Bitmap[0], pTbl = &param.TblFilter.Tbl[0])
+			{
+				for (int iter = 0; iter < param.FilterMajor; iter++)
+				{
+					// 6 → 10 に多数決、10 → 6 に戻す
+					for (int y = 1; y < bitmap.SizeY - 1; y++)
+					{
+						byte* pBitmap = pBitmap0 + bitmap.GetIndex(1, y, 0);
+						for (int x = 1; x < bitmap.SizeX - 1; x++)
+						{
+							byte code = pBitmap[6];
+							if (!flgTbl || iter <= param.FilterMajor * pTbl[pBitmap[9]] / 256)
+							{
+								int best = 0;
+								for (int n = 0; n < ofs.Length; n++)
+								{
+									count[pBitmap[6 + ofs[n]]] = 0;
+								}
+								for (int n = 0; n < ofs.Length; n++)
+								{
+									int c = pBitmap[6 + ofs[n]];
+									count[c]++;
+									if (count[c] > best || (count[c] == best && c == pBitmap[6]))
+									{
+										best = count[c];
+										code = (byte)c;
+									}
+								}
+							}
+							pBitmap[10] = code;
+							pBitmap += bitmap.SizeP;
+						}
+					}
+					for (int y = 1; y < bitmap.SizeY - 1; y++)
+					{
+						byte* pBitmap = pBitmap0 + bitmap.GetIndex(1, y, 0);
+						for (int x = 1; x < bitmap.SizeX - 1; x++)
+						{
+							pBitmap[6] = pBitmap[10];
+							pBitmap += bitmap.SizeP;
+						}
+					}
+				}
+			}
+		}
 		unsafe public void Symmetric(VpLowParam param)
 		{
 			CoreBitmapLayer bitmap = param.Common.Canvas;

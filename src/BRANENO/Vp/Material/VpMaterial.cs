@@ -199,7 +199,7 @@ namespace BRANENO.Vp.Material
 				if(size == Size) return;
 				Size = size;
 
-				Material.Setup(size, size);
+				Material.Setup(size, size, 1);
 				Material.Copy(Source);
 
 				NoiseX.Setup(Head.WaveF / 100d);

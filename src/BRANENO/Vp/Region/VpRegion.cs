@@ -8,6 +8,38 @@ using BRANENO.Lib.Color;
 using BRANENO.Lib.Table;
 using BRANENO.Vp.Base;
 
+namespace BRANENO.Vp.Base
+{
+    /// <summary>
+    /// 領域処理が読むキャンバスのレイヤー番地 (VpIF.LAYER_*)
+    /// </summary>
+    public enum OrBitmapField
+    {
+        Blue = VpIF.LAYER_SRC_B,
+        Green = VpIF.LAYER_SRC_G,
+        Red = VpIF.LAYER_SRC_R,
+        RegionCode = VpIF.LAYER_CODE,
+        Edge = VpIF.LAYER_EDGE,
+        Tex = VpIF.LAYER_TEXTURE,
+        Focus = VpIF.LAYER_FOCUS,
+        Work = VpIF.LAYER_WORK1
+    }
+    /// <summary>
+    /// 領域処理が読むアブストラクトのレイヤー番地 (CoreAbstract.LAYER_*)
+    /// </summary>
+    public enum OrAbstractField
+    {
+        Blue = BRANENO.Lib.Abstract.CoreAbstract.LAYER_BLUE,
+        Green = BRANENO.Lib.Abstract.CoreAbstract.LAYER_GREEN,
+        Red = BRANENO.Lib.Abstract.CoreAbstract.LAYER_RED,
+        RegionCode = BRANENO.Lib.Abstract.CoreAbstract.LAYER_CODE,
+        Edge = BRANENO.Lib.Abstract.CoreAbstract.LAYER_EDGE,
+        Tex = BRANENO.Lib.Abstract.CoreAbstract.LAYER_TEXTURE,
+        Focus = BRANENO.Lib.Abstract.CoreAbstract.LAYER_FOCUS,
+        Work = BRANENO.Lib.Abstract.CoreAbstract.LAYER_WORK1
+    }
+}
+
 namespace BRANENO.Vp.Region
 {
     /// <summary>
@@ -126,6 +158,98 @@ namespace BRANENO.Vp.Region
                 if ( ( param.Func & FUNC_BIT_PAINT ) != 0 ) this.Paint( param );
                 if ( ( param.Func & FUNC_BIT_BLUR ) != 0 ) this.Blur( param );
             }
+        }
+        /// <summary>
+        /// 指定点を含む同一コードの連結領域を塗りつぶし、ストロークと領域情報を記録する
+        /// </summary>
+        public unsafe void RegionFill(int x, int y, int code)
+        {
+            int x1, x2, xs, n, outside;
+            int pixels = 0;
+            long sr = 0, sg = 0, sb = 0, sf = 0, se = 0, st = 0;
+
+            if ( NumberOfRegion >= Region.Length ) Array.Resize( ref Region, NumberOfRegion + 100 );
+            Region[ NumberOfRegion ].IndexStroke = NumberOfStroke;
+            Boundary.InitBound();
+            outside = 0;
+            NumberOfSeed = 1;
+            Seed[ 0 ].x = x;
+            Seed[ 0 ].y = y;
+            fixed ( byte *SrcPt = &Target.Bitmap[ 0 ] )
+            {
+                while ( NumberOfSeed > 0 )
+                {
+                    NumberOfSeed--;
+                    xs = Seed[ NumberOfSeed ].x;
+                    y = Seed[ NumberOfSeed ].y;
+                    byte *p0 = SrcPt + Target.GetIndex( xs, y, 0 );
+                    if ( ( p0[ IndexWork ] & BIT_DONE ) != 0 ) continue;
+                    // 左右の端を探す
+                    byte *p = p0;
+                    for ( x1 = xs; x1 > 0; x1-- )
+                    {
+                        p -= SizeP;
+                        if ( ( p[ IndexWork ] & BIT_DONE ) != 0 || p[ IndexCode ] != code ) break;
+                    }
+                    p = p0;
+                    for ( x2 = xs; x2 < SizeX - 1; x2++ )
+                    {
+                        p += SizeP;
+                        if ( ( p[ IndexWork ] & BIT_DONE ) != 0 || p[ IndexCode ] != code ) break;
+                    }
+                    // 記録して集計
+                    p = SrcPt + Target.GetIndex( x1, y, 0 );
+                    for ( n = x1; n <= x2; n++ )
+                    {
+                        p[ IndexWork ] |= BIT_DONE;
+                        sr += p[ IndexRed ];
+                        sg += p[ IndexGreen ];
+                        sb += p[ IndexBlue ];
+                        sf += p[ IndexFocus ];
+                        se += p[ IndexEdge ];
+                        st += p[ IndexTex ];
+                        p += SizeP;
+                    }
+                    pixels += x2 - x1 + 1;
+                    if ( x1 == 0 ) outside++;
+                    if ( x2 == SizeX - 1 ) outside++;
+                    if ( y == 0 || y == SizeY - 1 ) outside += x2 - x1 + 1;
+                    Boundary.SetBound( x1, y );
+                    Boundary.SetBound( x2, y );
+                    if ( NumberOfStroke >= Stroke.Length ) Array.Resize( ref Stroke, NumberOfStroke + 1000 );
+                    Stroke[ NumberOfStroke ].x1 = x1;
+                    Stroke[ NumberOfStroke ].x2 = x2;
+                    Stroke[ NumberOfStroke ].y = y;
+                    NumberOfStroke++;
+                    // 上下の行から続きの種を拾う
+                    if ( y > 0 ) RegionFillSearch( x1, x2, y - 1, code );
+                    if ( y < SizeY - 1 ) RegionFillSearch( x1, x2, y + 1, code );
+                }
+            }
+            if ( pixels <= 0 ) return;
+            Boundary.FixBound();
+            Region[ NumberOfRegion ].NumberOfStroke = NumberOfStroke - Region[ NumberOfRegion ].IndexStroke;
+            Region[ NumberOfRegion ].Pixels = pixels;
+            Region[ NumberOfRegion ].x1 = Boundary.x1;
+            Region[ NumberOfRegion ].y1 = Boundary.y1;
+            Region[ NumberOfRegion ].x2 = Boundary.x2;
+            Region[ NumberOfRegion ].y2 = Boundary.y2;
+            Region[ NumberOfRegion ].R = (byte)( sr / pixels );
+            Region[ NumberOfRegion ].G = (byte)( sg / pixels );
+            Region[ NumberOfRegion ].B = (byte)( sb / pixels );
+            Region[ NumberOfRegion ].A = 255;
+            Region[ NumberOfRegion ].Code = (byte)code;
+            Region[ NumberOfRegion ].Focus = (byte)( sf / pixels );
+            Region[ NumberOfRegion ].Edge = (byte)( se / pixels );
+            Region[ NumberOfRegion ].Texture = (byte)( st / pixels );
+            HistgramFocus[ Region[ NumberOfRegion ].Focus ] += pixels;
+            // 画像の縁に最も多く接する領域を背景とする
+            if ( outside > MaxOutside )
+            {
+                MaxOutside = outside;
+                BackIndex = NumberOfRegion;
+            }
+            NumberOfRegion++;
         }
         /// <summary>
         /// 指定点から左右に自領域探し

@@ -2696,6 +2696,99 @@ namespace BRANENO.Vp.Score
 		//*******
 		// スコア
 		//*******
+		public bool IsScoreImage()
+		{
+			try
+			{
+				if (BitmapScoore.SizeX <= 0 || BitmapScoore.SizeY <= 0)
+				{
+					return false;
+				}
+
+				unsafe
+				{
+					fixed(byte * pBits = &BitmapScoore.Bitmap[0])
+					{
+						byte *bt;
+						int x, y;
+
+						//*******************
+						// クラス枠の左上角を探し、ScoreSpace内側にクラス画像があればスコア
+						//*******************
+						for (y=BitmapScoore.SizeY-1; y>=0; y--)
+						{
+							bt = pBits + BitmapScoore.GetIndex(0, y, 0);
+							for (x=0; x<BitmapScoore.SizeX; x++)
+							{
+								if (IsColorClass(bt))
+								{
+									bool isLeft = (x == 0 || !IsColorClass(bt - BitmapScoore.SizeP));
+									bool isTop = (y == BitmapScoore.SizeY-1 || !IsColorClass(bt + BitmapScoore.SizeL));
+
+									if (isLeft && isTop)
+									{
+										for (int i=0; i<NumberOfClass; i++)
+										{
+											CoreBitmapLayer pict = BitmapPictClass[i];
+											if (pict != null && IsMatchPict(pict, x + ScoreSpace, y+1 - ScoreSpace - pict.SizeY))
+											{
+												return true;
+											}
+										}
+									}
+								}
+								bt += BitmapScoore.SizeP;
+							}
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine( string.Format("exception IsScoreImage:{0}", ex.Message) );
+			}
+			return false;
+		}
+
+		private unsafe bool IsColorClass(byte *bt)
+		{
+			return *(bt+LayerB) == ColorClass && *(bt+LayerG) == ColorClass && *(bt+LayerR) == ColorClass;
+		}
+
+		//*******************
+		// 接点画像がスコアの(px1, py1)から一致するか
+		//*******************
+		private bool IsMatchPict(CoreBitmapLayer pict, int px1, int py1)
+		{
+			if (px1 < 0 || py1 < 0 || px1 + pict.SizeX > BitmapScoore.SizeX || py1 + pict.SizeY > BitmapScoore.SizeY)
+			{
+				return false;
+			}
+
+			unsafe
+			{
+				fixed(byte * pBits = &BitmapScoore.Bitmap[0], pPict = &pict.Bitmap[0])
+				{
+					byte *bt, bp;
+					for (int y=0; y<pict.SizeY; y++)
+					{
+						bt = pBits + BitmapScoore.GetIndex(px1, py1 + y, 0);
+						bp = pPict + pict.GetIndex(0, y, 0);
+						for (int x=0; x<pict.SizeX; x++)
+						{
+							if (*(bt+LayerB) != *(bp+LayerB) || *(bt+LayerG) != *(bp+LayerG) || *(bt+LayerR) != *(bp+LayerR))
+							{
+								return false;
+							}
+							bt += BitmapScoore.SizeP;
+							bp += pict.SizeP;
+						}
+					}
+				}
+			}
+			return true;
+		}
+
 		public bool DecodeScore(bool isDecodeHeadOnly)
 		{
 			try
@@ -3096,6 +3189,51 @@ namespace BRANENO.Vp.Score
 			}
 		}
 
+		//*******************
+		// クラス枠(bound)の角からScoreSpace内側のクラス画像と、その右の連番画像
+		//*******************
+		private int SearchClassPict(CoreRect bound)
+		{
+			int found = 0;
+
+			try
+			{
+				int px1 = bound.x1 + ScoreSpace;
+				int py2 = bound.y2 - ScoreSpace;
+				CoreBitmapLayer pict;
+
+				for (int i=0; i<NumberOfClass; i++)
+				{
+					pict = BitmapPictClass[i];
+					if (pict != null && IsMatchPict(pict, px1, py2 - pict.SizeY))
+					{
+						DetectedPictClass[i]++;
+						found++;
+
+						// 連番はタイトルの右、下端を揃える
+						int sx1 = px1 + pict.SizeX + ScoreSpace;
+						int sy1 = py2 - pict.SizeY;
+						for (int k=0; k<NumberOfSuffix; k++)
+						{
+							CoreBitmapLayer pictSuffix = BitmapPictSuffix[k];
+							if (pictSuffix != null && IsMatchPict(pictSuffix, sx1, sy1))
+							{
+								DetectedPictSuffix[k]++;
+								found++;
+								break;
+							}
+						}
+						break;
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine( string.Format("exception SearchClassPict:{0}", ex.Message) );
+			}
+			return found;
+		}
+
 		private bool SearchPropertyRegion(CoreRect bound)
 		{
 			try
@@ -3379,6 +3517,33 @@ namespace BRANENO.Vp.Score
 			{
 				Console.WriteLine( string.Format("exception DecodeProperty:{0}", ex.Message) );
 			}
+		}
+
+		//*******************
+		// プロパティ枠(bound)の角からScoreSpace内側のプロパティ画像の番号(なければ-1)
+		//*******************
+		private int SearchPropertyPict(CoreRect bound)
+		{
+			try
+			{
+				int px1 = bound.x1 + ScoreSpace;
+				int py2 = bound.y2 - ScoreSpace;
+
+				for (int i=0; i<NumberOfProperty; i++)
+				{
+					CoreBitmapLayer pict = BitmapPictProperty[i];
+					if (pict != null && IsMatchPict(pict, px1, py2 - pict.SizeY))
+					{
+						DetectedPictProperty[i]++;
+						return i;
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine( string.Format("exception SearchPropertyPict:{0}", ex.Message) );
+			}
+			return -1;
 		}
 
 		private bool SearchPropertyRect(CoreRect bound, CoreRect boundObj)

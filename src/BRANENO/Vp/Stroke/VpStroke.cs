@@ -1167,6 +1167,201 @@ namespace BRANENO.Vp.Stroke
 			}
 		}
 	
+		//ツイスト: 横ランのブラシ (ランは X 方向、Y 方向に並ぶ)
+
+		public void TwistX( VpStrokeTraceParam param )
+		{
+			Twist( param, true );
+		}
+
+		//ツイスト: 縦ランのブラシ (ランは Y 方向、X 方向に並ぶ)
+
+		public void TwistY( VpStrokeTraceParam param )
+		{
+			Twist( param, false );
+		}
+
+		//エッジに沿ってブラシをねじりながら置く (升目ごとに最も強いエッジの点へ)
+		//  Step[f]: 升目の幅 (ブラシの大きさ×Step%)、Edge[f]: エッジ強度に掛ける置く確率、Length[f]: ランの並びのうち描く長さ
+		//  Smooth: 向きを測る半径 (ブラシの長さの%)、Mode: ねじる側 (TWIST_*)、Diff: 絵との差がこれ以下なら置かない
+
+		private unsafe void Twist( VpStrokeTraceParam param, bool isXrun )
+		{
+			int center = BrushIndexNum / 2;
+			int radius = CoreMath.Max( 1, BrushIndexNum * param.Smooth / 100 );
+			int[] shift = new int[ BrushIndexNum ];
+			int[] runOffset = new int[ BrushIndexNum ];
+			int baseX = CoreMath.Max( 1, BrushSizeX * param.Step / 100 );
+			int baseY = CoreMath.Max( 1, BrushSizeY * param.Step / 100 );
+
+			for( int j = 1; j < BrushIndexNum; j++ )
+			{
+				runOffset[ j ] = runOffset[ j - 1 ] + 2 * BrushRunLength[ j - 1 ];
+			}
+
+			fixed( byte* ptrdst = &Canvas.Bitmap[ 0 ], ptrcode = &BrushCode[ 0 ] )
+			{
+				for( int py = 0; py < SizeY; py += baseY )
+				{
+					param.Common.CancelToken.ThrowIfCancellationRequested();
+
+					int px = 0;
+					while( px < SizeX )
+					{
+						byte* ptrc = ptrdst + Canvas.GetIndex( px, py, 0 );
+						int focus = ptrc[ 9 ];
+						int step = CoreMath.Max( 1, param.TblStep.IsValid ? baseX * param.TblStep.Tbl[ focus ] / 256 : baseX );
+
+						//升目の中で最も強いエッジの点に置く
+
+						int x = px, y = py, edge = -1;
+						for( int cy = py; cy < CoreMath.Min( SizeY, py + baseY ); cy++ )
+						{
+							for( int cx = px; cx < CoreMath.Min( SizeX, px + step ); cx++ )
+							{
+								int e = ptrdst[ Canvas.GetIndex( cx, cy, 7 ) ];
+								if( e > edge )
+								{
+									edge = e;
+									x = cx;
+									y = cy;
+								}
+							}
+						}
+						px += step;
+
+						ptrc = ptrdst + Canvas.GetIndex( x, y, 0 );
+						focus = ptrc[ 9 ];
+						if( focus < ScanMinF || focus > ScanMaxF ) continue;
+
+						//エッジの強さで置くかどうか
+
+						if( param.TblEdge.IsValid ) edge = edge * param.TblEdge.Tbl[ focus ] / 256;
+						if( Random.RandomInt( 256 ) >= edge ) continue;
+
+						//輪郭の向き (明度の勾配に直交)
+
+						int gx = Light( ptrdst, x + radius, y ) - Light( ptrdst, x - radius, y );
+						int gy = Light( ptrdst, x, y + radius ) - Light( ptrdst, x, y - radius );
+						int trun = isXrun ? -gy : gx;
+						int tidx = isXrun ? gx : -gy;
+
+						//ランごとのずらし量 (ねじり)
+
+						int half = BrushIndexNum / 2;
+						if( param.TblLength.IsValid ) half = half * param.TblLength.Tbl[ focus ] / 256;
+						for( int j = 0; j < BrushIndexNum; j++ )
+						{
+							shift[ j ] = 0;
+							bool twist = ( j < center && ( param.Mode & TWIST_TOP ) != 0 ) || ( j > center && ( param.Mode & TWIST_BOTTOM ) != 0 );
+							if( twist && tidx != 0 )
+							{
+								shift[ j ] = CoreMath.MinMax( ( j - center ) * trun / tidx, -BrushIndexNum, BrushIndexNum );
+							}
+						}
+
+						//足跡の色 (元画像)
+
+						int mask = DoMasking ? ptrc[ 6 ] : -1;
+						int cnt = 0, sr = 0, sg = 0, sb = 0;
+						for( int j = center - half; j <= center + half; j++ )
+						{
+							if( j < 0 || j >= BrushIndexNum ) continue;
+							for( int i = 0; i < BrushRunLength[ j ]; i++ )
+							{
+								int rx, ry;
+								RunPoint( isXrun, x, y, j, i, shift[ j ], out rx, out ry );
+								if( rx < 0 || rx >= SizeX || ry < 0 || ry >= SizeY ) continue;
+								byte* ptrs = ptrdst + Canvas.GetIndex( rx, ry, 0 );
+								if( mask >= 0 && ptrs[ 6 ] != mask ) continue;
+								sb += ptrs[ 3 ];
+								sg += ptrs[ 4 ];
+								sr += ptrs[ 5 ];
+								cnt++;
+							}
+						}
+						if( cnt <= 0 ) continue;
+						sr /= cnt;
+						sg /= cnt;
+						sb /= cnt;
+
+						if( param.TblContrastRgb.IsValid )
+						{
+							sr = param.TblContrastRgb.Tbl[ sr ];
+							sg = param.TblContrastRgb.Tbl[ sg ];
+							sb = param.TblContrastRgb.Tbl[ sb ];
+						}
+						if( param.TblContrastHsl.IsValid )
+						{
+							Color.SetRgb( sr, sg, sb );
+							Color.SetHsl( Color.H, Color.S, param.TblContrastHsl.Tbl[ Color.L ] );
+							sr = Color.R;
+							sg = Color.G;
+							sb = Color.B;
+						}
+
+						//すでに絵がその色なら置かない
+
+						if( param.Diff > 0 && Math.Abs( sr - ptrc[ 2 ] ) + Math.Abs( sg - ptrc[ 1 ] ) + Math.Abs( sb - ptrc[ 0 ] ) <= param.Diff ) continue;
+
+						//ブラシ転送
+
+						for( int j = center - half; j <= center + half; j++ )
+						{
+							if( j < 0 || j >= BrushIndexNum ) continue;
+							byte* ptrw = ptrcode + runOffset[ j ];
+							for( int i = 0; i < BrushRunLength[ j ]; i++, ptrw += 2 )
+							{
+								int rx, ry;
+								RunPoint( isXrun, x, y, j, i, shift[ j ], out rx, out ry );
+								if( rx < 0 || rx >= SizeX || ry < 0 || ry >= SizeY ) continue;
+								byte* ptrs = ptrdst + Canvas.GetIndex( rx, ry, 0 );
+								if( !DoOverMask && mask >= 0 && ptrs[ 6 ] != mask ) continue;
+
+								int wgt = ptrw[ 0 ];
+								int tex = ptrw[ 1 ] - 128;
+								if( IsValidTblTexture == true )
+								{
+									tex = tex * TblTexture[ ptrs[ 9 ] ] / 256;
+								}
+								int cr = CoreMath.MinMax( sr + tex, 0, 255 );
+								int cg = CoreMath.MinMax( sg + tex, 0, 255 );
+								int cb = CoreMath.MinMax( sb + tex, 0, 255 );
+
+								ptrs[ 0 ] = (byte)( ptrs[ 0 ] + ( cb - ptrs[ 0 ] ) * wgt / 256 );
+								ptrs[ 1 ] = (byte)( ptrs[ 1 ] + ( cg - ptrs[ 1 ] ) * wgt / 256 );
+								ptrs[ 2 ] = (byte)( ptrs[ 2 ] + ( cr - ptrs[ 2 ] ) * wgt / 256 );
+							}
+						}
+					}
+				}
+			}
+		}
+
+		//ラン j の i 番目の画素の位置
+
+		private void RunPoint( bool isXrun, int x, int y, int j, int i, int shift, out int rx, out int ry )
+		{
+			if( isXrun )
+			{
+				rx = x + BrushRunStart[ j ] + shift + i;
+				ry = y + BrushIndexStart + j;
+			}
+			else
+			{
+				rx = x + BrushIndexStart + j;
+				ry = y + BrushRunStart[ j ] + shift + i;
+			}
+		}
+
+		//元画像の明るさ (範囲外は端の値)
+
+		private unsafe int Light( byte* ptrdst, int x, int y )
+		{
+			byte* p = ptrdst + Canvas.GetIndex( CoreMath.MinMax( x, 0, SizeX - 1 ), CoreMath.MinMax( y, 0, SizeY - 1 ), 0 );
+			return p[ 3 ] + 2 * p[ 4 ] + p[ 5 ];
+		}
+
 		//エッジトレーサー
 
 		public void Trace( VpStrokeTraceParam param )
