@@ -493,6 +493,8 @@ namespace WellaRen
             //
             comboPainter.ItemHeight = hHeight;
             comboPainter.Items.Clear();
+            // The painters' data is cached first: LoadVpBanner installs a new slot from it.
+            AppVp.SetupVpCache(Assets);
             //
             for (int i = 0; i < AppVp.SettingApp.NumberOfRack; i++)
             {
@@ -509,8 +511,6 @@ namespace WellaRen
             // 
             AppVp.SettingApp.IndexRack = Math.Max(0, Math.Min(AppVp.SettingApp.IndexRack, comboPainter.Items.Count - 1));
             comboPainter.SelectedIndex = AppVp.SettingApp.IndexRack;
-            //
-            AppVp.SetupVpCache(Assets);
             // UpdatePainter ends in UpdatePainterRequest, which requests a paint for the new
             // selection.
             UpdatePainter(AppVp.SettingApp.IndexRack);

@@ -3,6 +3,7 @@
  * the first process run FormMain, and later ones exit without showing anything.
  */
 using System;
+using System.IO;
 using System.Windows.Forms;
 using System.Threading;
 using BRANENO.Lib.ControlDT;
@@ -18,6 +19,11 @@ namespace WellaRen
         static void Main()
         {
             CoreLocale.SetLocaleUs();
+            // Under Mono a named mutex does not reach other processes; a locked byte of a file in
+            // the temp folder does, there as on Windows, until this process ends.
+            FileStream lockFile = new FileStream(Path.Combine(Path.GetTempPath(), Application.ProductName + ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            try { lockFile.Lock(0, 1); }
+            catch (IOException) { return; }
             Mutex MyMutex;
             try
             {
