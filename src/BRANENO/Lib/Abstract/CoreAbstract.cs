@@ -1350,11 +1350,11 @@ namespace BRANENO.Lib.Abstract
 				total += part[1];
 				parts.Add(part);
 			}
+			bool[] fore = new bool[parts.Count + 2];		// indexed by every id, small parts included
 			parts.RemoveAll(part => part[2] < CoreMath.Max(1, num / 400));
 			parts.Sort((a, b) => b[1].CompareTo(a[1]));
 
 			NumberOfAwareRect = CoreMath.Min(MAX_RECT, parts.Count);
-			bool[] fore = new bool[parts.Count + 2];
 			AwareWholeRect.Set(0, 0, SizeX, SizeY);
 			for (n = 0; n < NumberOfAwareRect; n++)
 			{

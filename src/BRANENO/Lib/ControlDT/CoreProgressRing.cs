@@ -172,7 +172,11 @@ namespace BRANENO.Lib.ControlDT
             if (ProgressBarRenderer.IsSupported)
                 ProgressBarRenderer.DrawHorizontalBar(e.Graphics, this.ClientRectangle);
             else
+            {
+                // (Mono's own bar is painted before OnPaint, so the trough covers it.)
+                e.Graphics.FillRectangle(Brushes.Gainsboro, this.ClientRectangle);
                 ControlPaint.DrawBorder(e.Graphics, this.ClientRectangle, SystemColors.ControlDark, ButtonBorderStyle.Solid);
+            }
 
             double per = ((double)(Value - Minimum)) / ((double)(Maximum - Minimum));
             int pw = (int)((ClientSize.Width - 2) * per);
