@@ -38,7 +38,6 @@ namespace WellaRen.Tests
                 Assert.True(app.IsFinishPaint);
                 paintings[rack] = new CoreBitmapLayer(10);
                 paintings[rack].Setup(app.LayerPaint);
-                paintings[rack].Copy(app.LayerPaint);
                 Assert.True(Differs(picture, paintings[rack]) > 96 * 72);
             }
             Assert.True(Differs(paintings[0], paintings[1]) > 96 * 72);

@@ -170,42 +170,15 @@ namespace BRANENO.Vp.Detail
             }
         }
         //----
-        //テクスチャ読込み (VpMaterial.Save の形: 48バイトのヘッダと 1画素1バイトの濃淡)
-        public unsafe bool Load(CoreFileData file, string filename)
+        //テクスチャ読込み (VpMaterial.Save の形)
+        public bool Load(CoreFileData file, string filename)
         {
-            if (!file.LoadCache(filename)) {
+            BRANENO.Vp.Material.VpMaterial texture = new BRANENO.Vp.Material.VpMaterial();
+            if (!texture.Load(file, filename)) {
                 return false;
             }
-            file.InitPointer(0);
-            Head.Power     = file.GetInt32();
-            Head.Scale     = file.GetInt32();
-            Head.Frequency = file.GetInt32();
-            Head.Blot      = file.GetInt32();
-            Head.WaveF     = file.GetInt32();
-            Head.WaveA     = file.GetInt32();
-            Head.Thickness = file.GetInt32();
-            Head.SizeX     = file.GetInt32();
-            Head.SizeY     = file.GetInt32();
-            Head.MinV      = file.GetInt32();
-            Head.MaxV      = file.GetInt32();
-            Head.R         = file.GetByte();
-            Head.G         = file.GetByte();
-            Head.B         = file.GetByte();
-            Head.M         = file.GetByte();
-            if (Head.SizeX <= 0 || Head.SizeX >= 1024 || Head.SizeY <= 0 || Head.SizeY >= 1024
-             || 48 + Head.SizeX * Head.SizeY > file.Size) {
-                return false;
-            }
-            Material.Setup(Head.SizeX, Head.SizeY, 1, true);
-            fixed (byte* dp = &Material.Bitmap[0], sp = &file.Data[0]) {
-                byte* ss = sp + 48;
-                for (int y = 0; y < Head.SizeY; y++) {
-                    byte* ds = dp + Material.GetIndex(0, y, 0);
-                    for (int x = 0; x < Head.SizeX; x++) {
-                        *ds++ = *ss++;
-                    }
-                }
-            }
+            Head = texture.Head;
+            Material.Setup(texture.Source);         // size and pixels
             return true;
         }
         //----
