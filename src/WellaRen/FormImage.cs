@@ -508,8 +508,10 @@ namespace WellaRen
 		/// </summary>
 		private void menuItemCopy_Click(object sender, EventArgs e)
 		{
-			// Copies the same bitmap that the window displays to the clipboard.
-			Clipboard.SetImage(BitmapPainting);
+			// Copies the bitmap that the window displays to the clipboard. The clipboard gets its
+			// own copy: under Mono it keeps the object it is given, and the window disposes its
+			// bitmap when it closes.
+			Clipboard.SetImage(new Bitmap(BitmapPainting));
 		}
 	}
 }

@@ -611,7 +611,8 @@ namespace WellaRen
             try
             {
                 Bitmap bitmap = null;
-                string refPathName = string.Format("{0}\\SampleMotif.jpg", AppVp.PathAppData);
+                // Built with the platform's separator: GDI+ under Mono takes no backslash path.
+                string refPathName = Path.Combine(AppVp.PathAppData, "SampleMotif.jpg");
 
                 if (isNew == true)
                 {
@@ -620,10 +621,11 @@ namespace WellaRen
                     openFileDialogInput.Multiselect = false;
                     if (openFileDialogInput.ShowDialog() == DialogResult.OK)
                     {
+                        // The picture is read first, so a file that fails to open leaves the
+                        // painting's name as it was.
+                        bitmap = new Bitmap(openFileDialogInput.FileName);
                         AppVp.SettingApp.MotifFolder = Path.GetDirectoryName(openFileDialogInput.FileName);
                         AppVp.SettingApp.PathMotif = string.Copy(openFileDialogInput.FileName);
-                        //
-                        bitmap = new Bitmap(AppVp.SettingApp.PathMotif);
                         CoreBitmapLayerDT.RotateExif(bitmap);
                         // The cached copy is what startup reloads, so it is saved after rotation.
                         bitmap.Save(refPathName);
@@ -731,12 +733,11 @@ namespace WellaRen
                 try
                 {
                     Bitmap hBitmap;
-                    string refPathName = string.Format("{0}\\SampleMotif.jpg", AppVp.PathAppData);
+                    string refPathName = Path.Combine(AppVp.PathAppData, "SampleMotif.jpg");
 
+                    hBitmap = new Bitmap(fileNames[0]);
                     AppVp.SettingApp.MotifFolder = Path.GetDirectoryName(fileNames[0]);
                     AppVp.SettingApp.PathMotif = string.Copy(fileNames[0]);
-                    //
-                    hBitmap = new Bitmap(AppVp.SettingApp.PathMotif);
                     if (hBitmap != null)
                     {
                         // Rotation happens before saving and loading, so the cached copy and
@@ -1264,7 +1265,7 @@ namespace WellaRen
                 if(hBitmapPaste != null)
                 {
                     LoadSourceMotifCore(hBitmapPaste);
-                    string refPathName = string.Format("{0}\\SampleMotif.jpg", AppVp.PathAppData);
+                    string refPathName = Path.Combine(AppVp.PathAppData, "SampleMotif.jpg");
                     hBitmapPaste.Save(refPathName);
                     hBitmapPaste.Dispose();
                     hBitmapPaste = null;

@@ -913,8 +913,9 @@ namespace WellaRen
             // 一時バッファにコピー
             AppVp.Manager.BitmapScoore.Setup(bitmap.Width, bitmap.Height, 6, false);
             // Copies the loaded bitmap into the manager's buffer, which was just sized to the
-            // bitmap's width and height, so the parameterless ScoreLoad can read it.
-            CoreBitmapLayerDT.Input(AppVp.Manager.BitmapScoore, bitmap, null, 0, 0, null, true);
+            // bitmap's width and height, so the parameterless ScoreLoad can read it. Four layers:
+            // the decoder saves the pictures it finds with LayerA as their alpha.
+            CoreBitmapLayerDT.Input(AppVp.Manager.BitmapScoore, bitmap, null, 4, 0, null, true);
 
             // 読込
             return ScoreLoad();
@@ -960,8 +961,8 @@ namespace WellaRen
                         AppVp.Manager.DecodeScore(true);
                     }
 
-                    // アバター枠を読み込む
-                    AppVp.LoadVpBanner(AppVp.SettingApp.IndexRack);
+                    // The banner is loaded at the end, once the slot is saved: LoadVpBanner reloads
+                    // the slot's files (InitOverride), which would drop the decoded recipe and header.
                     // isDecoded is set only when the first partial decode returned true and
                     // IsSkeletonModified was true; any other result leads to the not-full-score
                     // message.

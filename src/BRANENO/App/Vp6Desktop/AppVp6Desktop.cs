@@ -441,14 +441,14 @@ namespace BRANENO.App.Vp6Desktop
 
 				if (System.IO.File.Exists(pathName))
 				{
-					Bitmap bm = new Bitmap(pathName);
+					Bitmap bm = new Bitmap(pathName.Replace('\\', Path.DirectorySeparatorChar));
 					RackSign[indexRack] = new Bitmap(bm);
 					bm.Dispose();
 					bm = null;
 				}
 				if (System.IO.File.Exists(pathInfo))
 				{
-					Bitmap bm = new Bitmap(pathInfo);
+					Bitmap bm = new Bitmap(pathInfo.Replace('\\', Path.DirectorySeparatorChar));
 					RackCard[indexRack] = new Bitmap(bm);
 					bm.Dispose();
 					bm = null;

@@ -100,7 +100,7 @@ namespace BRANENO.Lib.RegistApp
                         }
                     }
 
-                    valid = CheckValid(names[0], names[1]);
+                    valid = names[1] != null && CheckValid(names[0], names[1]);
                 }
                 finally
                 {
