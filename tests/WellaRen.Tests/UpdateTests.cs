@@ -98,5 +98,30 @@ namespace WellaRen.Tests
             Assert.Null(update.GetValue(news, "<Missing:", ">"));
             Assert.Null(update.GetValue("<Version:1.0", "<Version:", ">"));
         }
+
+        [Fact]
+        public void TheProgramKeepsItsDataOutsideTheVersionFolder()
+        {
+            // an update installs a newer version: the data stays only where no version names the folder
+            string home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "UpdateTests" + Guid.NewGuid().ToString("N"))).FullName;
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WellaRen.exe");   // beside its Assets, not the shadow copy
+            var start = new System.Diagnostics.ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(exe) };
+            start.EnvironmentVariables["HOME"] = home;
+            start.EnvironmentVariables["TMPDIR"] = home;
+            start.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
+            string root = Path.Combine(home, ".config", "WellaRen", "WellaRen");
+            var program = System.Diagnostics.Process.Start(start);
+            try
+            {
+                for (int i = 0; i < 1200 && !Directory.Exists(Path.Combine(root, "Slot1")); i++) Thread.Sleep(50);
+                Assert.True(Directory.Exists(Path.Combine(root, "Slot1")));
+            }
+            finally
+            {
+                program.Kill();
+                program.WaitForExit();
+                Directory.Delete(home, true);
+            }
+        }
     }
 }

@@ -22,7 +22,15 @@ namespace BRANENO.Lib.ControlDT
                     topWin.TopMost = true;
 
                 }
-                System.Diagnostics.Process.Start(url);
+                // Mono cannot shell-execute a URL; on Unix the desktop's opener takes it.
+                if (System.Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    System.Diagnostics.Process.Start("xdg-open", url);
+                }
+                else
+                {
+                    System.Diagnostics.Process.Start(url);
+                }
                 if (topWin != null)
                 {
                     topWin.TopMost = false;
