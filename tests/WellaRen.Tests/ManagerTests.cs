@@ -252,6 +252,33 @@ namespace WellaRen.Tests
             });
         }
 
+        // Edleen's slot as installed paints through the painter's data; made a score slot, through the
+        // slot's own files, the recipe as the override correction leaves it (trace contrasts all 0)
+        [Fact]
+        public void ASlotPaintingThroughItsOwnFilesHasNoBlackStrokes()
+        {
+            Run((main, app, dir) =>
+            {
+                var motif = new CoreBitmapLayer(10);
+                motif.Setup(96, 64, 3, false);
+                motif.CopyNearest(app.LayerMotif, 0, 0, null, 0, null, null);
+                app.LayerMotif = motif;
+                int slot = app.SettingApp.RackIndexSlot[12];
+                app.SettingApp.SlotSignature[slot] = false;
+                Func<int> black = () =>
+                {
+                    app.ExeVp(12, true);
+                    Assert.True(app.IsFinishPaint);
+                    CoreBitmapLayer p = app.LayerPaint;
+                    return Enumerable.Range(0, 96 * 64).Select(i => p.GetIndex(i % 96, i / 96, 0)).Count(k => p.Bitmap[k] + p.Bitmap[k + 1] + p.Bitmap[k + 2] < 30);
+                };
+                Assert.Equal(0, black());
+                app.SettingApp.SlotStatus[slot] = SLOT_STATUS.Score;
+                app.SetupOverrideVpCache();     // as the manager does once a score is added
+                Assert.Equal(0, black());
+            });
+        }
+
         [Theory]
         [InlineData("Ann Tester")]
         [InlineData("Ann Tester\r\n12345678")]

@@ -1287,14 +1287,14 @@ namespace BRANENO.Vp.Stroke
 
 						if( param.TblContrastRgb.IsValid )
 						{
-							sr = param.TblContrastRgb.Tbl[ sr ];
-							sg = param.TblContrastRgb.Tbl[ sg ];
-							sb = param.TblContrastRgb.Tbl[ sb ];
+							sr = CoreMath.MinMax( sr + ( sr - 128 ) * param.TblContrastRgb.Tbl[ focus ] / 256, 0, 255 );
+							sg = CoreMath.MinMax( sg + ( sg - 128 ) * param.TblContrastRgb.Tbl[ focus ] / 256, 0, 255 );
+							sb = CoreMath.MinMax( sb + ( sb - 128 ) * param.TblContrastRgb.Tbl[ focus ] / 256, 0, 255 );
 						}
 						if( param.TblContrastHsl.IsValid )
 						{
 							Color.SetRgb( sr, sg, sb );
-							Color.SetHsl( Color.H, Color.S, param.TblContrastHsl.Tbl[ Color.L ] );
+							Color.SetHsl( Color.H, Color.S, CoreMath.MinMax( Color.L + ( Color.L - 128 ) * param.TblContrastHsl.Tbl[ focus ] / 256, 0, 255 ) );
 							sr = Color.R;
 							sg = Color.G;
 							sb = Color.B;
