@@ -195,7 +195,7 @@ namespace BRANENO.Lib.Bitmap
         {
             if (indexLayerWork != indexLayer && indexLayerWork >= 0 && indexLayerWork < this.Layers)
             {
-                buf = null;
+                buf = this.Bitmap;
                 stepP = this.SizeP;
                 stepL = this.SizeL;
             }
@@ -221,8 +221,6 @@ namespace BRANENO.Lib.Bitmap
             byte[] buf;
             int stepP, stepL;
             this.WorkPlane(indexLayer, indexLayerWork, w, h, out buf, out stepP, out stepL);
-            if (buf == null)
-                buf = this.Bitmap;
             fixed (byte* ptr = &this.Bitmap[0], ptrW = &buf[0])
             {
                 byte* work0 = buf == this.Bitmap ? ptrW + this.GetIndex(xw1, yw1, indexLayerWork) : ptrW;
@@ -292,8 +290,6 @@ namespace BRANENO.Lib.Bitmap
             byte[] buf;
             int stepP, stepL;
             this.WorkPlane(indexLayer, indexLayerWork, w, h, out buf, out stepP, out stepL);
-            if (buf == null)
-                buf = this.Bitmap;
             int[] sum = new int[Math.Max(w, h) + 1];
             fixed (byte* ptr = &this.Bitmap[0], ptrW = &buf[0])
             fixed (int* s = &sum[0])
