@@ -244,7 +244,7 @@ namespace BRANENO.Lib.ControlDT
                                 if (CoreGeometric.DistancePointToLimitedLine(px, py, ax, ay, bx, by) < MinDistancePoint)
                                 {
                                     IndexEdit = i + 1;
-                                    AddPoint(i, PointDispToDataX(px), PointDispToDataY(py));
+                                    AddPoint(i, PointDispToDataX(pointClient.X), PointDispToDataY(pointClient.Y));
                                     return IndexEdit;
                                 }
                             }

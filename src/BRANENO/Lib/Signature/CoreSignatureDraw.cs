@@ -429,6 +429,7 @@ namespace BRANENO.Lib.Signature
                         case MouseOpType.PointTL:
                             Fx1 += dx;
                             SizeLimitFX1();
+                            ww = Fx2 - Fx1;
                             hh = ww * LayerSign.SizeY/LayerSign.SizeX;
                             Fy1 = Fy2 - hh;
                             break;
@@ -436,6 +437,7 @@ namespace BRANENO.Lib.Signature
                         case MouseOpType.PointTR:
                             Fx2 += dx;
                             SizeLimitFX2();
+                            ww = Fx2 - Fx1;
                             hh = ww * LayerSign.SizeY/LayerSign.SizeX;
                             Fy1 = Fy2 - hh;
                             break;
@@ -443,6 +445,7 @@ namespace BRANENO.Lib.Signature
                         case MouseOpType.PointBL:
                             Fx1 += dx;
                             SizeLimitFX1();
+                            ww = Fx2 - Fx1;
                             hh = ww * LayerSign.SizeY/LayerSign.SizeX;
                             Fy2 = Fy1 + hh;
                             break;
@@ -450,6 +453,7 @@ namespace BRANENO.Lib.Signature
                         case MouseOpType.PointBR:
                             Fx2 += dx;
                             SizeLimitFX2();
+                            ww = Fx2 - Fx1;
                             hh = ww * LayerSign.SizeY/LayerSign.SizeX;
                             Fy2 = Fy1 + hh;
                             break;
