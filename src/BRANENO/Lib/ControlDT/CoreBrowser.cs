@@ -40,6 +40,10 @@ namespace BRANENO.Lib.ControlDT
             }
             catch (Exception e)
             {
+                if (topWin != null)
+                {
+                    topWin.TopMost = false;
+                }
                 System.Console.WriteLine(e.Message);
             }
             return false;

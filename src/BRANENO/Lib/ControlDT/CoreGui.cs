@@ -19,7 +19,7 @@ namespace BRANENO.Lib.ControlDT
         public static Image CreateThumbnail(Image image, int w, int h, int space = 0, bool isTrim = false
             , PosType pos = PosType.Center, bool isFillWhite = true)
         {
-            if (isTrim)
+            if (isTrim && image != null)
             {
                 CoreRect r1 = new CoreRect(0, 0, w, h);
                 r1.CorrectProportion(image.Width, image.Height, CoreRect.ProportionType.Small);
@@ -74,7 +74,10 @@ namespace BRANENO.Lib.ControlDT
         {
 
             CoreRect r1 = new CoreRect(0, 0, w, h);
-            r1.CorrectProportion(image.Width, image.Height, CoreRect.ProportionType.Small);
+            if (image != null)
+            {
+                r1.CorrectProportion(image.Width, image.Height, CoreRect.ProportionType.Small);
+            }
             w = r1.Width();
             h = r1.Height();
 

@@ -352,8 +352,7 @@ namespace BRANENO.Lib.ControlDT
                 {
                     Del();
                 }
-
-                if ((RectEllipse[IndexEdit].Width() < 500) && (RectEllipse[IndexEdit].Height() < 500))
+                else if ((RectEllipse[IndexEdit].Width() < 500) && (RectEllipse[IndexEdit].Height() < 500))
                 {
                     int cx = RectEllipse[IndexEdit].CenterX();
                     int cy = RectEllipse[IndexEdit].CenterY();

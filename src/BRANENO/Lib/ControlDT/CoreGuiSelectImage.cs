@@ -212,6 +212,7 @@ namespace BRANENO.Lib.ControlDT
                             RectImage[i].y1 - Space,
                             RectImage[i].Width() + 2 * Space,
                             RectImage[i].Height() + 2 * Space);
+                        p1.Dispose();
                         isFocus = true;
                         break;
                     }
@@ -234,6 +235,7 @@ namespace BRANENO.Lib.ControlDT
                         RectImage[index].y1 - Space,
                         RectImage[index].Width() + 2 * Space,
                         RectImage[index].Height() + 2 * Space);
+                    p2.Dispose();
                 }
             }
 
@@ -255,9 +257,10 @@ namespace BRANENO.Lib.ControlDT
                 {
                     IndexOfImage = i;
                     Draw(true);
-                    break;
+                    return;
                 }
             }
+            Draw(true);
         }
 
         public int EditMouseClick(Point pointScreen)
