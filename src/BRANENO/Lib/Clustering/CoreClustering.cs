@@ -65,6 +65,7 @@ namespace BRANENO.Lib.Clustering {
             if (this.NumberOfCluster > this.Radius.Length) {
                 Array.Resize<uint>(ref this.Radius, this.NumberOfCluster);
             }
+            this.NumberOfSampleDistributer = 0;
             if ((this.MinDistance > 0) && (devideDistribute > 1)) {
                 this.DevideOfSampleDistributer = devideDistribute;
                 this.NumberOfSampleDistributer = (int)Math.Pow(this.DevideOfSampleDistributer, this.Dimension);
@@ -270,7 +271,7 @@ namespace BRANENO.Lib.Clustering {
                         num16 += (uint)(((this.Cluster[num14 + index] - this.Cluster[num15 + index]) * (this.Cluster[num14 + index] - this.Cluster[num15 + index])) * this.ScaleDimension[index] / 0x100);
                         index++;
                     }
-                    if (num16 < num13) {
+                    if ((num16 < num13) && (i >= this.NumberOfFixed)) {
                         if (num >= this.NumberOfFixed) {
                             for (index = 0; index < this.Dimension; index++) {
                                 this.Cluster[num14 + index] = (byte)((this.Cluster[num14 + index] + this.Cluster[num15 + index]) / 2);
@@ -279,6 +280,9 @@ namespace BRANENO.Lib.Clustering {
                         for (num2 = 0; num2 < this.NumberOfSample; num2++) {
                             if (this.Label[num2] == i) {
                                 this.Label[num2] = (byte)num;
+                            }
+                            else if (this.Label[num2] > i) {
+                                this.Label[num2]--;
                             }
                         }
                         int num17 = (this.NumberOfCluster - i) - 1;
@@ -362,6 +366,14 @@ namespace BRANENO.Lib.Clustering {
                         num7 = this.Zone[index];
                         this.Zone[index] = this.Zone[index + 1];
                         this.Zone[index + 1] = num7;
+                        for (num = 0; num < this.NumberOfSample; num++) {
+                            if (this.Label[num] == index) {
+                                this.Label[num] = (byte)(index + 1);
+                            }
+                            else if (this.Label[num] == (index + 1)) {
+                                this.Label[num] = (byte)index;
+                            }
+                        }
                         flag = true;
                     }
                 }
