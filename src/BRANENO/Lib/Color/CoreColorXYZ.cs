@@ -140,7 +140,7 @@ namespace BRANENO.Lib.Color
 			int		h = TblXyzToHslH[HH];
 			LL	= Z;
 			int		l = TblXyzToHslL[LL];
-			int		d = System.Math.Max(1,128-System.Math.Abs(l-128));
+			int		d = System.Math.Max(1,128-System.Math.Abs(LL-128));
 			SS	= System.Math.Min(255,255 * (int)System.Math.Sqrt((x-128)*(x-128)+(y-128)*(y-128))/d);
 			int		s = TblXyzToHslS[SS];
 			base.SetHsl(h,s,l);
@@ -157,6 +157,9 @@ namespace BRANENO.Lib.Color
 			int		x0 = X;
 			int		y0 = Y;
 			int		z0 = Z;
+			int		hh0 = HH;
+			int		ss0 = SS;
+			int		ll0 = LL;
 			int		mi0 = MinV;
 			int		mx0 = MaxV;
 			SetRgb(r,g,b);
@@ -174,6 +177,9 @@ namespace BRANENO.Lib.Color
 			X	= x0;
 			Y	= y0;
 			Z	= z0;
+			HH	= hh0;
+			SS	= ss0;
+			LL	= ll0;
 			MinV	= mi0;
 			MaxV	= mx0;
 			return distance;
@@ -190,6 +196,9 @@ namespace BRANENO.Lib.Color
 			int		x0 = X;
 			int		y0 = Y;
 			int		z0 = Z;
+			int		hh0 = HH;
+			int		ss0 = SS;
+			int		ll0 = LL;
 			int		mi0 = MinV;
 			int		mx0 = MaxV;
 			SetRgb(r,g,b);
@@ -213,6 +222,9 @@ namespace BRANENO.Lib.Color
 			X	= x0;
 			Y	= y0;
 			Z	= z0;
+			HH	= hh0;
+			SS	= ss0;
+			LL	= ll0;
 			MinV	= mi0;
 			MaxV	= mx0;
 			return distance;
