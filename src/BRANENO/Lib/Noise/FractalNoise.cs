@@ -175,6 +175,15 @@ namespace BRANENO.Lib.Noise
                 //次のフラクタルへ
                 frac++;
             }
+            //トーラスが指定されている場合、最後の段の境界部もそろえる
+            if (torus)
+            {
+                for (int i = 0; i <= FRACTAL_LENGTH; i++)
+                {
+                    Tbl[FRACTAL_LENGTH, i] = Tbl[0, i];
+                    Tbl[i, FRACTAL_LENGTH] = Tbl[i, 0];
+                }
+            }
         }
 
         //*****************************************************************
