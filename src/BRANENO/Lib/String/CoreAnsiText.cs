@@ -205,19 +205,19 @@ namespace BRANENO.Lib.String
             try
             {
                 string strD = Convert.ToString(val);//値を文字列へ変換
-                SetString(dst, strD, 0, 0, false);//変換した値をdst配列に格納
+                SetString(dst, strD, maxlen, off, false);//変換した値をdst配列に格納
             }
             catch (FormatException)
             {
-                SetString(dst, "0", 0, 0, false);//変換した値をdst配列に格納
+                SetString(dst, "0", maxlen, off, false);//変換した値をdst配列に格納
             }
             catch (OverflowException)
             {
-                SetString(dst, "0", 0, 0, false);//変換した値をdst配列に格納
+                SetString(dst, "0", maxlen, off, false);//変換した値をdst配列に格納
             }
             catch (ArgumentNullException)
             {
-                SetString(dst, "0", 0, 0, false);//変換した値をdst配列に格納
+                SetString(dst, "0", maxlen, off, false);//変換した値をdst配列に格納
             }
         }
 
@@ -254,19 +254,19 @@ namespace BRANENO.Lib.String
             try
             {
                 string strD = Convert.ToString(val);//値を文字列へ変換
-                SetString(dst, strD, 0, 0, false);//変換した値をdst配列に格納
+                SetString(dst, strD, maxlen, off, false);//変換した値をdst配列に格納
             }
             catch (FormatException)
             {
-                SetString(dst, "0", 0, 0, false);//変換した値をdst配列に格納
+                SetString(dst, "0", maxlen, off, false);//変換した値をdst配列に格納
             }
             catch (OverflowException)
             {
-                SetString(dst, "0", 0, 0, false);//変換した値をdst配列に格納
+                SetString(dst, "0", maxlen, off, false);//変換した値をdst配列に格納
             }
             catch (ArgumentNullException)
             {
-                SetString(dst, "0", 0, 0, false);//変換した値をdst配列に格納
+                SetString(dst, "0", maxlen, off, false);//変換した値をdst配列に格納
             }
         }
 
@@ -292,7 +292,7 @@ namespace BRANENO.Lib.String
             for (i = 0; i < numArray; i++)
             {
                 k = Search(data, 44, 256 , j);
-                if (k > 0)
+                if (k >= 0)
                 {
                     data[k] = 0;
                     dst[i] = StringToInt(data, 256, j);
@@ -324,7 +324,7 @@ namespace BRANENO.Lib.String
             for (i = 0; i < numArray; i++)
             {
                 k = Search(data, 44, 256, j);
-                if (k > 0)
+                if (k >= 0)
                 {
                     data[k] = 0;
                     dst[i] = (byte)StringToInt(data, 256, j);

@@ -10,7 +10,7 @@ namespace BRANENO.Lib.String
         /* ----------------------------
             文字列のコピー
         ------------------------------- */
-        public static void Copy(string dst, string src)
+        public static void Copy(ref string dst, string src)
         {
             dst = src;
         }

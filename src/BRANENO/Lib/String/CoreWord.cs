@@ -106,8 +106,8 @@ namespace BRANENO.Lib.String
 
             if (c == '"') return true;
 
-            if (0xFF41 <= c && c <= 0xFF5A) return true;
-            if (0xFF21 <= c && c <= 0xFF3A) return true;
+            if (c == 0x3000 || c == 0xFF0E) return true;    // 全角スペース・ピリオド
+            if (c == 0xFF0C || c == 0xFF02) return true;    // 全角カンマ・引用符
             return false;
         }
     }
