@@ -60,7 +60,7 @@ namespace BRANENO.Lib.FileDT {
 				root = string.Format("{0}\\Assets\\{1}", System.Environment.CurrentDirectory, name);
 				break;
 			case LocationType.Picture:
-				root = string.Format("{0}{1}", System.Environment.GetFolderPath (System.Environment.SpecialFolder.MyPictures), name);
+				root = string.Format("{0}\\{1}", System.Environment.GetFolderPath (System.Environment.SpecialFolder.MyPictures), name);
 				break;
 			}
 			fullpath = root.Replace('\\', System.IO.Path.DirectorySeparatorChar);
@@ -84,7 +84,7 @@ namespace BRANENO.Lib.FileDT {
 				root = string.Format("{0}\\Assets\\{1}.{2}", System.Environment.CurrentDirectory, name, ext);
 				break;
 			case LocationType.Picture:
-				root = string.Format("{0}{1}.{2}", System.Environment.GetFolderPath (System.Environment.SpecialFolder.MyPictures), name, ext);
+				root = string.Format("{0}\\{1}.{2}", System.Environment.GetFolderPath (System.Environment.SpecialFolder.MyPictures), name, ext);
 				break;
 			}
 			fullpath = root.Replace('\\', System.IO.Path.DirectorySeparatorChar);
@@ -122,7 +122,8 @@ namespace BRANENO.Lib.FileDT {
 			try {
 				this.Fullpath = string.Copy (path);
 				System.IO.FileStream fs = new System.IO.FileStream (path, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-				fs.Write (this.FileData.Data, 0, this.FileData.Data.Length);
+				// Load・LoadCache は Size にデータ長をセットする（バッファはそれより長いことがある）。Set* で書いた場合は Size が 0 のままで、バッファが書いた長さになる
+				fs.Write (this.FileData.Data, 0, (this.FileData.Size > 0) ? this.FileData.Size : this.FileData.Data.Length);
 				fs.Close ();
 				fs = null;
 				return true;
@@ -135,8 +136,12 @@ namespace BRANENO.Lib.FileDT {
 		public bool LoadResource(Assembly assembly, string path) {
 			try {
 				System.IO.Stream s = assembly.GetManifestResourceStream (path);
+				if (s == null) {
+					return false;
+				}
 				this.FileData.Alloc ((int)s.Length);
 				s.Read (this.FileData.Data, 0, this.FileData.Size);
+				s.Close ();
 				this.Fullpath = path;
 				s = null;
 				return true;
