@@ -25,7 +25,7 @@ namespace BRANENO.Lib.Debug
         public void WatchStop(string s)
         {
             watch.Stop();
-            watch.Start();
+            DebugMessage(string.Format("経過時間<{0}> = {1} msec", s, watch.ElapsedMilliseconds));
         }
         //! 処理時間計測終了
         public void WatchStopAndPopup(string s)
@@ -111,7 +111,7 @@ namespace BRANENO.Lib.Debug
 
             //アプリケーションは64ビットで実行されているか？
             //.NET Framework 4.0 以降
-            if (System.Environment.Is64BitProcess)
+            else if (System.Environment.Is64BitProcess)
             {
                 s += "\r\n64ビットで動作しています。";
             }

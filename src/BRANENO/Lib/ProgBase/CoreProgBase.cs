@@ -23,10 +23,10 @@ namespace BRANENO.Lib.ProgBase
             {
                 CancelToken.ThrowIfCancellationRequested();
                 Count++;
-                ProgressObj.Report(100 * Count  / CoreMath.Max(1,NumberOfCalls));
+                ProgressObj?.Report(100 * Count  / CoreMath.Max(1,NumberOfCalls));
                 return true;
             }
-            catch (Exception)
+            catch (OperationCanceledException)
             {
 
             }

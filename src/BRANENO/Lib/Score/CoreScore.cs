@@ -96,6 +96,7 @@ namespace BRANENO.Lib.Score
             catch(Exception ex)
             {
                 Console.WriteLine(string.Format("exception CoreScore::SetBlock:{0}", ex.Message));
+                throw;
             }
         }
         public void SetBlockFinish(bool isCulc)
