@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Threading.Tasks;
 using BRANENO.App.Vp6Desktop;
 using BRANENO.Lib.Bitmap;
 using BRANENO.Lib.BitmapDT;
@@ -151,6 +152,32 @@ namespace WellaRen.Tests
             finally
             {
                 File.Delete(path);
+            }
+        }
+
+        // ---- trimming a decoded score's procedures
+
+        [Fact]
+        public void TrimOfWipesWithNoBrushBeforeThemEnds()
+        {
+            string dir = Folder();
+            try
+            {
+                // Wipes first and after a Color, while the score showed no Wipe class: neither can go with its brush
+                VpProcScore m = App(dir).Manager;
+                foreach (int code in new[] { VpProcManager.BRUSHWIPE, VpProcManager.COLOR, VpProcManager.BRUSHWIPE })
+                {
+                    var st = new VpProcManager.VpProcSt { ProcedureCode = code };
+                    m.Default(st);
+                    m.Add(st);
+                }
+                for (int i = 0; i < m.DetectedInstance.Length; i++) m.DetectedInstance[i] = -1;
+                m.DetectedInstance[VpProcManager.BRUSHWIPE] = 0;
+                Assert.True(Task.Run(() => m.TrimProcedureWithScore()).Wait(10000), "the trim did not end");
+            }
+            finally
+            {
+                if (Directory.Exists(dir)) Directory.Delete(dir, true);
             }
         }
     }

@@ -1824,9 +1824,13 @@ namespace BRANENO.Vp.Score
 						{
 							if (num[code]>DetectedInstance[code])
 							{
+								int number = NumberOfProcedure;
 								DeleteProcedure(np);
-								isDeleted = true;
-								break;
+								if (NumberOfProcedure < number)
+								{
+									isDeleted = true;
+									break;
+								}
 							}
 						}
 					}
