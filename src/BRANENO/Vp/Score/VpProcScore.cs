@@ -3648,6 +3648,7 @@ namespace BRANENO.Vp.Score
 								{
 									cnt++;
 								}
+								bt += BitmapScoore.SizeP;
 							}
 
 							bt = pBits + BitmapScoore.GetIndex(boundObj.x1, boundObj.y2-1, 0);
@@ -3657,6 +3658,7 @@ namespace BRANENO.Vp.Score
 								{
 									cnt++;
 								}
+								bt += BitmapScoore.SizeP;
 							}
 
 							bt = pBits + BitmapScoore.GetIndex(boundObj.x1, boundObj.y1, 0);
@@ -3666,6 +3668,7 @@ namespace BRANENO.Vp.Score
 								{
 									cnt++;
 								}
+								bt += BitmapScoore.SizeL;
 							}
 
 							bt = pBits + BitmapScoore.GetIndex(boundObj.x2-1, boundObj.y1, 0);
@@ -3675,6 +3678,7 @@ namespace BRANENO.Vp.Score
 								{
 									cnt++;
 								}
+								bt += BitmapScoore.SizeL;
 							}
 
 							if (cnt > 2*(boundObj.Width()+boundObj.Height())/2)
