@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using BRANENO.App.Vp6Desktop;
 using BRANENO.Lib.Abstract;
 using BRANENO.Lib.Bitmap;
 using BRANENO.Lib.ColorMap;
+using BRANENO.Lib.Draw;
 using BRANENO.Lib.FileDT;
 using BRANENO.Lib.Palette;
 using BRANENO.Lib.Table;
@@ -14,8 +16,11 @@ using BRANENO.Vp.Blur;
 using BRANENO.Vp.Brush;
 using BRANENO.Vp.Color;
 using BRANENO.Vp.Detail;
+using BRANENO.Vp.Form;
+using BRANENO.Vp.Line;
 using BRANENO.Vp.Low;
 using BRANENO.Vp.Material;
+using BRANENO.Vp.Plane;
 using BRANENO.Vp.Proc;
 using BRANENO.Vp.Region;
 using BRANENO.Vp.Stroke;
@@ -280,6 +285,45 @@ namespace WellaRen.Tests
             });
             Assert.True(variance(5, 25) < noise / 2);                      // the noise is rubbed smoother
             Assert.Equal(sharp, variance(35, 55));                        // black stays black, white stays white
+        }
+
+        // ---- sizes, counts and failures at the engine's edges
+
+        [Fact]
+        public void PlaneNoiseMovesOutlinesAndTheShadowFallsOnTheWholeCanvas()
+        {
+            // regions, planes and their render on the abstract, a canvas twice its size: noise alone, then a shadow alone
+            Func<int, int, CoreBitmapLayer> paint = (noise, shadow) =>
+            {
+                var recipe = new VpProcEditor();
+                foreach (int code in new[] { VpProcManager.REGION, VpProcManager.PLANE, VpProcManager.RENDER })
+                {
+                    var st = new VpProcManager.VpProcSt { ProcedureCode = code };
+                    recipe.Default(st);
+                    for (int i = 0; i < st.NumberOfInt; i++)
+                    {
+                        string name = st.NameInt[i];
+                        int v = name.StartsWith("MeltPower") ? 0 : name == "NoiseA" ? noise
+                              : name == "ShadowWight" ? shadow : name == "ShadowDist" ? 4 * shadow : st.ParamInt[i, 1];
+                        st.ParamInt[i, 0] = st.ParamInt[i, 1] = st.ParamInt[i, 2] = v;
+                    }
+                    recipe.Add(st);
+                }
+                var canvas = Layer(200, 150, 3, (x, y, l) => (x - 130) * (x - 130) + (y - 100) * (y - 100) < 900 ? new[] { 40, 40, 220 }[l]
+                                                          : y > 120 && x < 80 ? 30 + l * 10 : new[] { 230, 160, 90 + x / 2 }[l]);
+                new VpBase().Entry(new VpSettingSt
+                {
+                    Canvas = canvas, SizeCanvasX = 200, SizeCanvasY = 150, IndexLayerR = 2, IndexLayerG = 1, IndexLayerB = 0, SizeAbstract = 100,
+                    RequireMakeAbstract = true, Request = new[] { 0, 50, 50, 50, 50, 50, 0, 0 }, ProcOnDevelop = recipe
+                });
+                return canvas;
+            };
+            CoreBitmapLayer plain = paint(0, 0), noisy = paint(50, 0), shaded = paint(0, 100);
+            Assert.True(Changed(plain, noisy) > 1000);
+            int darker = 0;
+            for (int y = 100; y < 150; y++) for (int x = 0; x < 200; x++)
+                if (shaded.Bitmap[shaded.GetIndex(x, y, 1)] < plain.Bitmap[plain.GetIndex(x, y, 1)]) darker++;
+            Assert.True(darker > 1000);                                   // the lowest third is shaded too
         }
     }
 }

@@ -127,7 +127,7 @@ namespace BRANENO.Vp.Plane {
                     ScaleAbstGeometric();
                 }
                 //座標変換を行う
-                if(Param.ScaleL != 100 || Param.ScaleH != 100 || Param.ErosionL != 0 || Param.ErosionH != 0 || Param.MeltPowerL > 0 || Param.MeltPowerH > 0) {
+                if(Param.ScaleL != 100 || Param.ScaleH != 100 || Param.ErosionL != 0 || Param.ErosionH != 0 || Param.MeltPowerL > 0 || Param.MeltPowerH > 0 || Param.NoiseA > 0) {
                     //粗密、溶解、ノイズ
                     TransGeometric();
                 }
@@ -663,7 +663,7 @@ namespace BRANENO.Vp.Plane {
                 param.Common.CancelToken.ThrowIfCancellationRequested(); //Blurの直後にキャンセルチェック
                 fixed(byte* _t = &canvas.Bitmap[0]) {
                     for(q = 0; q < canvas.SizeY; q++) {
-                        byte* t = _t + Target.GetIndex(0, q, 0);
+                        byte* t = _t + canvas.GetIndex(0, q, 0);
                         for(w = 0; w < canvas.SizeX; w++) {
                             m = t[10] + 1;
                             if(m > 1) {
