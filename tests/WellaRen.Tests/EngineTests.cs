@@ -325,5 +325,21 @@ namespace WellaRen.Tests
                 if (shaded.Bitmap[shaded.GetIndex(x, y, 1)] < plain.Bitmap[plain.GetIndex(x, y, 1)]) darker++;
             Assert.True(darker > 1000);                                   // the lowest third is shaded too
         }
+
+        [Fact]
+        public void DeformedFormReadsTheAwarenessMapWithinItsOwnSize()
+        {
+            // an even map half the canvas's size; the grid zoomed out so that its points reach every edge
+            var canvas = Layer(200, 150, 12, (x, y, l) => 100, 8);
+            var awareness = new CoreAbstract { SizeX = 100, SizeY = 75, Abstract = Layer(100, 75, 12, (x, y, l) => 200, 8) };
+            awareness.AwareWholeRect.Set(0, 0, 100, 75);
+            var abst = Layer(100, 75, 12, (x, y, l) => 0, 8);
+            new VpForm().Exe(new VpFormParam
+            {
+                Common = new VpCommonParam { Canvas = canvas, Abstract = abst, Awareness = awareness, ImageID = 1 }, ZoomRect = -128, TblFocus = new CoreTable()
+            });
+            for (int y = 0; y < 75; y++) for (int x = 0; x < 100; x++) for (int l = 0; l < 8; l++)
+                Assert.True(abst.Bitmap[abst.GetIndex(x, y, l)] == 200, $"({x}, {y}) layer {l}");
+        }
     }
 }

@@ -892,8 +892,8 @@ namespace BRANENO.Vp.Form
 								fx = sx % SCALE;
 								fy = sy % SCALE;
 
-								ix = CoreMath.MinMax(ix, 0, SizeX - 2);
-								iy = CoreMath.MinMax(iy, 0, SizeY - 2);
+								ix = CoreMath.MinMax(ix, 0, xa - 2);
+								iy = CoreMath.MinMax(iy, 0, xy - 2);
 
 								px2 = py0 + Awareness.Abstract.GetIndex(ix, iy, 0);
 
