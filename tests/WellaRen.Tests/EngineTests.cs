@@ -341,5 +341,17 @@ namespace WellaRen.Tests
             for (int y = 0; y < 75; y++) for (int x = 0; x < 100; x++) for (int l = 0; l < 8; l++)
                 Assert.True(abst.Bitmap[abst.GetIndex(x, y, l)] == 200, $"({x}, {y}) layer {l}");
         }
+
+        [Fact]
+        public void ProceduresCopyWhenUnnamedOrPastTheDefaultCount()
+        {
+            var manager = new VpProcManager();
+            var st = new VpProcManager.VpProcSt();
+            manager.Get(st);                                              // a slot that no procedure has named
+            var recipe = new VpProcEditor();
+            for (int i = 0; i < VpProcManager.PROC_MAX + 8; i++) recipe.Add(st);
+            manager.Copy(recipe);
+            Assert.Equal(VpProcManager.PROC_MAX + 8, manager.NumberOfProcedure);
+        }
     }
 }

@@ -14,13 +14,15 @@ namespace BRANENO.Vp.Proc {
 		public void		Add(VpProcSt param) {
 			NumberOfProcedure++;
 			if(NumberOfProcedure>Procedure.Length) {
-				Array.Resize<VpProcSt>(ref Procedure,NumberOfProcedure);}
+				Array.Resize<VpProcSt>(ref Procedure,NumberOfProcedure);
+				Procedure[NumberOfProcedure-1]=new VpProcSt();}
 			PointOfProcedure=NumberOfProcedure-1;
 			Procedure[PointOfProcedure].Copy(param);}
 		public void		Insert(VpProcSt param) {
 			NumberOfProcedure++;
 			if(NumberOfProcedure>Procedure.Length) {
-				Array.Resize<VpProcSt>(ref Procedure,NumberOfProcedure);}
+				Array.Resize<VpProcSt>(ref Procedure,NumberOfProcedure);
+				Procedure[NumberOfProcedure-1]=new VpProcSt();}
 			CoreMath.MinMaxLimit(ref PointOfProcedure,0,NumberOfProcedure-1);
 			for(int n=NumberOfProcedure-1;n>PointOfProcedure;n--) {
 				Procedure[n].Copy(Procedure[n-1]);}

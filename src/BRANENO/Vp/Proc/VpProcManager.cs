@@ -64,6 +64,7 @@ namespace BRANENO.Vp.Proc
 
             public VpProcSt()
             {
+                NameProc = "";
                 for (int i = 0; i < VpProcManager.PROC_MAX_PARAM; i++)
                 {
                     NameInt[i] = "";
@@ -317,6 +318,10 @@ namespace BRANENO.Vp.Proc
             }
             for (int i = 0; i < NumberOfProcedure; i++)
             {
+                if (Procedure[i] == null)
+                {
+                    Procedure[i] = new VpProcSt();
+                }
                 Procedure[i].Copy(other.Procedure[i]);
             }
         }
