@@ -353,5 +353,29 @@ namespace WellaRen.Tests
             manager.Copy(recipe);
             Assert.Equal(VpProcManager.PROC_MAX + 8, manager.NumberOfProcedure);
         }
+
+        [Fact]
+        public void ALineLayerThatFillsThePointBufferIsStillDrawn()
+        {
+            // one square plane; the draw buffer two points short of full, as after many layers
+            var plane = new VpPlane();
+            plane.Init();
+            plane.NumberOfLayer = plane.Layer[0].NumberOfPlane = plane.NumberOfPlane = 1;
+            plane.Plane[0] = new VpPlaneSt { NumberOfElement = 1, Focus = 100, R = 50, G = 50, B = 50, A = 255 };
+            plane.Element[1] = plane.NumberOfPoint = 4;
+            for (int i = 0; i < 4; i++) { plane.Point[i].x = 16 * (i == 1 || i == 2 ? 50 : 10); plane.Point[i].y = 16 * (i < 2 ? 10 : 40); }
+            var line = new VpLine(plane);
+            line.Draw.Point = new CoreDrawPointSt[1000100];
+            line.Draw.NumberOfPoint = 1000000 - 2;
+            var canvas = Layer(64, 48, 12, (x, y, l) => 200, 8);
+            var common = Common(null, canvas);
+            line.Encode(new VpLineEncodeParam
+            {
+                Common = common, LayerBit = 2, MaxFocus = 255, MaxLight = 255, MinRadius = 5000, MaxRadius = 5000, A = 255,
+                TblMinEdge = new CoreTable(), TblTaper = new CoreTable(), TblMelt = new CoreTable()
+            });
+            line.Decode(new VpLineDecodeParam { Common = common, LayerBit = 2, MaxFocus = 255, TblFocus = new CoreTable() });
+            Assert.True(Changed(Layer(64, 48, 3, (x, y, l) => 200), canvas) > 100);
+        }
     }
 }

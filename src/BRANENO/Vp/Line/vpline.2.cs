@@ -298,6 +298,7 @@ namespace BRANENO.Vp.Line
 												DrawPointData.r = radius;
 												if (!Draw.AddPoint(DrawPointData, indexR))
 												{
+													Layer[NumberOfLayer].NumberOfPoint = Draw.NumberOfPoint - Layer[NumberOfLayer].IndexPoint;
 													NumberOfLayer++;
 													return;
 												}
