@@ -377,5 +377,16 @@ namespace WellaRen.Tests
             line.Decode(new VpLineDecodeParam { Common = common, LayerBit = 2, MaxFocus = 255, TblFocus = new CoreTable() });
             Assert.True(Changed(Layer(64, 48, 3, (x, y, l) => 200), canvas) > 100);
         }
+
+        [Fact]
+        public void APaintThatFailsIsNotReportedAsFinished()
+        {
+            var app = new AppVp6Desktop();
+            app.InstallSlot();
+            app.SetupVpCache("WellaRen.Assets");
+            app.LayerMotif.Setup(0, 0, 3, false);                         // no picture to paint
+            app.ExeVp(0, true);
+            Assert.False(app.IsFinishPaint);
+        }
     }
 }

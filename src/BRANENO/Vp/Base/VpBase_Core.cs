@@ -437,7 +437,7 @@ public partial class VpBase
 		if (Setting.Progress != null)
 			Setting.Progress.Report(100);
 		}
-		catch (System.Exception)
+		catch (System.OperationCanceledException)
 			{
 			}
 		}

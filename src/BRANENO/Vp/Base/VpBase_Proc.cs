@@ -65,7 +65,7 @@ public partial class VpBase
 		if ((Material.Param.Function & 16) > 0)
 			Material.PostProcess();
 		}
-		catch (System.Exception)
+		catch (System.OperationCanceledException)
 			{
 			IsCancel = true;
 			}
