@@ -898,7 +898,11 @@ namespace BRANENO.App.Vp6Desktop
 			IsWorking = true;
 
 			IsFinishPaint = false;
-			IsCancel = false;
+			lock (this)
+			{
+				IsCancel = false;
+				CancelToken = new CancellationTokenSource();
+			}
 
 			try
 
@@ -970,8 +974,6 @@ namespace BRANENO.App.Vp6Desktop
 
 				}
 
-
-				CancelToken = new CancellationTokenSource();
 
 				Setting.FileData = File.FileData;
 
