@@ -484,7 +484,7 @@ namespace BRANENO.Vp.Brush
             div = file.GetInt32();
             Head.TextureZoom = file.GetInt32();
             Head.HoleZoom = file.GetInt32();
-            if (Head.SizeData < 1000000)
+            if (Head.SizeData >= 0 && Head.SizeData < 1000000 && 4 * 9 + Head.SizeData <= file.Size)
             {
                 Array.Resize(ref Data, Head.SizeData);
                 Array.Copy(file.Data, 4 * 9, Data, 0, Head.SizeData);
