@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using BRANENO.App.Vp6Desktop;
 using BRANENO.Lib.Abstract;
 using BRANENO.Lib.Bitmap;
 using BRANENO.Lib.ColorMap;
+using BRANENO.Lib.Draw;
 using BRANENO.Lib.FileDT;
 using BRANENO.Lib.Palette;
 using BRANENO.Lib.Table;
@@ -14,8 +16,11 @@ using BRANENO.Vp.Blur;
 using BRANENO.Vp.Brush;
 using BRANENO.Vp.Color;
 using BRANENO.Vp.Detail;
+using BRANENO.Vp.Form;
+using BRANENO.Vp.Line;
 using BRANENO.Vp.Low;
 using BRANENO.Vp.Material;
+using BRANENO.Vp.Plane;
 using BRANENO.Vp.Proc;
 using BRANENO.Vp.Region;
 using BRANENO.Vp.Stroke;
@@ -280,6 +285,108 @@ namespace WellaRen.Tests
             });
             Assert.True(variance(5, 25) < noise / 2);                      // the noise is rubbed smoother
             Assert.Equal(sharp, variance(35, 55));                        // black stays black, white stays white
+        }
+
+        // ---- sizes, counts and failures at the engine's edges
+
+        [Fact]
+        public void PlaneNoiseMovesOutlinesAndTheShadowFallsOnTheWholeCanvas()
+        {
+            // regions, planes and their render on the abstract, a canvas twice its size: noise alone, then a shadow alone
+            Func<int, int, CoreBitmapLayer> paint = (noise, shadow) =>
+            {
+                var recipe = new VpProcEditor();
+                foreach (int code in new[] { VpProcManager.REGION, VpProcManager.PLANE, VpProcManager.RENDER })
+                {
+                    var st = new VpProcManager.VpProcSt { ProcedureCode = code };
+                    recipe.Default(st);
+                    for (int i = 0; i < st.NumberOfInt; i++)
+                    {
+                        string name = st.NameInt[i];
+                        int v = name.StartsWith("MeltPower") ? 0 : name == "NoiseA" ? noise
+                              : name == "ShadowWight" ? shadow : name == "ShadowDist" ? 4 * shadow : st.ParamInt[i, 1];
+                        st.ParamInt[i, 0] = st.ParamInt[i, 1] = st.ParamInt[i, 2] = v;
+                    }
+                    recipe.Add(st);
+                }
+                var canvas = Layer(200, 150, 3, (x, y, l) => (x - 130) * (x - 130) + (y - 100) * (y - 100) < 900 ? new[] { 40, 40, 220 }[l]
+                                                          : y > 120 && x < 80 ? 30 + l * 10 : new[] { 230, 160, 90 + x / 2 }[l]);
+                new VpBase().Entry(new VpSettingSt
+                {
+                    Canvas = canvas, SizeCanvasX = 200, SizeCanvasY = 150, IndexLayerR = 2, IndexLayerG = 1, IndexLayerB = 0, SizeAbstract = 100,
+                    RequireMakeAbstract = true, Request = new[] { 0, 50, 50, 50, 50, 50, 0, 0 }, ProcOnDevelop = recipe
+                });
+                return canvas;
+            };
+            CoreBitmapLayer plain = paint(0, 0), noisy = paint(50, 0), shaded = paint(0, 100);
+            Assert.True(Changed(plain, noisy) > 1000);
+            int darker = 0;
+            for (int y = 100; y < 150; y++) for (int x = 0; x < 200; x++)
+                if (shaded.Bitmap[shaded.GetIndex(x, y, 1)] < plain.Bitmap[plain.GetIndex(x, y, 1)]) darker++;
+            Assert.True(darker > 1000);                                   // the lowest third is shaded too
+        }
+
+        [Fact]
+        public void DeformedFormReadsTheAwarenessMapWithinItsOwnSize()
+        {
+            // an even map half the canvas's size; the grid zoomed out so that its points reach every edge
+            var canvas = Layer(200, 150, 12, (x, y, l) => 100, 8);
+            var awareness = new CoreAbstract { SizeX = 100, SizeY = 75, Abstract = Layer(100, 75, 12, (x, y, l) => 200, 8) };
+            awareness.AwareWholeRect.Set(0, 0, 100, 75);
+            var abst = Layer(100, 75, 12, (x, y, l) => 0, 8);
+            new VpForm().Exe(new VpFormParam
+            {
+                Common = new VpCommonParam { Canvas = canvas, Abstract = abst, Awareness = awareness, ImageID = 1 }, ZoomRect = -128, TblFocus = new CoreTable()
+            });
+            for (int y = 0; y < 75; y++) for (int x = 0; x < 100; x++) for (int l = 0; l < 8; l++)
+                Assert.True(abst.Bitmap[abst.GetIndex(x, y, l)] == 200, $"({x}, {y}) layer {l}");
+        }
+
+        [Fact]
+        public void ProceduresCopyWhenUnnamedOrPastTheDefaultCount()
+        {
+            var manager = new VpProcManager();
+            var st = new VpProcManager.VpProcSt();
+            manager.Get(st);                                              // a slot that no procedure has named
+            var recipe = new VpProcEditor();
+            for (int i = 0; i < VpProcManager.PROC_MAX + 8; i++) recipe.Add(st);
+            manager.Copy(recipe);
+            Assert.Equal(VpProcManager.PROC_MAX + 8, manager.NumberOfProcedure);
+        }
+
+        [Fact]
+        public void ALineLayerThatFillsThePointBufferIsStillDrawn()
+        {
+            // one square plane; the draw buffer two points short of full, as after many layers
+            var plane = new VpPlane();
+            plane.Init();
+            plane.NumberOfLayer = plane.Layer[0].NumberOfPlane = plane.NumberOfPlane = 1;
+            plane.Plane[0] = new VpPlaneSt { NumberOfElement = 1, Focus = 100, R = 50, G = 50, B = 50, A = 255 };
+            plane.Element[1] = plane.NumberOfPoint = 4;
+            for (int i = 0; i < 4; i++) { plane.Point[i].x = 16 * (i == 1 || i == 2 ? 50 : 10); plane.Point[i].y = 16 * (i < 2 ? 10 : 40); }
+            var line = new VpLine(plane);
+            line.Draw.Point = new CoreDrawPointSt[1000100];
+            line.Draw.NumberOfPoint = 1000000 - 2;
+            var canvas = Layer(64, 48, 12, (x, y, l) => 200, 8);
+            var common = Common(null, canvas);
+            line.Encode(new VpLineEncodeParam
+            {
+                Common = common, LayerBit = 2, MaxFocus = 255, MaxLight = 255, MinRadius = 5000, MaxRadius = 5000, A = 255,
+                TblMinEdge = new CoreTable(), TblTaper = new CoreTable(), TblMelt = new CoreTable()
+            });
+            line.Decode(new VpLineDecodeParam { Common = common, LayerBit = 2, MaxFocus = 255, TblFocus = new CoreTable() });
+            Assert.True(Changed(Layer(64, 48, 3, (x, y, l) => 200), canvas) > 100);
+        }
+
+        [Fact]
+        public void APaintThatFailsIsNotReportedAsFinished()
+        {
+            var app = new AppVp6Desktop();
+            app.InstallSlot();
+            app.SetupVpCache("WellaRen.Assets");
+            app.LayerMotif.Setup(0, 0, 3, false);                         // no picture to paint
+            app.ExeVp(0, true);
+            Assert.False(app.IsFinishPaint);
         }
     }
 }

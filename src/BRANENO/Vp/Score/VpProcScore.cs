@@ -1824,9 +1824,13 @@ namespace BRANENO.Vp.Score
 						{
 							if (num[code]>DetectedInstance[code])
 							{
+								int number = NumberOfProcedure;
 								DeleteProcedure(np);
-								isDeleted = true;
-								break;
+								if (NumberOfProcedure < number)
+								{
+									isDeleted = true;
+									break;
+								}
 							}
 						}
 					}
@@ -3644,6 +3648,7 @@ namespace BRANENO.Vp.Score
 								{
 									cnt++;
 								}
+								bt += BitmapScoore.SizeP;
 							}
 
 							bt = pBits + BitmapScoore.GetIndex(boundObj.x1, boundObj.y2-1, 0);
@@ -3653,6 +3658,7 @@ namespace BRANENO.Vp.Score
 								{
 									cnt++;
 								}
+								bt += BitmapScoore.SizeP;
 							}
 
 							bt = pBits + BitmapScoore.GetIndex(boundObj.x1, boundObj.y1, 0);
@@ -3662,6 +3668,7 @@ namespace BRANENO.Vp.Score
 								{
 									cnt++;
 								}
+								bt += BitmapScoore.SizeL;
 							}
 
 							bt = pBits + BitmapScoore.GetIndex(boundObj.x2-1, boundObj.y1, 0);
@@ -3671,6 +3678,7 @@ namespace BRANENO.Vp.Score
 								{
 									cnt++;
 								}
+								bt += BitmapScoore.SizeL;
 							}
 
 							if (cnt > 2*(boundObj.Width()+boundObj.Height())/2)
