@@ -34,7 +34,7 @@ namespace BRANENO.Lib.Draw {
 		/// </summary>
 		private int AjagScale;
 		/// <summary>
-		/// 小画素の位置からピクセルの境界を判定するためのマスク値
+		/// 小画素の位置からピクセルの境界を判定するための値（ピクセル内で最後の小画素の位置）
 		/// </summary>
 		private int AjagMask;
 		/// <summary>
@@ -236,11 +236,15 @@ namespace BRANENO.Lib.Draw {
 							// total count start
 							this.NumberOfBand[bandy]++;
 							Band[NumberOfTotalBand].Offset = i;
-							Band[NumberOfTotalBand].NumberOfData = 1;
+							Band[NumberOfTotalBand].NumberOfData = 0;
 							f = 1;
 						}
 					}
-					else {
+					if (f != 0) {
+						if (ey2 >= sy && sy2 <= ey) {
+							Band[NumberOfTotalBand].NumberOfData++;
+						}
+						// 最後の線分は数えてから閉じる
 						if (ey2 < sy || sy2 > ey || i == Param.IndexPointE-1) {
 							// total count end
 							NumberOfTotalBand++;
@@ -248,9 +252,6 @@ namespace BRANENO.Lib.Draw {
 								System.Array.Resize(ref Band, NumberOfTotalBand + 100);
 							}
 							f = 0;
-						}
-						else {
-							Band[NumberOfTotalBand].NumberOfData++;
 						}
 					}
 				}
@@ -361,7 +362,7 @@ namespace BRANENO.Lib.Draw {
 											y4 = Point[j].cy4;
 										}
 
-										if (x3 >= 0 && y3 >= 0 && x4 >= 0 && y4 >= 0) {
+										if (x3 != -1 || y3 != -1 || x4 != -1 || y4 != -1) { // 接線が無ければ端点は全部-1 (左端・上端では有効な端点も負になる)
 											// 接線の端点の間にある行なら、接線との交点を範囲に加える
 											if (y > y3 && y < y4 || y > y4 && y < y3) {
 												if (y3 != y4) {
@@ -397,20 +398,20 @@ namespace BRANENO.Lib.Draw {
 					}
 
 					// 1ピクセル分の小画素行をスキャンし終えたら、濃淡としてビットマップへ合成する
-					if ((y & AjagMask) == AjagMask || y == AjagSizeY-1) {
+					if ((y % AjagScale) == AjagMask || y == AjagSizeY-1) {
 						h = y / AjagScale;
 						byte* d = ptr + Param.Bitmap.GetIndex(mi / AjagScale, h, 0);
 						i = 0;
 						for (x = mi; x <= ma; x++) {
 							i += Ajag[x];
-							if ((x & AjagMask) == AjagMask || x == ma) {
+							if ((x % AjagScale) == AjagMask || x == ma) {
 								i = i * colA / 256;
 								if (i > 0) {
 									if (layerF >= 0) {
 										i = i * (1 + Param.TblWightFocus.Tbl[d[layerF]])/256;
 									}
 									if (layerA >= 0) {
-										d[layerA] = (byte)(colA * i / AjagTotal);
+										d[layerA] = (byte)Math.Min(255, colA * i / AjagTotal);
 									}
 									if (layerB >= 0) {
 										d[layerB] = (byte)(d[layerB] + (colB - d[layerB]) * i / AjagTotal);
