@@ -30,7 +30,7 @@ namespace BRANENO.Lib.Geometric
             else { L1 = dy; L2 = dx; Sx = 0; Sy = my; Bx = mx; By = 0; }
 
             X = x1; Y = y1;
-            L = 0; S = L2 / 2;
+            L = 0; S = L1 / 2;
 
             return L1;
         }
@@ -81,8 +81,8 @@ namespace BRANENO.Lib.Geometric
             {
                 int pp = dx * dy;
                 int dm1 = x - x1, dm2 = y - y1;
-                int sx = llt2 * dm1 - pp * dm2, sy = lgn2 * dm2 - pp * dm1;
-                int dis2 = (sx * sx + sy * sy) / ((lgn2 + llt2) * (lgn2 + llt2));
+                long sx = (long)llt2 * dm1 - (long)pp * dm2, sy = (long)lgn2 * dm2 - (long)pp * dm1;
+                long dis2 = (sx * sx + sy * sy) / ((long)(lgn2 + llt2) * (lgn2 + llt2));
                 dist = (int)Math.Sqrt(dis2);
             }
             else dist = -1;
