@@ -378,10 +378,10 @@ namespace BRANENO.Lib.Polygon
 
                             if (AjagMask > 0)
                             {
-                                s = aox1 & AjagMask;
+                                s = aox1 % AjagScale;
                                 Ajag[jstart] += AjagScale - s;
-                                s = aox2 & AjagMask;
-                                Ajag[jstop] += s;
+                                s = aox2 % AjagScale;
+                                Ajag[jstop] += jstart == jstop ? s - AjagScale : s; // 両端が同じピクセルなら、その幅だけ
                                 for (j = jstart + 1; j < jstop; j++)
                                 {
                                     Ajag[j] += AjagScale;
@@ -439,7 +439,7 @@ namespace BRANENO.Lib.Polygon
                     }
                 }
 
-                if ((step & AjagMask) == 0 && lys <= lye)
+                if ((step % AjagScale) == 0 && lys <= lye)
                 {
                     ly = (step / AjagScale) - 1;
                     ly = CoreMath.MinMax(ly, 0, SizeY - 1);
