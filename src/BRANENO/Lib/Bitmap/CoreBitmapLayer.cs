@@ -622,18 +622,22 @@ namespace BRANENO.Lib.Bitmap
                     for (y = yw1; y < yw2; y++)
                     {
                         byte* pix = ptr + this.GetIndex(xw1, y, indexLayer);
+                        int dy = y > -this.Margin ? this.SizeL : 0; // without a margin an edge pixel stands in for its missing neighbour
                         for (x = xw1; x < xw2; x++)
                         {
-                            *pix = (byte)((256 * (*pix + *(pix - this.SizeP) + *(pix - this.SizeL)) / 3 + 128) / 256);
+                            int dx = x > -this.Margin ? this.SizeP : 0;
+                            *pix = (byte)((256 * (*pix + *(pix - dx) + *(pix - dy)) / 3 + 128) / 256);
                             pix += this.SizeP;
                         }
                     }
                     for (y = yw2 - 1; y >= yw1; y--)
                     {
                         byte* pix = ptr + this.GetIndex(xw2 - 1, y, indexLayer);
+                        int dy = y < this.SizeY + this.Margin - 1 ? this.SizeL : 0;
                         for (x = xw2 - 1; x >= xw1; x--)
                         {
-                            *pix = (byte)((256 * (*pix + *(pix + this.SizeP) + *(pix + this.SizeL)) / 3 + 128) / 256);
+                            int dx = x < this.SizeX + this.Margin - 1 ? this.SizeP : 0;
+                            *pix = (byte)((256 * (*pix + *(pix + dx) + *(pix + dy)) / 3 + 128) / 256);
                             pix -= this.SizeP;
                         }
                     }
@@ -655,11 +659,12 @@ namespace BRANENO.Lib.Bitmap
                     for (y = yw1; y < yw2; y++)
                     {
                         byte* pix = ptr + this.GetIndex(xw1, y, indexLayer);
+                        int dy = y > -this.Margin ? this.SizeL : 0; // without a margin an edge pixel stands in for its missing neighbour
                         for (x = xw1; x < xw2; x++)
                         {
                             int v = *pix;
-                            int vx = *(pix - this.SizeP);
-                            int vy = *(pix - this.SizeL);
+                            int vx = *(pix - (x > -this.Margin ? this.SizeP : 0));
+                            int vy = *(pix - dy);
                             if ((vx - v) * (vx - v) + (vy - v) * (vy - v) < capa)
                                 *pix = (byte)((256 * (v + vx + vy) / 3 + 128) / 256);
                             pix += this.SizeP;
@@ -668,11 +673,12 @@ namespace BRANENO.Lib.Bitmap
                     for (y = yw2 - 1; y >= yw1; y--)
                     {
                         byte* pix = ptr + this.GetIndex(xw2 - 1, y, indexLayer);
+                        int dy = y < this.SizeY + this.Margin - 1 ? this.SizeL : 0;
                         for (x = xw2 - 1; x >= xw1; x--)
                         {
                             int v = *pix;
-                            int vx = *(pix + this.SizeP);
-                            int vy = *(pix + this.SizeL);
+                            int vx = *(pix + (x < this.SizeX + this.Margin - 1 ? this.SizeP : 0));
+                            int vy = *(pix + dy);
                             if ((vx - v) * (vx - v) + (vy - v) * (vy - v) < capa)
                                 *pix = (byte)((256 * (v + vx + vy) / 3 + 128) / 256);
                             pix -= this.SizeP;
@@ -1114,7 +1120,7 @@ namespace BRANENO.Lib.Bitmap
                                 }
                                 cpix += src.SizeL;
                             }
-                            *(pix + lay) = (byte)(vt / vd);
+                            *(pix + lay) = tbl != null ? tbl[vt / vd] : (byte)(vt / vd);
                         }
                         pix += this.SizeP;
                     }
@@ -1163,6 +1169,8 @@ namespace BRANENO.Lib.Bitmap
                             cpix3 = cpix0 + src.SizeL + src.SizeP;
                             rv = *(cpix0 + lay) + ((*(cpix1 + lay) - *(cpix0 + lay)) * rx) / 256;
                             *(pix + lay) = (byte)(rv + (((*(cpix2 + lay) + ((*(cpix3 + lay) - *(cpix2 + lay)) * rx) / 256)) - rv) * ry / 256);
+                            if (tbl != null)
+                                *(pix + lay) = tbl[*(pix + lay)];
                         }
                         pix += this.SizeP;
                     }
