@@ -185,7 +185,7 @@ namespace BRANENO.Lib.Table
 			        Tbl[i] = (byte)((my*tbl1[SIZE*i/mx])/SIZE);
 		        }
                 else {
-		            Tbl[i] = (byte)((my + (SIZE - my)*tbl2[SIZE*(i - mx)/(SIZE - mx)])/SIZE);
+		            Tbl[i] = (byte)(my + (SIZE - my)*tbl2[SIZE*(i - mx)/(SIZE - mx)]/SIZE);
     	        }
             }
         }
