@@ -789,6 +789,9 @@ namespace BRANENO.Lib.Abstract
 					CoreTable t = new CoreTable();
 					t.Sigmoid(0.06, 0.1, 0, 1.0);
 
+					// 近傍は書き換え前のエッジ率を読む（その場で書き換えた値を読むと走査順に偏る）
+					Abstract.CopyChannel(LAYER_WORK1, LAYER_EDGE, 1, (CoreRect)null, (byte[])null);
+
 					y = 1;
 					while (y < SizeY - 1)
 					{
@@ -799,7 +802,7 @@ namespace BRANENO.Lib.Abstract
 							dm = 0;
 							dv = int.MaxValue;
 
-							rr = *(ptr + LAYER_EDGE);
+							rr = *(ptr + LAYER_WORK1);
 							n = 0;
 							while (n < 8)
 							{
@@ -815,7 +818,7 @@ namespace BRANENO.Lib.Abstract
 									{
 										break;
 									}
-									v = *(kn + LAYER_EDGE);
+									v = *(kn + LAYER_WORK1);
 									val += v;
 									ss += v * v;
 									s++;
