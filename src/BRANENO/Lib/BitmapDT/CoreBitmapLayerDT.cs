@@ -137,11 +137,14 @@ namespace BRANENO.Lib.BitmapDT {
 
         public static Bitmap LoadBitmap(string filename) {
             try {
-                FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read);
-                Bitmap bitmap = new Bitmap(stream);
-                stream.Close();
-                stream.Dispose();
-                stream = null;
+                // GDI+ reads from the bitmap's stream for as long as the bitmap lives: it is given a
+                // copy in memory, and the file is closed at once, also when it is no picture
+                MemoryStream memory = new MemoryStream();
+                using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read)) {
+                    stream.CopyTo(memory);
+                }
+                memory.Position = 0;
+                Bitmap bitmap = new Bitmap(memory);
                 return bitmap;
             }
             catch (Exception e) {
@@ -197,11 +200,9 @@ namespace BRANENO.Lib.BitmapDT {
                     return false;
                 }
 
-                FileStream stream = new FileStream(filename, FileMode.Create, FileAccess.Write);
-                bitmap.Save(stream, format);
-                stream.Close();
-                stream.Dispose();
-                stream = null;
+                using (FileStream stream = new FileStream(filename, FileMode.Create, FileAccess.Write)) {
+                    bitmap.Save(stream, format);
+                }
                 return true;
             }
             catch (Exception e) {
