@@ -119,7 +119,8 @@ namespace WellaRen
         private bool IsRequireCheckUpdateApp;
         /// <summary>
         /// Passed to ExeVp as isMakeAbstract. It is set when the source picture or the focus areas
-        /// change, and cleared by the worker after a run.
+        /// change, cleared when a paint takes it, and set again by the worker when that paint does
+        /// not finish.
         /// </summary>
         private bool IsRequireVpAbstract;
         /// <summary>
@@ -551,6 +552,13 @@ namespace WellaRen
         /// </summary>
         public void SetupMonitorMotif()
         {
+            // The worker reads LayerMotif and paints into LayerPaint, so a running paint is
+            // cancelled and waited for before both are rebuilt.
+            while (AppVp.IsWorking == true)
+            {
+                AppVp.Cancel();
+                System.Threading.Thread.Sleep(10);
+            }
             CoreRect rectReflector = new CoreRect(0, 0, picturePaintSample.Width, picturePaintSample.Height);
 
             rectReflector.CorrectProportion(LayerSource.SizeX, LayerSource.SizeY);
@@ -773,6 +781,9 @@ namespace WellaRen
                 if (AppVp.IsWorking == false)
                 {
                     IsRequireVp = false;
+                    // A finish the timer has not handled yet belongs to the paint before, which this
+                    // one replaces.
+                    IsRequireVpFinish = false;
 
                     IProgress<int> progress = null;
 
@@ -800,19 +811,24 @@ namespace WellaRen
         private Task ExePainterVpAsync(int indexRack, bool isMakeAbstract, IProgress<int> progress = null)
         {
             // The task is not awaited; completion is signalled through IsRequireVpFinish, which
-            // the timer polls.
+            // the timer polls. The abstract request is taken here on the UI thread, so a change
+            // made during the run sets it again for the next run.
+            IsRequireVpAbstract = false;
             return Task.Run(() => ExePainterVp(indexRack, isMakeAbstract, progress));
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread. It clears the abstract request only after ExeVp returns,
-        /// so a change made during the run sets it again for the next run.
+        /// Runs on a thread-pool thread. A run that was to make the abstract and did not finish
+        /// asks for it again.
         /// </summary>
         private void ExePainterVp(int indexRack, bool isMakeAbstract, IProgress<int> progress = null)
         {
             AppVp.ExeVp(indexRack, isMakeAbstract, VpBase.OR_TestView.Non, progress);
 
-            IsRequireVpAbstract = false;
+            if ((isMakeAbstract == true) && (AppVp.IsFinishPaint == false))
+            {
+                IsRequireVpAbstract = true;
+            }
             IsRequireVpFinish = true;
         }
 

@@ -46,6 +46,11 @@ namespace WellaRen
         /// change during a render leaves it set so a new pass follows.
         /// </summary>
         private bool IsRequireVp;
+        /// <summary>
+        /// The render started last; it runs all the racks, so it stays running between the racks,
+        /// when AppVp.IsWorking is false.
+        /// </summary>
+        private Task TaskRender;
         private string TitleBase;
 
         private delegate void TaskPainterVpFinishDelegate();
@@ -90,13 +95,14 @@ namespace WellaRen
 
         private void FormPainters_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // New renders are stopped first, then a running one is asked to cancel before the
-            // shared layers are resized below.
+            // New renders are stopped first, then a running one is cancelled and waited for before
+            // the shared layers are resized below.
             timerFlow.Stop();
             if (AppVp.IsWorking == true)
             {
                 AppVp.Cancel();
             }
+            WaitPainterVp();
 
             AppVp.SettingApp.IsWindowPaintersMaximized = (WindowState == FormWindowState.Maximized);
             if (AppVp.SettingApp.IsWindowPaintersMaximized == true)
@@ -123,7 +129,7 @@ namespace WellaRen
                     if (AppVp.IsWorking == false)
                     {
                         IsRequireVp = false;
-                        ExePainterVpAsync();
+                        TaskRender = ExePainterVpAsync();
                     }
                     else
                     {
@@ -196,6 +202,7 @@ namespace WellaRen
                 {
                     AppVp.Cancel();
                 }
+                WaitPainterVp();
 
                 // Previews are rendered at the image size the new layout reports, e.g. 200x150
                 // gives a 200x150 motif, so render cost follows the window size.
@@ -203,6 +210,21 @@ namespace WellaRen
                 AppVp.LayerMotif.CopyNearest(LayerOrg, 0, 0, null, 0, null, null);
                 AppVp.LayerPaint.Setup(AppVp.LayerMotif);
                 IsRequireVp = true;
+            }
+        }
+
+        /// <summary>
+        /// Cancels the render that runs, this window's or the main window's, and waits until its
+        /// worker has stopped. Messages are handled meanwhile, since the worker hands each cell over
+        /// through Invoke.
+        /// </summary>
+        private void WaitPainterVp()
+        {
+            while ((AppVp.IsWorking == true) || ((TaskRender != null) && (TaskRender.IsCompleted == false)))
+            {
+                AppVp.Cancel();
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
             }
         }
 

@@ -285,6 +285,68 @@ namespace WellaRen.Tests
             });
         }
 
+        // a progress reporter that holds the paint in the engine at its first report until the paint
+        // is cancelled or let go
+        class Held : IProgress<int>
+        {
+            public volatile bool At, Go;
+            readonly Func<bool> cancelled;
+            public Held(Func<bool> cancelled) { this.cancelled = cancelled; }
+            public void Report(int value) { At = true; SpinWait.SpinUntil(() => Go || cancelled()); }
+        }
+
+        [Fact]
+        public void ResizeCancelAndDropWaitForARunningPaintToStopAndAnEllipseEditedMeanwhileIsPaintedAnew()
+        {
+            Run((main, app, dir) =>
+            {
+                // a preview started as the timer starts one, held in the engine
+                Func<Held> hold = () =>
+                {
+                    var held = new Held(() => app.IsCancel);
+                    Call(main, "ExePainterVpAsync", app.SettingApp.IndexRack, false, held);
+                    SpinWait.SpinUntil(() => held.At);
+                    return held;
+                };
+                // the ellipse's abstract is asked for by the next paint, not dropped by the one running
+                Held running = hold();
+                PictureBox box = Box(main);
+                CoreRect image = Picture(box, app.LayerMotif);
+                foreach (var (what, dy) in new[] { ("MouseMove", 0), ("MouseDown", 0), ("MouseMove", 40), ("MouseUp", 40) })
+                {
+                    Cursor.Position = box.PointToScreen(new Point(image.CenterX(), image.CenterY() + dy));
+                    Call(main, "picturePaintSample_" + what, box, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+                }
+                Call(main, "picturePaintSample_MouseLeave", box, EventArgs.Empty);
+                Cursor.Position = Point.Empty;
+                running.Go = true;
+                SpinWait.SpinUntil(() => Get<bool>(main, "IsRequireVpFinish"));
+                Assert.True(Get<bool>(main, "IsRequireVpAbstract"));
+                CoreBitmapLayer last = Preview(main, app);
+
+                // each step makes the layers again only once the paint has stopped, and is painted
+                Func<Action, CoreBitmapLayer> stops = step =>
+                {
+                    hold();
+                    step();
+                    Assert.False(app.IsWorking);
+                    return Preview(main, app);
+                };
+                main.ClientSize = new Size(800, 520);
+                Assert.True(stops(() => Call(main, "FormMain_ResizeEnd", main, EventArgs.Empty)).SizeX > last.SizeX);
+                stops(() =>
+                {
+                    Get<Button>(main, "buttonOK").PerformClick();
+                    Get<Button>(main, "buttonCancel").PerformClick();
+                });
+                Assert.False(Get<ProgressBar>(main, "ProgressBar").Visible);
+                string blue = Path.Combine(dir, "blue.png");
+                new Bitmap(300, 200).Save(blue, ImageFormat.Png);
+                stops(() => Call(main, "FormMain_DragDrop", main, new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { blue }), 0, 10, 10, DragDropEffects.Copy, DragDropEffects.Copy)));
+                Assert.Equal(300, Get<CoreBitmapLayer>(main, "LayerSource").SizeX);
+            });
+        }
+
         [Fact]
         public void OkRendersIntoThePaintingWindowWhoseMenusWorkAndCancelReturnsToThePreview()
         {
@@ -295,7 +357,13 @@ namespace WellaRen.Tests
                 Get<ToolStripComboBox>(main, "menuComboLimitY").SelectedIndex = 1;
                 var bar = Get<ProgressBar>(main, "ProgressBar");
                 int most = 0;
+                // OK just after a preview has finished, before the timer has shown it: that finish
+                // neither stops the render's wait ring nor opens the unpainted layers
+                Call(main, "ExePainterVpAsync", app.SettingApp.IndexRack, false, null);
+                SpinWait.SpinUntil(() => Get<bool>(main, "IsRequireVpFinish"));
                 Get<Button>(main, "buttonOK").PerformClick();
+                for (int i = 0; i < 2; i++) Call(main, "timerFlow_Tick", null, EventArgs.Empty);
+                Assert.True(Get<CoreProgressRing>(main, "WaitRingPaint").IsShow && !Application.OpenForms.OfType<FormImage>().Any());
                 Until(() => (most = Math.Max(most, bar.Value)) >= 0 && Application.OpenForms.OfType<FormImage>().Any());
                 Assert.True(most > 0 && !bar.Visible);
                 FormImage image = Application.OpenForms.OfType<FormImage>().Single();
@@ -364,8 +432,19 @@ namespace WellaRen.Tests
                 Modal(() => Click(main, "menuItemPainters"), p =>
                 {
                     object grid = Get<object>(p, "ControlPainters");
-                    Until(() => Get<bool[]>(grid, "IsReadyImage").All(r => r));   // every rack painted into its cell
+                    Func<bool[]> ready = () => Get<bool[]>(grid, "IsReadyImage");
+                    // resized, then closed with a click, while a rack is painted: the render has
+                    // stopped before the layers are made again or put back for the main window
+                    Until(() => app.IsWorking && ready().Any(r => r));
+                    p.Size += new Size(80, 60);
+                    Call(p, "FormPainters_ResizeEnd", p, EventArgs.Empty);
+                    Assert.False(app.IsWorking);
+                    Until(() => ready().All(r => r));   // every rack painted into its cell
+                    p.Size -= new Size(80, 60);
+                    Call(p, "FormPainters_ResizeEnd", p, EventArgs.Empty);
+                    Until(() => app.IsWorking);
                     Pick(p, "ControlPainters", "picturePainters", 5);
+                    Assert.False(app.IsWorking);
                 });
                 Assert.Equal(5, app.SettingApp.IndexRack);
                 Assert.Equal(5, Get<ComboBox>(main, "comboPainter").SelectedIndex);
