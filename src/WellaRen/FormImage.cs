@@ -116,8 +116,8 @@ namespace WellaRen
 		{
 			InitializeComponent();
 
-			// Any exception here is only written to the console, so the form can still open with
-			// some fields unset; MakeLayout checks BitmapPainting for null for this reason.
+			// Any exception here is only written to the console. The fields after the failing line
+			// stay unset, the timer among them, and Shown then closes the form.
 			try
 			{
 				// Stores the parameters to the member variables
@@ -137,11 +137,9 @@ namespace WellaRen
 				pictureMain.SizeMode = PictureBoxSizeMode.Zoom;
 				panelMain.AutoScroll = false;
 
-				// Store filename and painter name
-				Filename = string.Copy(filename);
-				// string.Copy throws on a null argument, which the catch below swallows, leaving
-				// the remaining fields unset.
-				PainterName = string.Copy(painterName);
+				// Store filename and painter name; a null name is kept as an empty one.
+				Filename = string.Copy(filename ?? "");
+				PainterName = string.Copy(painterName ?? "");
 
 				WindowPos = winPos;
 
@@ -167,6 +165,13 @@ namespace WellaRen
 		/// </summary>
 		private void FormImage_Shown(object sender, EventArgs e)
 		{
+			// A painting the constructor could not make has nothing to show.
+			if (Timer == null)
+			{
+				Close();
+				return;
+			}
+
 			// Holding the lock makes the Resize events raised by the size changes below skip
 			// MakeLayout, so layout is deferred to the timer.
 			UiLocker.Lock(false);
@@ -205,7 +210,10 @@ namespace WellaRen
 		/// </summary>
 		private void FormImage_FormClosed(object sender, FormClosedEventArgs e)
 		{
-			BitmapPainting.Dispose();
+			if (BitmapPainting != null)
+			{
+				BitmapPainting.Dispose();
+			}
 		}
 
 		/// <summary>
@@ -450,6 +458,8 @@ namespace WellaRen
 				// pd_PrintPage.
 				pd.Print();
 			}
+			printDialog1.Dispose();
+			pd.Dispose();
 		}
 
 		/// <summary>

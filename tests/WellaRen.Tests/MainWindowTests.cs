@@ -392,6 +392,15 @@ namespace WellaRen.Tests
 
                 Click(image, "menuItemCopy");
                 image.Close();
+
+                // a painting window given no painter's name shows the painting; one given a layer
+                // that makes no painting closes
+                var unnamed = new FormImage(main, app.LayerPaint, app.SettingApp.PathMotif, null, app.SettingApp, new CoreRect());
+                var unmade = new FormImage(main, new CoreBitmapLayer(10), app.SettingApp.PathMotif, "Rabica", app.SettingApp, new CoreRect());
+                unnamed.Show();
+                unmade.Show();
+                Until(() => unnamed.Text.Contains(Path.GetFileNameWithoutExtension(app.SettingApp.PathMotif) + " (") && (unmade.IsDisposed || !unmade.Visible) && !Get<System.Windows.Forms.Timer>(unnamed, "Timer").Enabled);
+                unnamed.Close();
                 Click(main, "menuItemPaste");   // the clipboard's painting outlives its window
 
                 app.IsFinishPaint = false;
