@@ -320,7 +320,11 @@ namespace WellaRen
             // リストを作成
             listBoxPainter.ItemHeight = 34;
             // Rows hold Image objects only; DrawItem casts each row back to Image, so nothing else
-            // may be added to this list.
+            // may be added to this list. The rows' images are made for the list, and go with it.
+            foreach (Image img in listBoxPainter.Items)
+            {
+                img.Dispose();
+            }
             listBoxPainter.Items.Clear();
 
             // 登録数だけ
@@ -662,7 +666,7 @@ namespace WellaRen
             {
                 IsLButtonDown = true;
                 listBoxPainter.Capture = true;
-                DragIndexTo = -1;
+                DragIndexFrom = DragIndexTo = -1;
 
                 // 先頭の左クリックか？
                 if (e.Button == MouseButtons.Left)
@@ -904,18 +908,31 @@ namespace WellaRen
                     }
                     UpdateList();
                 }
+                if (bitmap != null)
+                {
+                    bitmap.Dispose();
+                }
             }
         }
 
         // スコア読込
         private bool ScoreLoad(Bitmap bitmap)
         {
-            // 一時バッファにコピー
-            AppVp.Manager.BitmapScoore.Setup(bitmap.Width, bitmap.Height, 6, false);
-            // Copies the loaded bitmap into the manager's buffer, which was just sized to the
-            // bitmap's width and height, so the parameterless ScoreLoad can read it. Four layers:
-            // the decoder saves the pictures it finds with LayerA as their alpha.
-            CoreBitmapLayerDT.Input(AppVp.Manager.BitmapScoore, bitmap, null, 4, 0, null, true);
+            // A file that is no picture gives no bitmap, or one that cannot be read, and no score.
+            try
+            {
+                // 一時バッファにコピー
+                AppVp.Manager.BitmapScoore.Setup(bitmap.Width, bitmap.Height, 6, false);
+                // Copies the loaded bitmap into the manager's buffer, which was just sized to the
+                // bitmap's width and height, so the parameterless ScoreLoad can read it. Four
+                // layers: the decoder saves the pictures it finds with LayerA as their alpha.
+                CoreBitmapLayerDT.Input(AppVp.Manager.BitmapScoore, bitmap, null, 4, 0, null, true);
+            }
+            catch (System.Exception e)
+            {
+                Console.WriteLine("exception ScoreLoad:" + e.Message);
+                return false;
+            }
 
             // 読込
             return ScoreLoad();

@@ -116,14 +116,15 @@ namespace WellaRen.Tests
 
         static void OpenManager(FormMain main, Action<Form> use) => Modal(() => Call(main, "menuItemManager_Click"), use);
 
-        // a left-button drag on the manager's list from a row onto another row, or outside (-1)
-        static void Drag(Form m, ListBox list, int row, int onto)
+        // a drag, by default with the left button, on the manager's list from a row onto another row,
+        // or outside (-1)
+        static void Drag(Form m, ListBox list, int row, int onto, MouseButtons button = MouseButtons.Left)
         {
             Rectangle a = list.GetItemRectangle(row), b = onto < 0 ? a : list.GetItemRectangle(onto);
             int x = onto < 0 ? list.Width + 20 : 10;
-            Call(m, "listBoxPainter_MouseDown", list, new MouseEventArgs(MouseButtons.Left, 1, 10, a.Y + 5, 0));
-            Call(m, "listBoxPainter_MouseMove", list, new MouseEventArgs(MouseButtons.Left, 0, x, b.Y + 5, 0));
-            Call(m, "listBoxPainter_MouseUp", list, new MouseEventArgs(MouseButtons.Left, 1, x, b.Y + 5, 0));
+            Call(m, "listBoxPainter_MouseDown", list, new MouseEventArgs(button, 1, 10, a.Y + 5, 0));
+            Call(m, "listBoxPainter_MouseMove", list, new MouseEventArgs(button, 0, x, b.Y + 5, 0));
+            Call(m, "listBoxPainter_MouseUp", list, new MouseEventArgs(button, 1, x, b.Y + 5, 0));
         }
 
         [Fact]
@@ -163,6 +164,11 @@ namespace WellaRen.Tests
                     Drag(m, list, list.TopIndex, -1);
                     Assert.Equal(Model(), Rack(app));
                     Assert.Equal(15, list.Items.Count);
+                    // a row clicked, then another pressed with the right button and let go outside:
+                    // nothing moves or goes
+                    Drag(m, list, list.TopIndex, list.TopIndex);
+                    Drag(m, list, list.TopIndex + 1, -1, MouseButtons.Right);
+                    Assert.Equal(Model(), Rack(app));
                     Click(m, "MenuHelp");
                     Assert.Contains(Application.OpenForms.OfType<FormHelp>(), h => h.Owner == m && h.Visible);
                     Click(m, "buttonOK");
@@ -237,6 +243,10 @@ namespace WellaRen.Tests
                     // a photo: no notice now, the message, and no slot left behind
                     seen = Modal(() => Click(m, "MenuAddScore"), f => Choose(m, photo), f => f.DialogResult = DialogResult.OK);
                     Assert.Equal(main.LocRM.GetString("MessageIsnotScore"), Said(seen[1]));
+                    Assert.Equal((17, 15), (((ListBox)Get(m, "listBoxPainter")).Items.Count, app.SettingApp.SlotStatus.Count(st => st == SLOT_STATUS.Empty)));
+                    // a file that is no picture: nothing is added
+                    File.WriteAllText(photo, "no picture");
+                    Modal(() => Click(m, "MenuAddScore"), f => Choose(m, photo));
                     Assert.Equal((17, 15), (((ListBox)Get(m, "listBoxPainter")).Items.Count, app.SettingApp.SlotStatus.Count(st => st == SLOT_STATUS.Empty)));
                     Click(m, "buttonOK");
                 });
