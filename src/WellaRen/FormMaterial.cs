@@ -82,6 +82,14 @@ namespace WellaRen
                 AppVp.SettingApp.WindowMaterial.Width = RestoreBounds.Width;
                 AppVp.SettingApp.WindowMaterial.Height = RestoreBounds.Height;
             }
+            else
+            {
+                // A move raises no Resize, so the place is stored here too.
+                AppVp.SettingApp.WindowMaterial.X = Bounds.Left;
+                AppVp.SettingApp.WindowMaterial.Y = Bounds.Top;
+                AppVp.SettingApp.WindowMaterial.Width = Bounds.Width;
+                AppVp.SettingApp.WindowMaterial.Height = Bounds.Height;
+            }
 
         }
 
