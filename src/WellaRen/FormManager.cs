@@ -360,9 +360,9 @@ namespace WellaRen
                 // RackIndexSlot → SlotIndexPainter.
                 for (int r = 0; r < AppVp.SettingApp.NumberOfRack; r++)
                 {
-                    int index = AppVp.SettingApp.RackIndexSlot[r];
-                    int slot = AppVp.SettingApp.SlotIndexPainter[index];
-                    if (slot == i)
+                    int indexSlot = AppVp.SettingApp.RackIndexSlot[r];
+                    int indexPainter = AppVp.SettingApp.SlotIndexPainter[indexSlot];
+                    if (indexPainter == i)
                     {
                         active = true;
                         break;
@@ -531,8 +531,8 @@ namespace WellaRen
         {
             // Asks for confirmation first. Only on Yes is InstallSlot called and the list rebuilt
             // from the new slot data.
-            string writePath = LocRM.GetString("MessageSureReset");
-            if (MessageBox.Show(writePath, this.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+            string message = LocRM.GetString("MessageSureReset");
+            if (MessageBox.Show(message, this.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
                 AppVp.InstallSlot();
                 UpdateList();
