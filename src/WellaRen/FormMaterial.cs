@@ -131,7 +131,6 @@ namespace WellaRen
             // whose load fails is skipped and its cell keeps what it had.
             if (ControlMaterial.MakeLayout() == true)
             {
-                System.Reflection.Assembly myAssembly= System.Reflection.Assembly.GetExecutingAssembly();
                 for (int index = 0; index < 20; ++index)
                 {
                     string name, path;
@@ -147,11 +146,11 @@ namespace WellaRen
         private void SetTitle()
         {
             int index = ControlMaterial.Index;
-            string nameMotif = AppVp.GetMaterialName(index);
+            string nameMaterial = AppVp.GetMaterialName(index);
             // The material name is used as the resource key; a missing key gives null, which
             // string.Format prints as empty, leaving the title ending in " - ".
-            string localizedMotif = LocRM.GetString(nameMotif);
-            Text = string.Format("{0} - {1}", TitleBase,  localizedMotif);
+            string localizedMaterial = LocRM.GetString(nameMaterial);
+            Text = string.Format("{0} - {1}", TitleBase,  localizedMaterial);
         }
         private void pictureMaterial_MouseMove(object sender, MouseEventArgs e)
         {
