@@ -240,7 +240,7 @@ namespace WellaRen
             //
             RefreshApp();
             // Description.
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < Globals.NumberOfPainter; i++)
             {
                 // Each of the 16 painter entries gets a localized description, looked up with the
                 // painter's name as the resource key.

@@ -352,7 +352,7 @@ namespace WellaRen
             listBoxPainter.SelectedIndex = AppVp.SettingApp.IndexRack;
 
             // 現在登録中に使われているなら不可にしておく
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < Globals.NumberOfPainter; i++)
             {
                 // 登録中か
                 bool active = false;
@@ -386,8 +386,8 @@ namespace WellaRen
             // and pictureRecipe_Click check.
             MenuOrderDown.Enabled = AppVp.SettingApp.IndexRack < AppVp.SettingApp.NumberOfRack - 1;
             MenuDelete.Enabled = AppVp.SettingApp.NumberOfRack > 1;
-            MenuAdd.Enabled = AppVp.SettingApp.NumberOfRack < 32;
-            MenuAddScore.Enabled = AppVp.SettingApp.NumberOfRack < 32;
+            MenuAdd.Enabled = AppVp.SettingApp.NumberOfRack < Globals.NumberOfSlot;
+            MenuAddScore.Enabled = AppVp.SettingApp.NumberOfRack < Globals.NumberOfSlot;
 
             // サインとそれなりのカードを作成
             UpdateSignAndCard();
@@ -463,10 +463,10 @@ namespace WellaRen
             menuRoot.DropDownItems.Add(MenuAdd);
 
             // 追加子アイテム
-            MenuAddRegularItem = new ToolStripMenuItem[16];
+            MenuAddRegularItem = new ToolStripMenuItem[Globals.NumberOfPainter];
             // Sub-item text comes from the painter of the same index, and MenuAddRegular_Click
             // later finds the index again by comparing references.
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < Globals.NumberOfPainter; i++)
             {
                 MenuAddRegularItem[i] = new ToolStripMenuItem();
                 MenuAddRegularItem[i].Text = AppVp.Vp.GetPainterName(i);
@@ -543,7 +543,7 @@ namespace WellaRen
         private void MenuAddCheck_Click(object sender, EventArgs e)
         {
             // Only reports that the rack is full; nothing is added here.
-            if (AppVp.SettingApp.NumberOfRack >= 32)
+            if (AppVp.SettingApp.NumberOfRack >= Globals.NumberOfSlot)
             {
                 String msg = LocRM.GetString("MessageFullRack");
                 MessageBox.Show(msg, this.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -807,7 +807,7 @@ namespace WellaRen
         {
             // Same 32-rack limit as the Add Score menu item, but this path shows a message instead
             // of being disabled.
-            if (AppVp.SettingApp.NumberOfRack < 32)
+            if (AppVp.SettingApp.NumberOfRack < Globals.NumberOfSlot)
             {
                 LoadScoreEntry();
             }
@@ -855,7 +855,7 @@ namespace WellaRen
         private void LoadScoreEntry()
         {
             // 警告
-            if (AppVp.SettingApp.IsDoneMessage[0] == false)
+            if (AppVp.SettingApp.IsDoneMessage[Globals.IndexDoneMessageRecipe] == false)
             {
                 // メッセージのみ
                 FormMessage messageWindow = new FormMessage(LocRM);
@@ -868,7 +868,7 @@ namespace WellaRen
                 messageWindow.ShowDialog(this);
                 messageWindow.Dispose();
 
-                AppVp.SettingApp.IsDoneMessage[0] = messageWindow.IsDone;
+                AppVp.SettingApp.IsDoneMessage[Globals.IndexDoneMessageRecipe] = messageWindow.IsDone;
             }
 
             // デフォ

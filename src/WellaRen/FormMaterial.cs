@@ -63,10 +63,10 @@ namespace WellaRen
             // The active rack maps to a slot, and column 0 of SlotRequest for that slot holds its
             // material index; the click handler writes back to the same cell.
             int indexSlot = AppVp.SettingApp.RackIndexSlot[AppVp.SettingApp.IndexRack];
-            int index = AppVp.SettingApp.SlotRequest[indexSlot, 0];
+            int index = AppVp.SettingApp.SlotRequest[indexSlot, (int)VpRequest.Index.Material];
             ControlMaterial = new CoreGuiSelectImage();
             // The 20 cells set up here match the 20 indices UpdateListImage loads.
-            ControlMaterial.Setup(pictureMaterial, Space, 100, 100, 0, 20, index);
+            ControlMaterial.Setup(pictureMaterial, Space, 100, 100, 0, Globals.NumberOfMaterial, index);
             UpdateListImage();
             SetTitle();
         }
@@ -131,7 +131,7 @@ namespace WellaRen
             // whose load fails is skipped and its cell keeps what it had.
             if (ControlMaterial.MakeLayout() == true)
             {
-                for (int index = 0; index < 20; ++index)
+                for (int index = 0; index < Globals.NumberOfMaterial; ++index)
                 {
                     string name, path;
                     name = AppVp.GetMaterialName(index);
@@ -164,7 +164,7 @@ namespace WellaRen
         {
             int index = ControlMaterial.EditMouseClick(Cursor.Position);
             int indexSlot = AppVp.SettingApp.RackIndexSlot[AppVp.SettingApp.IndexRack];
-            AppVp.SettingApp.SlotRequest[indexSlot, 0] = index;
+            AppVp.SettingApp.SlotRequest[indexSlot, (int)VpRequest.Index.Material] = index;
             Close();
         }
 
