@@ -559,11 +559,11 @@ namespace WellaRen
                 AppVp.Cancel();
                 System.Threading.Thread.Sleep(10);
             }
-            CoreRect rectReflector = new CoreRect(0, 0, picturePaintSample.Width, picturePaintSample.Height);
+            CoreRect rectImage = new CoreRect(0, 0, picturePaintSample.Width, picturePaintSample.Height);
 
-            rectReflector.CorrectProportion(LayerSource.SizeX, LayerSource.SizeY);
+            rectImage.CorrectProportion(LayerSource.SizeX, LayerSource.SizeY);
 
-            AppVp.LayerMotif.Setup(rectReflector.Width(), rectReflector.Height(), 3, false);
+            AppVp.LayerMotif.Setup(rectImage.Width(), rectImage.Height(), 3, false);
 
             AppVp.LayerMotif.CopyNearest(LayerSource, 0, 0, null, 0, null, null);
 
@@ -592,10 +592,10 @@ namespace WellaRen
                     sizeFrameY = LayerSource.SizeY;
                 }
                 //
-                CoreRect rectReflector = new CoreRect(0, 0, sizeFrameX, sizeFrameY);
-                rectReflector.CorrectProportion(LayerSource.SizeX, LayerSource.SizeY);
+                CoreRect rectImage = new CoreRect(0, 0, sizeFrameX, sizeFrameY);
+                rectImage.CorrectProportion(LayerSource.SizeX, LayerSource.SizeY);
 
-                AppVp.LayerMotif.Setup(rectReflector.Width(), rectReflector.Height(), 3, false);
+                AppVp.LayerMotif.Setup(rectImage.Width(), rectImage.Height(), 3, false);
 
                 AppVp.LayerMotif.CopyNearest(LayerSource, 0, 0, null, 0, null, null);
             }
@@ -1040,8 +1040,8 @@ namespace WellaRen
         {
             if ((AppVp.LayerPaint.SizeX > 0) && (AppVp.LayerPaint.SizeY > 0))
             {
-                CoreRect rectReflector = new CoreRect(0, 0, picturePaintSample.Width, picturePaintSample.Height);
-                rectReflector.CorrectProportion(AppVp.LayerMotif.SizeX, AppVp.LayerMotif.SizeY);
+                CoreRect rectImage = new CoreRect(0, 0, picturePaintSample.Width, picturePaintSample.Height);
+                rectImage.CorrectProportion(AppVp.LayerMotif.SizeX, AppVp.LayerMotif.SizeY);
 
                 // The cursor position is read directly so it stays correct while the mouse is
                 // captured outside the box.
@@ -1059,7 +1059,7 @@ namespace WellaRen
                 {
                     if (IsOnMonitor == false)
                     {
-                        if (rectReflector.In(posMouse.X, posMouse.Y) == true)
+                        if (rectImage.In(posMouse.X, posMouse.Y) == true)
                         {
                             IsOnMonitor = true;
                             // The modified flag is cleared on entry, so leaving without an edit
@@ -1071,7 +1071,7 @@ namespace WellaRen
                     }
                     else
                     {
-                        if (rectReflector.In(posMouse.X, posMouse.Y) == false)
+                        if (rectImage.In(posMouse.X, posMouse.Y) == false)
                         {
                             IsOnMonitor = false;
                             CoreBitmapControl.SetBitmap(picturePaintSample, AppVp.LayerPaint);
@@ -1084,7 +1084,7 @@ namespace WellaRen
                         }
                     }
                     //
-                    if (rectReflector.In(posMouse.X, posMouse.Y) == true)
+                    if (rectImage.In(posMouse.X, posMouse.Y) == true)
                     {
                         picturePaintSample.Cursor = System.Windows.Forms.Cursors.Arrow;
                     }
@@ -1367,11 +1367,11 @@ namespace WellaRen
             {
                 try
                 {
-                    int tmp;
+                    int limit;
                     Regex hRegex = new Regex("[^0-9]");
                     var hResult = hRegex.Replace(menuComboLimitX.Text, "");
-                    int.TryParse(hResult, out tmp);
-                    AppVp.SettingApp.PaintLimitX = tmp;
+                    int.TryParse(hResult, out limit);
+                    AppVp.SettingApp.PaintLimitX = limit;
                 }
                 catch (Exception)
                 {
@@ -1389,11 +1389,11 @@ namespace WellaRen
             {
                 try
                 {
-                    int tmp;
+                    int limit;
                     Regex hRegex = new Regex("[^0-9]");
                     var hResult = hRegex.Replace(menuComboLimitY.Text, "");
-                    int.TryParse(hResult, out tmp);
-                    AppVp.SettingApp.PaintLimitY = tmp;
+                    int.TryParse(hResult, out limit);
+                    AppVp.SettingApp.PaintLimitY = limit;
                 }
                 catch (Exception)
                 {
@@ -1540,9 +1540,9 @@ namespace WellaRen
             }
             // The page path is the localized help root plus the name; "main" opens PathHelp +
             // "/main".
-            string hHefName = LocRM.GetString("PathHelp");
-            hHefName += ("/" + name);
-            HelpWindow.SetPage(hHefName);
+            string refPage = LocRM.GetString("PathHelp");
+            refPage += ("/" + name);
+            HelpWindow.SetPage(refPage);
         }
 
         private void menuItemHelp_Click(object sender, EventArgs e)
