@@ -36,7 +36,7 @@ namespace WellaRen
         /// Localized string table, looked up by key for the title, menu texts, messages, painter
         /// descriptions, the help path and the update news URL.
         /// </summary>
-        public ResourceManager LocRM = new ResourceManager("WellaRen.ResourceBraneno", typeof(FormMain).Assembly);
+        public ResourceManager LocRM = new ResourceManager(Resource, typeof(FormMain).Assembly);
         //
         private CoreProgressRing WaitRingPaint;
         /// <summary>
@@ -69,7 +69,7 @@ namespace WellaRen
         private CoreLockUI UiLocker = new CoreLockUI();
         //
         private const string Assets = "WellaRen.Assets";
-        private const string Resouce = "WellaRen.ResourceBraneno";
+        private const string Resource = "WellaRen.ResourceBraneno";
         /// <summary>
         /// Timer interval in milliseconds. It is used once the first paint has started, so from
         /// then on the flags are checked once per second.
