@@ -3,7 +3,7 @@
  * form owns, and Shown measures the frame margins and sizes the window. MakeLayout then fits the
  * panel, the picture and the window to that bitmap. A 50 ms timer retries MakeLayout until it runs
  * without the UI lock, and Resize re-runs it, restarting the timer whenever the window state
- * changes. In fit mode the picture is zoomed; in full-size mode the panel scrolls and a left drag
+ * changes. In fit mode the picture is zoomed; in full-size mode the panel scrolls and a drag
  * moves the view, while a click without movement toggles between the modes.
  */
 using System;
@@ -79,9 +79,9 @@ namespace WellaRen
 		#region Member variables/Variables to control the movement when clicking
 
 		/// <summary>
-		/// During left click?
+		/// During a click?
 		/// </summary>
-		private Boolean IsLButtonDown = false;
+		private Boolean IsButtonDown = false;
 
 		/// <summary>
 		/// Original Window Status (when shown)
@@ -329,7 +329,7 @@ namespace WellaRen
 		private void pictureMain_MouseMove(object sender, MouseEventArgs e)
 		{
 			// Check mouse is down
-			if (IsLButtonDown)
+			if (IsButtonDown)
 			{
 				// Cursor.Position gives screen coordinates, which stay stable, unlike e.X and e.Y,
 				// which are relative to pictureMain and move as the panel scrolls. Dragging the
@@ -351,15 +351,15 @@ namespace WellaRen
 		}
 
 		/// <summary>
-		/// Left mouse down
+		/// Mouse down
 		/// </summary>
 		private void pictureMain_MouseDown(object sender, MouseEventArgs e)
 		{
 			// Check window can scroll and mouse is not down
-			if (panelMain.AutoScroll && !IsLButtonDown)
+			if (panelMain.AutoScroll && !IsButtonDown)
 			{
 				// Store state and original position of mouse clicking
-				IsLButtonDown = true;
+				IsButtonDown = true;
 				// Capturing the mouse keeps move and up events coming to the picture even when the
 				// cursor leaves it during a drag.
 				pictureMain.Capture = true;
@@ -375,15 +375,15 @@ namespace WellaRen
 		}
 
 		/// <summary>
-		/// Left mouse up
+		/// Mouse up
 		/// </summary>
 		private void pictureMain_MouseUp(object sender, MouseEventArgs e)
 		{
 			// Check mouse is down
-			if (IsLButtonDown)
+			if (IsButtonDown)
 			{
-				// Store the state of left mouse button
-				IsLButtonDown = false;
+				// Store the state of the mouse button
+				IsButtonDown = false;
 				pictureMain.Capture = false;
 
 				// Check intention of up

@@ -110,7 +110,7 @@ namespace WellaRen
         /// Set by MouseDown and cleared by MouseUp. The check on each side stops a second down or
         /// up from being handled twice.
         /// </summary>
-        private bool IsLButtonDown;
+        private bool IsButtonDown;
         //
         private bool IsRequireInitApp;
         /// <summary>
@@ -1047,7 +1047,7 @@ namespace WellaRen
                 // captured outside the box.
                 Point posMouse = picturePaintSample.PointToClient(Cursor.Position);
 
-                if (IsLButtonDown == true)
+                if (IsButtonDown == true)
                 {
                     if(IsOnMonitor == true)
                     {
@@ -1102,9 +1102,9 @@ namespace WellaRen
         /// </summary>
         private void picturePaintSample_MouseDown(object sender, MouseEventArgs e)
         {
-            if(IsLButtonDown == false)
+            if(IsButtonDown == false)
             {
-                IsLButtonDown = true;
+                IsButtonDown = true;
                 //
                 if ((AppVp.LayerPaint.SizeX > 0) && (AppVp.LayerPaint.SizeY > 0))
                 {
@@ -1123,9 +1123,9 @@ namespace WellaRen
         /// </summary>
         private void picturePaintSample_MouseUp(object sender, MouseEventArgs e)
         {
-            if (IsLButtonDown == true)
+            if (IsButtonDown == true)
             {
-                IsLButtonDown = false;
+                IsButtonDown = false;
                 //
                 if ((AppVp.LayerPaint.SizeX > 0) && (AppVp.LayerPaint.SizeY > 0))
                 {

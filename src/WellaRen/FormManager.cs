@@ -48,7 +48,7 @@ namespace WellaRen
         /// Set by MouseDown and cleared by MouseUp. MouseMove reorders rows only while it is set,
         /// and repeated MouseDown events are ignored until MouseUp.
         /// </summary>
-        private bool IsLButtonDown;
+        private bool IsButtonDown;
         private int DragIndexFrom;   // ドラッグ開始時のアイテムの番号
         private int DragIndexTo;   // ドラッグしているアイテムの番号
         /// <summary>
@@ -288,7 +288,7 @@ namespace WellaRen
         private void FormManager_Shown(object sender, EventArgs e)
         {
             // 初期化
-            IsLButtonDown = false;
+            IsButtonDown = false;
 
             // メニュー
             InitMenu();
@@ -655,16 +655,16 @@ namespace WellaRen
         }
 
         /// <summary>
-        /// IsLButtonDown keeps duplicate MouseDown events from restarting the drag. Capture keeps
+        /// IsButtonDown keeps duplicate MouseDown events from restarting the drag. Capture keeps
         /// MouseMove and MouseUp coming after the pointer leaves the list, which is what lets a
         /// drop outside it be detected.
         /// </summary>
         private void listBoxPainter_MouseDown(object sender, MouseEventArgs e)
         {
             // リストボックス? - なぜか重複する
-            if (IsLButtonDown == false)
+            if (IsButtonDown == false)
             {
-                IsLButtonDown = true;
+                IsButtonDown = true;
                 listBoxPainter.Capture = true;
                 DragIndexFrom = DragIndexTo = -1;
 
@@ -683,7 +683,7 @@ namespace WellaRen
         private void listBoxPainter_MouseMove(object sender, MouseEventArgs e)
         {
             // リストボックス? - なぜか重複する
-            if (IsLButtonDown)
+            if (IsButtonDown)
             {
                 // 入れ替え
                 int n = ((ListBox)sender).IndexFromPoint(e.X, e.Y);
@@ -722,9 +722,9 @@ namespace WellaRen
         private void listBoxPainter_MouseUp(object sender, MouseEventArgs e)
         {
             // リストボックス? - なぜか重複する
-            if (IsLButtonDown)
+            if (IsButtonDown)
             {
-                IsLButtonDown = false;
+                IsButtonDown = false;
                 listBoxPainter.Capture = false;
 
                 // ▽リスト外なら削除する
