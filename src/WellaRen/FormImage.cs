@@ -194,9 +194,9 @@ namespace WellaRen
 			{
 				// Starts the window square using the larger saved side, e.g. 600x400 becomes
 				// 600x600; MakeLayout then trims it to the picture's proportions.
-				int siz = Math.Max(WindowPos.Width(), WindowPos.Height());
-				Width = siz;
-				Height = siz;
+				int side = Math.Max(WindowPos.Width(), WindowPos.Height());
+				Width = side;
+				Height = side;
 			}
 
 			// Start the timer
@@ -250,20 +250,20 @@ namespace WellaRen
 				CoreRect winCore = new CoreRect(0, 0, (frWinSizX - SizePadX), (frWinSizY - SizePadY));
 				winCore.CorrectProportion(BitmapPainting.Width, BitmapPainting.Height, CoreRect.ProportionType.Normal);
 
-				int orgSizX = winCore.Width();
-				int orgSizY = winCore.Height();
+				int sizePanelX = winCore.Width();
+				int sizePanelY = winCore.Height();
 
 				// パネルを合わせる
-				panelMain.Bounds = new Rectangle(0, 0, orgSizX, orgSizY);
+				panelMain.Bounds = new Rectangle(0, 0, sizePanelX, sizePanelY);
 
 				// Set to the pictureMain
-				pictureMain.Bounds = new Rectangle(0, 0, orgSizX, orgSizY);
+				pictureMain.Bounds = new Rectangle(0, 0, sizePanelX, sizePanelY);
 				if (BitmapPainting != null && pictureMain.SizeMode == PictureBoxSizeMode.AutoSize)
 				{
 					// In full-size mode scrolling is enabled only if the client area is smaller
 					// than the bitmap: a 500x400 area with a 1200x800 bitmap scrolls, while a
 					// 1400x900 area does not.
-					panelMain.AutoScroll = (orgSizX < BitmapPainting.Width || orgSizY < BitmapPainting.Height);
+					panelMain.AutoScroll = (sizePanelX < BitmapPainting.Width || sizePanelY < BitmapPainting.Height);
 				}
 
 				// 左上に配置
@@ -276,12 +276,12 @@ namespace WellaRen
 				OrgLocY = panelMain.VerticalScroll.Value = 0;
 
 				// Correct window size
-				if (Width != (orgSizX + SizePadX) || Height != (orgSizY + SizePadY))
+				if (Width != (sizePanelX + SizePadX) || Height != (sizePanelY + SizePadY))
 				{
 					// Resizes the frame so that its client area equals the adjusted rectangle plus
 					// the margins; the Resize this raises is turned away by the lock.
-					Width = orgSizX + SizePadX;
-					Height = orgSizY + SizePadY;
+					Width = sizePanelX + SizePadX;
+					Height = sizePanelY + SizePadY;
 				}
 
 				// Update the window size
@@ -468,8 +468,7 @@ namespace WellaRen
 		private void pd_PrintPage(object sender, System.Drawing.Printing.PrintPageEventArgs e)
 		{
 			//余白を除いた印刷可能な領域を取得する
-			System.Drawing.Rectangle rect = e.MarginBounds;
-			CoreRect corerect = new CoreRect(rect.Left, e.MarginBounds.Top, e.MarginBounds.Right, e.MarginBounds.Bottom);
+			CoreRect corerect = new CoreRect(e.MarginBounds.Left, e.MarginBounds.Top, e.MarginBounds.Right, e.MarginBounds.Bottom);
 			// Fits the page's margin area, adjusted against the bitmap's width and height, and
 			// draws the picture into the result.
 			corerect.CorrectProportion(BitmapPainting.Width, BitmapPainting.Height, CoreRect.ProportionType.Normal);
