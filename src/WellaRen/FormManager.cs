@@ -427,9 +427,7 @@ namespace WellaRen
             // sizeY 26 gives 26*200/100 = 52. Math.Max(1, …) prevents a divide by zero for a
             // zero-height bitmap.
             int sizeX = (sizeY * bitmap.Width) / Math.Max(1, bitmap.Height);
-            Image img = CoreThumbnail.CreateThumbnail(bitmap, sizeX, sizeY, 2, false, CoreThumbnail.PosType.Center, true);
-
-            return img;
+            return CoreThumbnail.CreateThumbnail(bitmap, sizeX, sizeY, 2, false, CoreThumbnail.PosType.Center, true);
         }
 
         #endregion
