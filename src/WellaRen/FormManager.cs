@@ -566,7 +566,7 @@ namespace WellaRen
             }
 
             // 追加処理
-            TitleAddRegular(indexRegular);
+            AddRegular(indexRegular);
         }
 
         private void MenuAddScore_Click(object sender, EventArgs e)
@@ -836,7 +836,7 @@ namespace WellaRen
         #region 追加
 
         // レギュラーを追加実行
-        private void TitleAddRegular(int indexRegularPainter)
+        private void AddRegular(int indexRegularPainter)
         {
             // 追加する
             if (AppVp.SlotAdd(indexRegularPainter))
