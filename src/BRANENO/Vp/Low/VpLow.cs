@@ -38,9 +38,9 @@ namespace BRANENO.Vp.Low
 		public void Exe(VpLowParam param)
 		{
 			int maxColor = CoreMath.MinMax(param.MaxPalette, 2, MAX_COLOR - 1);
-			int layerCode = 5;
-			int layerFocus = 4;
-			int chroma = 3;
+			int layerR = 5;
+			int layerG = 4;
+			int layerB = 3;
 			bool flgFixPalette = false;
 
 			if ((param.Option & OPTION_FIXPALETTE) != 0)
@@ -52,17 +52,17 @@ namespace BRANENO.Vp.Low
 				param.Common.Abstract.Copy(param.Common.Canvas, 3, 0
 					, null, 0, null, null);
 
-				layerCode = 2;
-				layerFocus = 1;
-				chroma = 0;
+				layerR = 2;
+				layerG = 1;
+				layerB = 0;
 			}
 			Palette.Setup(param.Common.Abstract , maxColor
 				, 2, 1, 0, 2, param.ClusterMinD
 				, 20, 2, 2, flgFixPalette
 				);
 			param.Common.CancelToken.ThrowIfCancellationRequested();
-			Palette.MakeCode(param.Common.Canvas , 6 , layerCode, layerFocus
-				, chroma, -1);
+			Palette.MakeCode(param.Common.Canvas , 6 , layerR, layerG
+				, layerB, -1);
 			Palette.MakeBackCode(param.Common.Canvas , 6);
 			if (param.TblPalette.IsValid && !param.TblPalette.IsFlat)
 			{
@@ -99,26 +99,26 @@ namespace BRANENO.Vp.Low
 				}
 				int distance;
 				int distanceOnMin = 256;
-				int iMin0 = 0, iMin1 = 0, codeMin0 = 0, codeMin1 = 0, y0, y1;
+				int iMin0 = 0, iMin1 = 0, codeMin0 = 0, codeMin1 = 0, index0, index1;
 
-				for (y0 = 0; y0 < Palette.NumberOfColor; y0++)
+				for (index0 = 0; index0 < Palette.NumberOfColor; index0++)
 				{
-					if (WorkHist[y0] > 0)
+					if (WorkHist[index0] > 0)
 					{
-						int c0 = LevelPalette[maxLevel - i, y0];
+						int c0 = LevelPalette[maxLevel - i, index0];
 
-						for (y1 = y0 + 1; y1 < Palette.NumberOfColor; y1++)
+						for (index1 = index0 + 1; index1 < Palette.NumberOfColor; index1++)
 						{
-							if (WorkHist[y1] > 0)
+							if (WorkHist[index1] > 0)
 							{
-								int c1 = LevelPalette[maxLevel - i, y1];
+								int c1 = LevelPalette[maxLevel - i, index1];
 
 								distance = Palette.GetDistance(c0, c1);
 								if (distance < distanceOnMin)
 								{
 									distanceOnMin = distance;
-									iMin0 = y0;
-									iMin1 = y1;
+									iMin0 = index0;
+									iMin1 = index1;
 
 									codeMin0 = c0;
 									codeMin1 = c1;
