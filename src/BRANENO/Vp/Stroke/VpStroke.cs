@@ -182,13 +182,13 @@ namespace BRANENO.Vp.Stroke
 
 			//ブラシのロード
 
-			double cb = (double)param.ScalePower / 1000.0;
+			double power = param.ScalePower / 1000.0;
 
-			double sz = (double)param.Common.Canvas.SizeR * (double)param.Scale / 1000.0;
+			double size = (double)param.Common.Canvas.SizeR * param.Scale / 1000.0;
 
-			int b = (int)System.Math.Pow( sz, cb );
+			int diagonal = (int)System.Math.Pow( size, power );
 
-			if( Brush.Load( param.Common.FileData, $"{param.Name}.brs", LayerBrush, b, param.MinLength ) == false ) return -1;
+			if( Brush.Load( param.Common.FileData, $"{param.Name}.brs", LayerBrush, diagonal, param.MinLength ) == false ) return -1;
 
 			int sizex = LayerBrush.SizeX;
 			int sizey = LayerBrush.SizeY;
@@ -548,17 +548,17 @@ namespace BRANENO.Vp.Stroke
 			int offy = CoreMath.Max( 1, BrushSizeY * param.StepY / 100 );
 			int rndx = offx * param.RandX / 100;
 			int rndy = offy * param.RandY / 100;
-			int sincs;
+			int ditherDivide;
 
 			if( BrushPixel <= 0 ) return;
 
-			sincs = CoreMath.Max( 1, param.DitherDivide );
+			ditherDivide = CoreMath.Max( 1, param.DitherDivide );
 
 			//ディザマトリックスの割り算
 
 			for( int i = 0; i < 16; i++ )
 			{
-				Dither[ i ] = DitherBase[ i ] / sincs;
+				Dither[ i ] = DitherBase[ i ] / ditherDivide;
 			}
 
 
@@ -566,12 +566,12 @@ namespace BRANENO.Vp.Stroke
 
 			int numv = (int)( 65536.0 * param.Probably / 100.0 );
 
-			int maxskip = 65536 * param.MinSkipProb / 100;
-			int minskip = 65536 * param.MaxSkipProb / 100;
+			int minskip = 65536 * param.MinSkipProb / 100;
+			int maxskip = 65536 * param.MaxSkipProb / 100;
 
 			for( int i = 0; i < 256; i++ )
 			{
-				TblSkipProb[ i ] = maxskip + ( minskip - maxskip ) * param.TblSkipProb.Tbl[ i ] / 256;
+				TblSkipProb[ i ] = minskip + ( maxskip - minskip ) * param.TblSkipProb.Tbl[ i ] / 256;
 
 				if( param.TblMinVariance.IsValid == true )
 				{
@@ -605,7 +605,7 @@ namespace BRANENO.Vp.Stroke
 
 			switch( param.Direction )
 			{
-				case 0x00:
+				case DOWN_RIGHT:
 					stepx = offx;
 					fromx = 0;
 					tox = SizeX + BrushSizeX / 2;
@@ -613,7 +613,7 @@ namespace BRANENO.Vp.Stroke
 					fromy = SizeY + BrushSizeY / 2;
 					toy = -BrushSizeY / 2;
 					break;
-				case 0x01:
+				case UP_RIGHT:
 					stepx = offx;
 					fromx = -BrushSizeX / 2;
 					tox = SizeX + BrushSizeX / 2;
@@ -621,7 +621,7 @@ namespace BRANENO.Vp.Stroke
 					fromy = -BrushSizeY / 2;
 					toy = SizeY + BrushSizeY / 2;
 					break;
-				case 0x02:
+				case DOWN_LEFT:
 					stepx = -offx;
 					fromx = SizeX + BrushSizeX / 2;
 					tox = -BrushSizeX / 2;
@@ -629,7 +629,7 @@ namespace BRANENO.Vp.Stroke
 					fromy = SizeY + BrushSizeY / 2;
 					toy = -BrushSizeY / 2;
 					break;
-				case 0x03:
+				case UP_LEFT:
 					stepx = -offx;
 					fromx = SizeX + BrushSizeX / 2;
 					tox = -BrushSizeX / 2;
@@ -687,9 +687,9 @@ namespace BRANENO.Vp.Stroke
 
 							byte* ptrs = ptrdst + Canvas.GetIndex( bxs, bys, 0 );
 
-							int timg = ptrs[ 9 ];
+							int focus = ptrs[ 9 ];
 
-							int paintprob = TblSkipProb[ timg ];
+							int paintprob = TblSkipProb[ focus ];
 
 
 							//塗りのピクセルの取得
@@ -697,8 +697,8 @@ namespace BRANENO.Vp.Stroke
 							long sdc = 0;
 							int stx = 0;
 							int sty = 0;
-							int stl = 255;
-							int sth = 0;
+							int focusMin = 255;
+							int focusMax = 0;
 							int cnt = 0;
 							int csr = 0;
 							int csg = 0;
@@ -753,9 +753,9 @@ namespace BRANENO.Vp.Stroke
 										{
 											//編集可能フレームチェック
 
-											int fmah = ptrs[ 9 ];
+											int pixelFocus = ptrs[ 9 ];
 
-											if( fmah < ScanMinF || fmah > ScanMaxF )
+											if( pixelFocus < ScanMinF || pixelFocus > ScanMaxF )
 											{
 												goto next;
 											}
@@ -774,10 +774,10 @@ namespace BRANENO.Vp.Stroke
 
 												cnt++;
 
-												sum += fmah;
+												sum += pixelFocus;
 
-												CoreMath.MinLimit( ref sth, fmah );
-												CoreMath.MaxLimit( ref stl, fmah );
+												CoreMath.MinLimit( ref focusMax, pixelFocus );
+												CoreMath.MaxLimit( ref focusMin, pixelFocus );
 											}
 
 											ptrs += Canvas.SizeP;
@@ -800,9 +800,9 @@ namespace BRANENO.Vp.Stroke
 
 											//編集可能フレームチェック
 
-											int fmah = ptrs[ 9 ];
+											int pixelFocus = ptrs[ 9 ];
 
-											if( fmah < ScanMinF || fmah > ScanMaxF )
+											if( pixelFocus < ScanMinF || pixelFocus > ScanMaxF )
 											{
 												goto next;
 											}
@@ -821,10 +821,10 @@ namespace BRANENO.Vp.Stroke
 
 												cnt++;
 
-												sum += fmah;
+												sum += pixelFocus;
 
-												CoreMath.MinLimit( ref sth, fmah );
-												CoreMath.MaxLimit( ref stl, fmah );
+												CoreMath.MinLimit( ref focusMax, pixelFocus );
+												CoreMath.MaxLimit( ref focusMin, pixelFocus );
 											}
 										}
 									}
@@ -864,7 +864,7 @@ namespace BRANENO.Vp.Stroke
 								{
 									sdc = ( sdc - cnt * ( sr * sr + sg * sg + sb * sb ) ) / cnt;
 		
-									if( sdc > TblMaxVariance[ sth ] || sdc < TblMinVariance[ stl ] )
+									if( sdc > TblMaxVariance[ focusMax ] || sdc < TblMinVariance[ focusMin ] )
 									{
 										goto next;
 									}
