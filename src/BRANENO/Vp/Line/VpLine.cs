@@ -76,17 +76,17 @@ namespace BRANENO.Vp.Line
 		}
 		public void MakeLine(VpLineEncodeParam param)
 		{
-			bool aim_atf = false;
-			bool aim_thr = false;
+			bool useAtr = false;
+			bool useThorn = false;
 
 			int i, k, x, y;
 
-			int indexR;
+			int resolution;
 			int focus;
 			int light;
 			int radius;
-			int limitR;
-			int limitS;
+			int limitX;
+			int limitY;
 			int inv_wightF;
 			int inv_wightE;
 			int edge;
@@ -121,11 +121,11 @@ namespace BRANENO.Vp.Line
 
 			if (Plane.IsAtr && ((inv_wightE > 0) || (param.TblMinEdge.IsValid)))
 			{
-				aim_atf = true;
+				useAtr = true;
 			}
 			else
 			{
-				aim_atf = false;
+				useAtr = false;
 				inv_wightE = edge = 0;
 			}
 
@@ -133,28 +133,28 @@ namespace BRANENO.Vp.Line
 
 			param.MinRadius = Math.Max(1, Math.Abs(param.MinRadius));
 			param.MaxRadius = Math.Max(1, Math.Abs(param.MaxRadius));
-			limitR = 16 * Canvas.SizeX;
-			limitS = 16 * Canvas.SizeY;
+			limitX = 16 * Canvas.SizeX;
+			limitY = 16 * Canvas.SizeY;
 
 			const int LIMIT_OFFSET = 16 * 2;
 			int limitMinX = LIMIT_OFFSET;
 			int limitMinY = LIMIT_OFFSET;
-			int limitMaxX = limitR - LIMIT_OFFSET;
-			int limitMaxY = limitS - LIMIT_OFFSET;
+			int limitMaxX = limitX - LIMIT_OFFSET;
+			int limitMaxY = limitY - LIMIT_OFFSET;
 			radiusMin = Canvas.SizeR * 16 * param.MinRadius / 100000 + 1;
 			radiusMax = Canvas.SizeR * 16 * param.MaxRadius / 100000 + 1;
 			length_ajag = Canvas.SizeR * 16 * param.MinLength / 1000;
 
 			const int WORK_SIZE_PAIR = 8;
-			int[] work_pairs = new int[WORK_SIZE_PAIR];
-			int[] work_paire = new int[WORK_SIZE_PAIR];
+			int[] pairStart = new int[WORK_SIZE_PAIR];
+			int[] pairEnd = new int[WORK_SIZE_PAIR];
 
-			indexR = -1;
+			resolution = -1;
 
 			thornRadiusMin = Canvas.SizeR * 16 * param.ThornLenL / 100000 + 1;
 			thornRadiusMax = Canvas.SizeR * 16 * param.ThornLenH / 100000 + 1;
 			thornRange = param.ThornMaxL - param.ThornMinL;
-			aim_thr = (thornRange > 0);
+			useThorn = (thornRange > 0);
 
 			for (layerCount = 0; layerCount < Plane.NumberOfLayer; layerCount++)
 			{
@@ -176,7 +176,7 @@ namespace BRANENO.Vp.Line
 									indexDrawPointS = Plane.Element[indexDrawPoint];
 									indexDrawPointE = Plane.Element[indexDrawPoint + 1];
 
-									if (aim_atf)
+									if (useAtr)
 									{
 										numberOfPair = 0;
 										bool flgOnFloat = false;
@@ -192,7 +192,7 @@ namespace BRANENO.Vp.Line
 													&& (Plane.PointAtr[k].Edge >= param.TblMinEdge.Tbl[focus]))
 												{
 													flgOnFloat = true;
-													work_pairs[numberOfPair] = k;
+													pairStart[numberOfPair] = k;
 													Boundary.SetBound(x, y);
 												}
 											}
@@ -205,7 +205,7 @@ namespace BRANENO.Vp.Line
 													flgOnFloat = false;
 													if (CoreMath.Max(Boundary.Width(), Boundary.Height()) > length_ajag)
 													{
-														work_paire[numberOfPair] = k - 1;
+														pairEnd[numberOfPair] = k - 1;
 														numberOfPair++;
 														if (numberOfPair >= WORK_SIZE_PAIR)
 														{
@@ -222,32 +222,32 @@ namespace BRANENO.Vp.Line
 										}
 										if ((flgOnFloat) && (CoreMath.Max(Boundary.Width(), Boundary.Height()) > length_ajag))
 										{
-											work_paire[numberOfPair] = indexDrawPointE - 1;
+											pairEnd[numberOfPair] = indexDrawPointE - 1;
 											numberOfPair++;
 										}
 									}
 									else
 									{
-										work_pairs[0] = indexDrawPointS;
-										work_paire[0] = indexDrawPointE - 1;
+										pairStart[0] = indexDrawPointS;
+										pairEnd[0] = indexDrawPointE - 1;
 										numberOfPair = 1;
 									}
 
-									int tmp_thickness = 0;
-									int wx = 0;
-									int wy = 0;
+									int firstRadius = 0;
+									int firstX = 0;
+									int firstY = 0;
 									int spc = 0;
 
 									for (pairCount = 0; pairCount < numberOfPair; pairCount++)
 									{
-										if (work_paire[pairCount] - work_pairs[pairCount] > 0)
+										if (pairEnd[pairCount] - pairStart[pairCount] > 0)
 										{
 											int indexDrawPointSx = Draw.NumberOfPoint;
-											for (k = work_pairs[pairCount]; k <= work_paire[pairCount]; k++)
+											for (k = pairStart[pairCount]; k <= pairEnd[pairCount]; k++)
 											{
 												x = Plane.Point[k].x;
 												y = Plane.Point[k].y;
-												if (aim_atf)
+												if (useAtr)
 												{
 													edge = Plane.PointAtr[k].Edge;
 													edge = inv_wightE * edge;
@@ -263,7 +263,7 @@ namespace BRANENO.Vp.Line
 												}
 												if ((radius > radiusMin) && (param.TblTaper.IsValid))
 												{
-													taper = (256 * (k - work_pairs[pairCount]) / (work_paire[pairCount] - work_pairs[pairCount]));
+													taper = (256 * (k - pairStart[pairCount]) / (pairEnd[pairCount] - pairStart[pairCount]));
 													if (taper < param.Taper)
 													{
 														radius = (radius * param.TblTaper.Tbl[255 * taper / param.Taper]) / 256;
@@ -277,26 +277,26 @@ namespace BRANENO.Vp.Line
 
 												if ((pairCount == 0) && (k == indexDrawPointS))
 												{
-													wx = x;
-													wy = y;
-													tmp_thickness = radius;
+													firstX = x;
+													firstY = y;
+													firstRadius = radius;
 												}
-												if (k == work_paire[pairCount])
+												if (k == pairEnd[pairCount])
 												{
-													if ((!aim_atf) && (k == indexDrawPointE - 1))
+													if ((!useAtr) && (k == indexDrawPointE - 1))
 													{
-														x = wx;
-														y = wy;
-														radius = tmp_thickness;
+														x = firstX;
+														y = firstY;
+														radius = firstRadius;
 													}
 													radius = -Math.Abs(radius);
 												}
-												x = CoreMath.MinMax(x, 0, limitR);
-												y = CoreMath.MinMax(y, 0, limitS);
+												x = CoreMath.MinMax(x, 0, limitX);
+												y = CoreMath.MinMax(y, 0, limitY);
 												DrawPointData.x = x;
 												DrawPointData.y = y;
 												DrawPointData.r = radius;
-												if (!Draw.AddPoint(DrawPointData, indexR))
+												if (!Draw.AddPoint(DrawPointData, resolution))
 												{
 													Layer[NumberOfLayer].NumberOfPoint = Draw.NumberOfPoint - Layer[NumberOfLayer].IndexPoint;
 													NumberOfLayer++;
@@ -314,13 +314,13 @@ namespace BRANENO.Vp.Line
 												Trans(param, indexDrawPointSx, indexDrawPointEx, 0);
 											}
 
-											if ((aim_thr) && ((indexDrawPointEx - indexDrawPointSx) > 10))
+											if ((useThorn) && ((indexDrawPointEx - indexDrawPointSx) > 10))
 											{
-												int width_tmp = (Plane.Plane[i].R * 77 + Plane.Plane[i].G * 151 + Plane.Plane[i].B * 28) / 256;
-												if ((width_tmp >= param.ThornMinL) && (width_tmp <= param.ThornMaxL))
+												int thornLight = (Plane.Plane[i].R * 77 + Plane.Plane[i].G * 151 + Plane.Plane[i].B * 28) / 256;
+												if ((thornLight >= param.ThornMinL) && (thornLight <= param.ThornMaxL))
 												{
-													thornLength = thornRadiusMin + (thornRadiusMax - thornRadiusMin) * (width_tmp - param.ThornMinL) / thornRange;
-													spc = param.ThornStepL + (param.ThornStepH - param.ThornStepL) * (width_tmp - param.ThornMinL) / thornRange;
+													thornLength = thornRadiusMin + (thornRadiusMax - thornRadiusMin) * (thornLight - param.ThornMinL) / thornRange;
+													spc = param.ThornStepL + (param.ThornStepH - param.ThornStepL) * (thornLight - param.ThornMinL) / thornRange;
 													spc = Math.Max(2, (indexDrawPointEx - indexDrawPointSx + 1) * spc / 10000);
 													AddThorn(indexDrawPointSx, indexDrawPointEx, spc, thornLength);
 												}
