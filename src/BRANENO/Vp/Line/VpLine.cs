@@ -391,7 +391,7 @@ namespace BRANENO.Vp.Line
 			int color_b;
 			int gray;
 			int focus;
-			int p0;
+			int radiusMax;
 			int xr;
 
 			int p_weight;
@@ -399,8 +399,8 @@ namespace BRANENO.Vp.Line
 			int radius;
 			int radiusMin;
 
-			int xs;
-			int xe;
+			int focusMin;
+			int focusMax;
 			int step;
 			int intensity;
 			bool flgFull = false;
@@ -409,12 +409,12 @@ namespace BRANENO.Vp.Line
 			step = Canvas.SizeR * param.ToneStep / 3000;
 			step = CoreMath.Max(2, step);
 
-			xs = param.MinFocus;
+			focusMin = param.MinFocus;
 
-			xe = param.MaxFocus;
+			focusMax = param.MaxFocus;
 
 			radiusMin = Canvas.SizeR * 16 * param.MinRadius / 100000 + 1;
-			p0 = Canvas.SizeR * 16 * param.MaxRadius / 100000 + 1;
+			radiusMax = Canvas.SizeR * 16 * param.MaxRadius / 100000 + 1;
 			p_weight = step * param.ToneFractalPower / 256;
 			Noise.Setup(param.ToneFractalDim * 0.01, 255);
 			Noise.New(Canvas.SizeX, Canvas.SizeY, false, ImageID + RANDOM_MAGIC);
@@ -434,7 +434,7 @@ namespace BRANENO.Vp.Line
 						xr = CoreMath.MinMax(xr, 0, Canvas.SizeX - 1);
 						byte* pBmp = pBitmap + Canvas.GetIndex(xr, j, 0);
 						focus = pBmp[9];
-						if ((focus >= xs) && (focus <= xe))
+						if ((focus >= focusMin) && (focus <= focusMax))
 						{
 							gray = ((pBmp[5] * 2 + pBmp[4] * 4 + pBmp[3]) / 7);
 							histgram[gray]++;
@@ -478,10 +478,10 @@ namespace BRANENO.Vp.Line
 						color_b = pBmp[3];
 						focus = pBmp[9];
 
-						if ((focus >= xs) && (focus <= xe))
+						if ((focus >= focusMin) && (focus <= focusMax))
 						{
 							gray = ((color_r * 2 + color_g * 4 + color_b) / 7);
-							radius = radiusMin + (p0 - radiusMin) * (intensity - gray) / intensity;
+							radius = radiusMin + (radiusMax - radiusMin) * (intensity - gray) / intensity;
 						}
 						else
 						{
@@ -553,19 +553,19 @@ namespace BRANENO.Vp.Line
 
 		public unsafe void Trans(VpLineEncodeParam param, int indexDrawPointS, int indexDrawPointE, int focus)
 		{
-			int i, ii;
+			int meltLoops, fixedEnds;
 			int j;
 			int m;
 			int n, n1, n2;
 			int x;
 			int y, y_chg;
-			int minus;
+			int meltLock;
 			int spiral;
 
 			int draw_len = indexDrawPointE - indexDrawPointS + 1;
 
-			i = draw_len * (param.MeltPowerL + (param.MeltPowerH - param.MeltPowerL) * focus / 256) / 100;
-			minus = param.MeltLock;
+			meltLoops = draw_len * (param.MeltPowerL + (param.MeltPowerH - param.MeltPowerL) * focus / 256) / 100;
+			meltLock = param.MeltLock;
 			spiral = param.SpiralL + (param.SpiralH - param.SpiralL) * focus / 256;
 
 			int CriticalAngle = 128 * (param.MeltAngleL + (param.MeltAngleH - param.MeltAngleL) * focus / 256) / 180;
@@ -575,11 +575,11 @@ namespace BRANENO.Vp.Line
 				if (Math.Abs(pDrawPoint[indexDrawPointS].x - pDrawPoint[indexDrawPointE].x) < 80
 					&& Math.Abs(pDrawPoint[indexDrawPointS].y - pDrawPoint[indexDrawPointE].y) < 80)
 				{
-					ii = 0;
+					fixedEnds = 0;
 				}
 				else
 				{
-					ii = 1;
+					fixedEnds = 1;
 				}
 
 				OrgBoundary.InitBound();
@@ -594,9 +594,9 @@ namespace BRANENO.Vp.Line
 				OrgBoundary.FixBound();
 
 				CoreDrawPointSt* pDrawPointSub = pDrawPoint + indexDrawPointS;
-				for (j = 0; j < i; j++)
+				for (j = 0; j < meltLoops; j++)
 				{
-					for (m = ii; m < draw_len - ii; m++)
+					for (m = fixedEnds; m < draw_len - fixedEnds; m++)
 					{
 						n1 = CoreMath.Circular(m - 1, draw_len);
 						n2 = CoreMath.Circular(m + 1, draw_len);
@@ -613,11 +613,11 @@ namespace BRANENO.Vp.Line
 						}
 						else
 						{
-							pDrawPointSub[m].x = (X_R + ((x + X_R_2) / 2 - X_R) * minus / 256);
-							pDrawPointSub[m].y = (Y_R + ((y + Y_R_2) / 2 - Y_R) * minus / 256);
+							pDrawPointSub[m].x = (X_R + ((x + X_R_2) / 2 - X_R) * meltLock / 256);
+							pDrawPointSub[m].y = (Y_R + ((y + Y_R_2) / 2 - Y_R) * meltLock / 256);
 						}
 					}
-					for (m = draw_len - ii - 1; m >= ii; m--)
+					for (m = draw_len - fixedEnds - 1; m >= fixedEnds; m--)
 					{
 						n1 = CoreMath.Circular(m - 1, draw_len);
 						n2 = CoreMath.Circular(m + 1, draw_len);
@@ -634,8 +634,8 @@ namespace BRANENO.Vp.Line
 						}
 						else
 						{
-							pDrawPointSub[m].x = (X_R + ((x + X_R_2) / 2 - X_R) * minus / 256);
-							pDrawPointSub[m].y = (Y_R + ((y + Y_R_2) / 2 - Y_R) * minus / 256);
+							pDrawPointSub[m].x = (X_R + ((x + X_R_2) / 2 - X_R) * meltLock / 256);
+							pDrawPointSub[m].y = (Y_R + ((y + Y_R_2) / 2 - Y_R) * meltLock / 256);
 						}
 					}
 				}
@@ -645,9 +645,9 @@ namespace BRANENO.Vp.Line
 				{
 					for (m = 1; m < draw_len - 1; m++)
 					{
-						int r_m_1 = (*(pDrawPointSub + m - 1)).r;
+						int r_m_1 = pDrawPointSub[m - 1].r;
 						int r_m = pDrawPointSub[m].r;
-						int r_m_2 = (pDrawPointSub + m)[1].r;
+						int r_m_2 = pDrawPointSub[m + 1].r;
 						if ((r_m > 0) && (r_m_1 > 0) && (r_m_2 > 0))
 						{
 							pDrawPointSub[m].r = Math.Max(1, (r_m_1 + r_m_2) / 2);
@@ -662,8 +662,8 @@ namespace BRANENO.Vp.Line
 					{
 						int X_Start = pDrawPointSub[m].x;
 						int Y_Start = pDrawPointSub[m].y;
-						int X_End = (pDrawPointSub + m)[1].x;
-						int Y_End = (pDrawPointSub + m)[1].y;
+						int X_End = pDrawPointSub[m + 1].x;
+						int Y_End = pDrawPointSub[m + 1].y;
 
 						x = -spiral * (Y_End - Y_Start) * m / draw_len;
 						y_chg = spiral * (X_End - X_Start) * m / draw_len;
