@@ -145,7 +145,7 @@ namespace BRANENO.Vp.Plane {
         public unsafe void MakePlane(int merge) {
             Target.SetMargin(0, IndexWork); //WORKはベクトル化時に境界マージンが0
             if(merge > 0) {
-                int i, j, x, g, pp, m, o, p, all, sum, sr, sg, sb, qq;
+                int i, j, x, g, focusFrom, pixels, quota, p, all, sum, sr, sg, sb, code;
                 byte* now;
                 CoreRectSt bounds;
                 all = 0;
@@ -158,10 +158,10 @@ namespace BRANENO.Vp.Plane {
                         }
                     }
                 }
-                pp = Param.MinFocus;
+                focusFrom = Param.MinFocus;
                 fixed(byte* _t = &Target.Bitmap[0]) {
                     for(i = 0; i < merge; i++) {
-                        o = all * (i + 1) / (merge + 1);
+                        quota = all * (i + 1) / (merge + 1);
                         sum = 0;
                         for(x = Param.MinFocus; x < 256; x++) {
                             if(Param.TblMerge.IsValid) {
@@ -169,17 +169,17 @@ namespace BRANENO.Vp.Plane {
                             } else {
                                 sum += Region.HistgramFocus[x];
                             }
-                            if(sum >= o) {
+                            if(sum >= quota) {
                                 break;
                             }
                         }
-                        pp = CoreMath.Max(x, pp + 1);
+                        focusFrom = CoreMath.Max(x, focusFrom + 1);
                         Target.Set(0, IndexWork, null); //WORK
-                        m = x = sr = sg = sb = 0;
-                        qq = -1;
+                        pixels = x = sr = sg = sb = 0;
+                        code = -1;
                         Boundary.InitBound();
                         for(j = 0; j < Region.NumberOfRegion; j++) {
-                            if(Region.Region[j].Focus >= pp) {
+                            if(Region.Region[j].Focus >= focusFrom) {
                                 for(p = Region.Region[j].IndexStroke; p < Region.Region[j].IndexStroke + Region.Region[j].NumberOfStroke; p++) {
                                     now = _t + Target.GetIndex(Region.Stroke[p].x1, Region.Stroke[p].y, IndexWork);
                                     for(g = Region.Stroke[p].x1; g <= Region.Stroke[p].x2; g++) {
@@ -189,17 +189,17 @@ namespace BRANENO.Vp.Plane {
                                     Boundary.SetBound(Region.Stroke[p].x1, Region.Stroke[p].y);
                                     Boundary.SetBound(Region.Stroke[p].x2, Region.Stroke[p].y);
                                 }
-                                m += Region.Region[j].Pixels;
+                                pixels += Region.Region[j].Pixels;
                                 sr += Region.Region[j].R * Region.Region[j].Pixels;
                                 sg += Region.Region[j].G * Region.Region[j].Pixels;
                                 sb += Region.Region[j].B * Region.Region[j].Pixels;
                                 x += Region.Region[j].Focus * Region.Region[j].Pixels;
-                                if(qq < 0) {
-                                    qq = Region.Region[j].Code;
+                                if(code < 0) {
+                                    code = Region.Region[j].Code;
                                 }
                             }
                         }
-                        if(m > 0) {
+                        if(pixels > 0) {
                             Boundary.FixBound();
                             if(NumberOfPlane >= Plane.Length) {
                                 Array.Resize<VpPlaneSt>(ref Plane, NumberOfPlane + 1000);
@@ -208,13 +208,13 @@ namespace BRANENO.Vp.Plane {
                             Plane[NumberOfPlane].y1 = Boundary.y1;
                             Plane[NumberOfPlane].x2 = Boundary.x2;
                             Plane[NumberOfPlane].y2 = Boundary.y2;
-                            Plane[NumberOfPlane].R = (byte)(sr / m);
-                            Plane[NumberOfPlane].G = (byte)(sg / m);
-                            Plane[NumberOfPlane].B = (byte)(sb / m);
+                            Plane[NumberOfPlane].R = (byte)(sr / pixels);
+                            Plane[NumberOfPlane].G = (byte)(sg / pixels);
+                            Plane[NumberOfPlane].B = (byte)(sb / pixels);
                             Plane[NumberOfPlane].A = 255;
-                            Plane[NumberOfPlane].Focus = (byte)(x / m);
-                            Plane[NumberOfPlane].Code = (byte)qq;
-                            Plane[NumberOfPlane].Pixels = m;
+                            Plane[NumberOfPlane].Focus = (byte)(x / pixels);
+                            Plane[NumberOfPlane].Code = (byte)code;
+                            Plane[NumberOfPlane].Pixels = pixels;
                             Plane[NumberOfPlane].NumberOfElement = 0;
                             bounds.x1 = Boundary.x1;
                             bounds.y1 = Boundary.y1;
@@ -228,13 +228,13 @@ namespace BRANENO.Vp.Plane {
                     }
                 }
             } else {
-                int i, p, d;
+                int i, p, focus;
                 CoreRectSt bounds;
                 Target.Set(0, IndexWork, null); //WORK
                 fixed(byte* _t = &Target.Bitmap[0]) {
                     for(i = 0; i < Region.NumberOfRegion; i++) { //All region scan
-                        d = Region.Region[i].Focus;
-                        if(d >= Param.MinFocus && d <= Param.MaxFocus) {
+                        focus = Region.Region[i].Focus;
+                        if(focus >= Param.MinFocus && focus <= Param.MaxFocus) {
                             if(NumberOfPlane >= Plane.Length) {
                                 Array.Resize<VpPlaneSt>(ref Plane, NumberOfPlane + 1000);
                             }
@@ -288,8 +288,8 @@ namespace BRANENO.Vp.Plane {
             int i;
             int tx, ty, dir;
             int x, y;
-            int point_offset, number_of_point, number_of_point_h;
-            int resolution;
+            int point_offset_x, number_of_point, number_of_point_h;
+            int point_offset_y;
             int focus; //濃度
             int edge; //エッジ
             bool abort;
@@ -300,8 +300,8 @@ namespace BRANENO.Vp.Plane {
             number_of_point = CoreMath.Max(4, number_of_point);
             number_of_point_h = CoreMath.Max(4, Param.MinSpaceH * SizeR / 1000);
             number_of_point += (number_of_point_h - number_of_point) * Plane[NumberOfPlane].Focus / 256;
-            point_offset = 8;
-            resolution = 24;
+            point_offset_x = 8;
+            point_offset_y = 24;
             Plane[NumberOfPlane].IndexElement = NumberOfElement;
             Element[NumberOfElement] = NumberOfPoint;
             focus = edge = 0;
@@ -320,7 +320,7 @@ namespace BRANENO.Vp.Plane {
                                 focus = _t1[IndexFocus];
                                 edge = _t1[IndexEdge];
                             }
-                            if(!AddPoint(16 * tx + point_offset, 16 * ty + resolution, -1, focus, edge)) { //必ず最初の点(-1)は記録する
+                            if(!AddPoint(16 * tx + point_offset_x, 16 * ty + point_offset_y, -1, focus, edge)) { //必ず最初の点(-1)は記録する
                                 abort = true;
                                 break;
                             }
@@ -339,7 +339,7 @@ namespace BRANENO.Vp.Plane {
                                     focus = _t1[IndexFocus];
                                     edge = _t1[IndexEdge];
                                 }
-                                if(!AddPoint(16 * tx + point_offset, 16 * ty + resolution, Resolution, focus, edge)) {
+                                if(!AddPoint(16 * tx + point_offset_x, 16 * ty + point_offset_y, Resolution, focus, edge)) {
                                     abort = true;
                                     break;
                                 }
