@@ -420,8 +420,8 @@ namespace BRANENO.Vp.Plane {
         //座標変換
         public void TransGeometric() {
             int i;
-            int j, k, m, n, o, p, q, v, w, x, y, z;
-            int x0, y0, x1, y1, d;
+            int j, k, m, n, o, p, q, v, dy, x, y, dx;
+            int prev2, prev1, next2, next1, d;
             int melt_angle;
             int melt, scale, erosion;
             CoreRect bounds_old = new CoreRect();
@@ -490,10 +490,10 @@ namespace BRANENO.Vp.Plane {
                                 o = m + k;
                                 x = Point[o].x / 16;
                                 y = Point[o].y / 16;
-                                z = noiseA * v * (NoiseX.Get(x, y) - 128) / (256 * 256 / 2);
-                                w = noiseA * v * (NoiseY.Get(x, y) - 128) / (256 * 256 / 2);
-                                Point[o].x = CoreMath.MinMax(Point[o].x + z, x_min, x_max);
-                                Point[o].y = CoreMath.MinMax(Point[o].y + w, y_min, y_max);
+                                dx = noiseA * v * (NoiseX.Get(x, y) - 128) / (256 * 256 / 2);
+                                dy = noiseA * v * (NoiseY.Get(x, y) - 128) / (256 * 256 / 2);
+                                Point[o].x = CoreMath.MinMax(Point[o].x + dx, x_min, x_max);
+                                Point[o].y = CoreMath.MinMax(Point[o].y + dy, y_min, y_max);
                             }
                         }
                     }
@@ -515,16 +515,16 @@ namespace BRANENO.Vp.Plane {
                                 if(Point[o].x < x_min || Point[o].x > x_max || Point[o].y < y_min || Point[o].y > y_max) {
                                     continue;
                                 }
-                                x0 = m + CoreMath.Circular(k - 2, n);
-                                x1 = m + CoreMath.Circular(k + 2, n);
-                                y0 = m + CoreMath.Circular(k - 1, n);
-                                y1 = m + CoreMath.Circular(k + 1, n);
-                                if(d < 2 || Angle.GetSub(Point[x0].x, Point[x0].y, Point[o].x, Point[o].y, Point[x1].x, Point[x1].y) <= melt_angle) {
-                                    Point[o].x = (Point[y0].x + Point[y1].x) / 2;
-                                    Point[o].y = (Point[y0].y + Point[y1].y) / 2;
+                                prev2 = m + CoreMath.Circular(k - 2, n);
+                                next2 = m + CoreMath.Circular(k + 2, n);
+                                prev1 = m + CoreMath.Circular(k - 1, n);
+                                next1 = m + CoreMath.Circular(k + 1, n);
+                                if(d < 2 || Angle.GetSub(Point[prev2].x, Point[prev2].y, Point[o].x, Point[o].y, Point[next2].x, Point[next2].y) <= melt_angle) {
+                                    Point[o].x = (Point[prev1].x + Point[next1].x) / 2;
+                                    Point[o].y = (Point[prev1].y + Point[next1].y) / 2;
                                 } else {
-                                    Point[o].x += ((Point[y0].x + Point[y1].x) / 2 - Point[o].x) * Param.MeltLock / 256;
-                                    Point[o].y += ((Point[y0].y + Point[y1].y) / 2 - Point[o].y) * Param.MeltLock / 256;
+                                    Point[o].x += ((Point[prev1].x + Point[next1].x) / 2 - Point[o].x) * Param.MeltLock / 256;
+                                    Point[o].y += ((Point[prev1].y + Point[next1].y) / 2 - Point[o].y) * Param.MeltLock / 256;
                                 }
                             }
                             for(k = n - 1; k >= 0; k--) {
@@ -532,16 +532,16 @@ namespace BRANENO.Vp.Plane {
                                 if(Point[o].x < x_min || Point[o].x > x_max || Point[o].y < y_min || Point[o].y > y_max) {
                                     continue;
                                 }
-                                x0 = m + CoreMath.Circular(k - 2, n);
-                                x1 = m + CoreMath.Circular(k + 2, n);
-                                y0 = m + CoreMath.Circular(k - 1, n);
-                                y1 = m + CoreMath.Circular(k + 1, n);
-                                if(d < 2 || Angle.GetSub(Point[x0].x, Point[x0].y, Point[o].x, Point[o].y, Point[x1].x, Point[x1].y) <= melt_angle) {
-                                    Point[o].x = (Point[y0].x + Point[y1].x) / 2;
-                                    Point[o].y = (Point[y0].y + Point[y1].y) / 2;
+                                prev2 = m + CoreMath.Circular(k - 2, n);
+                                next2 = m + CoreMath.Circular(k + 2, n);
+                                prev1 = m + CoreMath.Circular(k - 1, n);
+                                next1 = m + CoreMath.Circular(k + 1, n);
+                                if(d < 2 || Angle.GetSub(Point[prev2].x, Point[prev2].y, Point[o].x, Point[o].y, Point[next2].x, Point[next2].y) <= melt_angle) {
+                                    Point[o].x = (Point[prev1].x + Point[next1].x) / 2;
+                                    Point[o].y = (Point[prev1].y + Point[next1].y) / 2;
                                 } else {
-                                    Point[o].x += ((Point[y0].x + Point[y1].x) / 2 - Point[o].x) * Param.MeltLock / 256;
-                                    Point[o].y += ((Point[y0].y + Point[y1].y) / 2 - Point[o].y) * Param.MeltLock / 256;
+                                    Point[o].x += ((Point[prev1].x + Point[next1].x) / 2 - Point[o].x) * Param.MeltLock / 256;
+                                    Point[o].y += ((Point[prev1].y + Point[next1].y) / 2 - Point[o].y) * Param.MeltLock / 256;
                                 }
                             }
                         }
