@@ -613,7 +613,7 @@ namespace BRANENO.Vp.Plane {
                 }
             }
             int m;
-            int p, g, y, d, q, w;
+            int p, g, element, d, y, x;
             int dx, dy, wight;
             bool first, last;
             //影描画
@@ -634,18 +634,18 @@ namespace BRANENO.Vp.Plane {
                                 if(param.TblWightFocus.IsValid) {
                                     PolygonParam.ColorA = PolygonParam.ColorA * param.TblWightFocus.Tbl[Plane[g].Focus] / 255;
                                 }
-                                for(y = 0; y < Plane[g].NumberOfElement; y++) {
-                                    if(y == 0) {
+                                for(element = 0; element < Plane[g].NumberOfElement; element++) {
+                                    if(element == 0) {
                                         first = true;
                                     } else {
                                         first = false;
                                     }
-                                    if(y == Plane[g].NumberOfElement - 1) {
+                                    if(element == Plane[g].NumberOfElement - 1) {
                                         last = true;
                                     } else {
                                         last = false;
                                     }
-                                    d = Plane[g].IndexElement + y;
+                                    d = Plane[g].IndexElement + element;
                                     PolygonParam.NumberOfPoint = Element[d + 1] - Element[d];
                                     PolygonParam.PolygonData = Point;
                                     PolygonParam.OffsetData = Element[d];
@@ -662,9 +662,9 @@ namespace BRANENO.Vp.Plane {
                 }
                 param.Common.CancelToken.ThrowIfCancellationRequested(); //Blurの直後にキャンセルチェック
                 fixed(byte* _t = &canvas.Bitmap[0]) {
-                    for(q = 0; q < canvas.SizeY; q++) {
-                        byte* t = _t + canvas.GetIndex(0, q, 0);
-                        for(w = 0; w < canvas.SizeX; w++) {
+                    for(y = 0; y < canvas.SizeY; y++) {
+                        byte* t = _t + canvas.GetIndex(0, y, 0);
+                        for(x = 0; x < canvas.SizeX; x++) {
                             m = t[10] + 1;
                             if(m > 1) {
                                 t[2] = (byte)(t[2] - t[2] * m / 256);
@@ -698,18 +698,18 @@ namespace BRANENO.Vp.Plane {
                             if(param.WriteToCode != 0) {
                                 PolygonParam.Code = Plane[g].Code;
                             }
-                            for(y = 0; y < Plane[g].NumberOfElement; y++) { //要素
-                                if(y == 0) {
+                            for(element = 0; element < Plane[g].NumberOfElement; element++) { //要素
+                                if(element == 0) {
                                     first = true;
                                 } else {
                                     first = false;
                                 }
-                                if(y == Plane[g].NumberOfElement - 1) {
+                                if(element == Plane[g].NumberOfElement - 1) {
                                     last = true;
                                 } else {
                                     last = false;
                                 }
-                                d = Plane[g].IndexElement + y;
+                                d = Plane[g].IndexElement + element;
                                 PolygonParam.NumberOfPoint = Element[d + 1] - Element[d];
                                 PolygonParam.PolygonData = Point;
                                 PolygonParam.OffsetData = Element[d];
