@@ -68,7 +68,7 @@ namespace BRANENO.Vp.Form
 			Cardioid(Param.Cardioid);
 			Rift(Param.Rift);
 			Shear(Param.Shear);
-			Zigzag(Param.Zigzag, 200, SCALE, GRIDSIZE);
+			Zigzag(Param.Zigzag, 200, SCALE, 128);
 			Relax(Param.Relax);
 			Fix();
 			param.Common.CancelToken.ThrowIfCancellationRequested();
@@ -336,7 +336,7 @@ namespace BRANENO.Vp.Form
 				VpFormCardioidParam param;
 				GetBoundRect(ref wk);
 
-				param.Power = (double)degree * 0.01;
+				param.Power = degree * 0.01;
 				param.Cx = wk.CenterX();
 				param.Cy = wk.CenterY();
 				param.Kx = 1.0;
@@ -403,8 +403,8 @@ namespace BRANENO.Vp.Form
 			{
 				IsDeformed = true;
 
-				NoiseX.Setup((double)dim * 0.01, SCALE - 1);
-				NoiseY.Setup((double)dim * 0.01, SCALE - 1);
+				NoiseX.Setup(dim * 0.01, SCALE - 1);
+				NoiseY.Setup(dim * 0.01, SCALE - 1);
 				NoiseX.New(GridXn + 1, GridYn + 1, false, Param.Common.ImageID + RandomMagic);
 				NoiseY.New(GridXn + 1, GridYn + 1, false, Param.Common.ImageID + RandomMagic + 1);
 
@@ -417,14 +417,14 @@ namespace BRANENO.Vp.Form
 						CorePointSt* me = me0 + y * SCAN;
 						for (x = 0; x <= GridXn; x++)
 						{
-							w = Awareness.GetValue(me->x, me->y, 7, SCALE * SizeX, SCALE * SizeY);
+							w = Awareness.GetValue(me->x, me->y, CoreAbstract.LAYER_FOCUS, SCALE * SizeX, SCALE * SizeY);
 
 							v = wightL + ((wightH - wightL) * w / SCALE);
 
 							w = degw * v / SCALE;
 
-							me->x += w * (NoiseX.SmoothGet(x, y) - GRIDSIZE) / GRIDSIZE;
-							me->y += w * (NoiseY.SmoothGet(x, y) - GRIDSIZE) / GRIDSIZE;
+							me->x += w * (NoiseX.SmoothGet(x, y) - 128) / 128;
+							me->y += w * (NoiseY.SmoothGet(x, y) - 128) / 128;
 
 							me++;
 						}
@@ -457,16 +457,16 @@ namespace BRANENO.Vp.Form
 						CorePointSt* me = me0 + y * SCAN;
 						for (x = 0; x <= GridXn; x++)
 						{
-							w = Awareness.GetValue(me->x, me->y, 7, SCALE * SizeX, SCALE * SizeY);
+							w = Awareness.GetValue(me->x, me->y, CoreAbstract.LAYER_FOCUS, SCALE * SizeX, SCALE * SizeY);
 
-							if (w < GRIDSIZE)
+							if (w < 128)
 							{
-								w1 = -degree * (GRIDSIZE - w) / GRIDSIZE;
+								w1 = -degree * (128 - w) / 128;
 								w2 = -w1;
 							}
 							else
 							{
-								w1 = degree * (w - GRIDSIZE) / GRIDSIZE;
+								w1 = degree * (w - 128) / 128;
 								w2 = -w1;
 							}
 
