@@ -252,9 +252,9 @@ namespace BRANENO.Vp.Form
 			int i;
 			int vx;
 			int vy;
-			int vl;
-			int vk;
-			int vd;
+			int nearY;
+			int nearX;
+			int nearDist;
 			int dist;
 
 			if (degree != 0 && Awareness.NumberOfFocusPoint > 0)
@@ -268,23 +268,23 @@ namespace BRANENO.Vp.Form
 						CorePointSt* me = me0 + y * SCAN;
 						for (x = 0; x <= GridXn; x++)
 						{
-							vk = vl = 0;
-							vd = int.MaxValue;
+							nearX = nearY = 0;
+							nearDist = int.MaxValue;
 							for (i = 0; i < Awareness.NumberOfFocusPoint; i++)
 							{
 								vx = SCALE * SizeX * Awareness.FocusPoint[i].x / Awareness.SizeX;
 								vy = SCALE * SizeY * Awareness.FocusPoint[i].y / Awareness.SizeY;
 								dist = Math.Abs(me->x - vx) + Math.Abs(me->y - vy);
-								if (dist < vd)
+								if (dist < nearDist)
 								{
-									vd = dist;
-									vk = vx;
-									vl = vy;
+									nearDist = dist;
+									nearX = vx;
+									nearY = vy;
 								}
 							}
 
-							me->x = me->x + ((vk - me->x) * degree / SCALE);
-							me->y = me->y + ((vl - me->y) * degree / SCALE);
+							me->x = me->x + ((nearX - me->x) * degree / SCALE);
+							me->y = me->y + ((nearY - me->y) * degree / SCALE);
 							me++;
 						}
 					}
@@ -802,8 +802,8 @@ namespace BRANENO.Vp.Form
 		}
 		public unsafe void MapAbstract()
 		{
-			int xa = Awareness.Abstract.SizeX;
-			int xy = Awareness.Abstract.SizeY;
+			int abstSizeX = Awareness.Abstract.SizeX;
+			int abstSizeY = Awareness.Abstract.SizeY;
 			int step = Awareness.Abstract.SizeP;
 			int gapy = Awareness.Abstract.SizeL;
 
@@ -851,19 +851,19 @@ namespace BRANENO.Vp.Form
 				{
 					fixed (byte* px0 = &Abstract.Bitmap[0], py0 = &Awareness.Abstract.Bitmap[0])
 					{
-						for (dy = 0; dy < xy; dy++)
+						for (dy = 0; dy < abstSizeY; dy++)
 						{
 							byte* px1 = px0 + Abstract.GetIndex(0, dy, 0);
 							byte* px2;
 							{
-								hy = SCALE * GridYn * dy / xy;
+								hy = SCALE * GridYn * dy / abstSizeY;
 								gy = hy / SCALE;
 								vy = hy % SCALE;
 							}
 
-							for (dx = 0; dx < xa; dx++)
+							for (dx = 0; dx < abstSizeX; dx++)
 							{
-								hx = SCALE * GridXn * dx / xa;
+								hx = SCALE * GridXn * dx / abstSizeX;
 								gx = hx / SCALE;
 								vx = hx % SCALE;
 
@@ -884,16 +884,16 @@ namespace BRANENO.Vp.Form
 								sx += (lx - sx) * vy / SCALE;
 								sy += (ly - sy) * vy / SCALE;
 
-								sx = sx * xa / SizeX;
-								sy = sy * xy / SizeY;
+								sx = sx * abstSizeX / SizeX;
+								sy = sy * abstSizeY / SizeY;
 
 								ix = sx / SCALE;
 								iy = sy / SCALE;
 								fx = sx % SCALE;
 								fy = sy % SCALE;
 
-								ix = CoreMath.MinMax(ix, 0, xa - 2);
-								iy = CoreMath.MinMax(iy, 0, xy - 2);
+								ix = CoreMath.MinMax(ix, 0, abstSizeX - 2);
+								iy = CoreMath.MinMax(iy, 0, abstSizeY - 2);
 
 								px2 = py0 + Awareness.Abstract.GetIndex(ix, iy, 0);
 
