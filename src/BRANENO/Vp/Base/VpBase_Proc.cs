@@ -44,25 +44,25 @@ public partial class VpBase
 
 			switch (pr.ProcedureCode)
 				{
-				case 1:		ProcAware(pr);				break;
-				case 2:		ProcColor(pr);				break;
-				case 3:		ProcForm(pr);				break;
-				case 4:		ProcGround(pr);				break;
-				case 5:		ProcLow(pr);				break;
-				case 6:		ProcRegion(pr);				break;
-				case 7:		ProcPlane(pr);				break;
-				case 8:		ProcLine(pr);				break;
-				case 9:		ProcRender(pr);				break;
-				case 10:	ProcBlot(pr);				break;
-				case 11:	ProcFilter(pr);			break;
-				case 12:	ProcBrush(pr);				break;
-				case 13:	ProcBrushWipe(pr);			break;
-				case 14:	ProcBrushTrace(pr);			break;
-				case 15:	ProcDetail(pr);			break;
+				case VpProcManager.PROC_AWARE:	ProcAware(pr);				break;
+				case VpProcManager.PROC_COLOR:	ProcColor(pr);				break;
+				case VpProcManager.PROC_FORM:	ProcForm(pr);				break;
+				case VpProcManager.PROC_GROUND:	ProcGround(pr);				break;
+				case VpProcManager.PROC_LOW:	ProcLow(pr);				break;
+				case VpProcManager.PROC_REGION:	ProcRegion(pr);				break;
+				case VpProcManager.PROC_PLANE:	ProcPlane(pr);				break;
+				case VpProcManager.PROC_LINE:	ProcLine(pr);				break;
+				case VpProcManager.PROC_RENDER:	ProcRender(pr);				break;
+				case VpProcManager.PROC_BLOT:	ProcBlot(pr);				break;
+				case VpProcManager.PROC_FILTER:	ProcFilter(pr);			break;
+				case VpProcManager.PROC_BRUSH:	ProcBrush(pr);				break;
+				case VpProcManager.PROC_BRUSH_WIPE:	ProcBrushWipe(pr);			break;
+				case VpProcManager.PROC_BRUSH_TRACE:	ProcBrushTrace(pr);			break;
+				case VpProcManager.PROC_DETAIL:	ProcDetail(pr);			break;
 				}
 			}
 
-		if ((Material.Param.Function & 16) > 0)
+		if ((Material.Param.Function & VpMaterial.PostTrans) > 0)
 			Material.PostProcess();
 		}
 		catch (System.OperationCanceledException)
@@ -648,12 +648,10 @@ public partial class VpBase
 		{
 		VpBlotParam a = new VpBlotParam();
 
-		double mn = 1.0;
-
 		a.Common = Common;
 		a.NumberOfLoops = GetRequest(procParam,0);	
-		a.AbstLength    = (int)(mn * GetRequest(procParam,1,0,2));	
-		a.DetailLength  = (int)(SizeR * mn * GetRequest(procParam,2) * 0.001);	
+		a.AbstLength    = GetRequest(procParam,1,0,2);	
+		a.DetailLength  = (int)(SizeR * GetRequest(procParam,2) * 0.001);	
 		a.Refresh       = GetRequest(procParam,3);	
 		a.AbstFrac      = GetRequest(procParam,4);	
 		a.DetailFrac    = GetRequest(procParam,5);	
