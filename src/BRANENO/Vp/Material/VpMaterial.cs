@@ -296,8 +296,8 @@ namespace BRANENO.Vp.Material
 			//明度・彩度の計算
 			if(Size > 0)
 			{
-				int x = CoreMath.Max(1, Head.M - Head.MinV);
-				int y = CoreMath.Max(1, Head.MaxV - Head.M);
+				int rangeLow = CoreMath.Max(1, Head.M - Head.MinV);
+				int rangeHigh = CoreMath.Max(1, Head.MaxV - Head.M);
 
 				int hue = Param.Hue;
 
@@ -334,9 +334,9 @@ namespace BRANENO.Vp.Material
 						for(int i = 0; i < Canvas.SizeX; i++)
 						{
 							//影響度
-							int me = cs[9];
+							int focus = cs[9];
 
-							int we = Param.TblWight.Tbl[me];
+							int we = Param.TblWight.Tbl[focus];
 
 							if(we > 16)
 							{
@@ -383,14 +383,14 @@ namespace BRANENO.Vp.Material
 									//明度
 									if(mv < Head.M)
 									{
-										int tv = CoreMath.MinMax(255 * (Head.M - mv) / x, 0, 255);
+										int tv = CoreMath.MinMax(255 * (Head.M - mv) / rangeLow, 0, 255);
 
 										bm = vdl * TblLightD.Tbl[tv] / 256;
 										cm = vds * TblCromaD.Tbl[tv] / 256;
 									}
 									else
 									{
-										int tv = CoreMath.MinMax(255 * (mv - Head.M) / y, 0, 255);
+										int tv = CoreMath.MinMax(255 * (mv - Head.M) / rangeHigh, 0, 255);
 
 										bm = vbl * TblLightU.Tbl[tv] / 256;
 										cm = vbs * TblCromaU.Tbl[tv] / 256;
@@ -445,9 +445,9 @@ namespace BRANENO.Vp.Material
 						for(int i = 0; i < Canvas.SizeX; i++)
 						{
 							//影響度
-							int me = cs[9];
+							int focus = cs[9];
 
-							int we = Param.TblNoise.Tbl[me];
+							int we = Param.TblNoise.Tbl[focus];
 
 							if(we > 16)
 							{
