@@ -28,46 +28,46 @@ namespace BRANENO.Vp.Brush
             Head.HoleZoom = 100;
             for (int layer = 0; layer < 3; layer++)
             {
-                int srun = CulcXRun(bitmap, layer, mask);
-                int trun = CulcYRun(bitmap, layer, mask);
-                int sht;
-                if ((srun <= 0) ||
-                    (trun <= 0))
+                int xRunSize = CulcXRun(bitmap, layer, mask);
+                int yRunSize = CulcYRun(bitmap, layer, mask);
+                int dir;
+                if ((xRunSize <= 0) ||
+                    (yRunSize <= 0))
                 {
-                    sht = 0;
+                    dir = 0;
                 }
-                else if (srun <= trun)
+                else if (xRunSize <= yRunSize)
                 {
-                    sht = 1;
-                    Head.SizeData += srun;
+                    dir = 1;
+                    Head.SizeData += xRunSize;
                 }
                 else
                 {
-                    sht = 2;
-                    Head.SizeData += trun;
+                    dir = 2;
+                    Head.SizeData += yRunSize;
                 }
                 switch (layer)
                 {
-                    case 0:	Head.DirH=sht; break;
-                    case 1:	Head.DirT=sht;break;
-                    case 2:	Head.DirM=sht;break;
+                    case 0:	Head.DirH=dir; break;
+                    case 1:	Head.DirT=dir;break;
+                    case 2:	Head.DirM=dir;break;
                 }
             }
             Array.Resize(ref Data, Head.SizeData + 100);
             int offset = 0;
             for (int layer = 0; layer < 3; layer++)
             {
-                int sht;
+                int dir;
                 switch (layer)
                 {
-                    case 0: sht = Head.DirH; break;
-                    case 1: sht = Head.DirT; break;
-                    case 2: sht = Head.DirM; break;
-                    default: sht = Head.DirM; break;
+                    case 0: dir = Head.DirH; break;
+                    case 1: dir = Head.DirT; break;
+                    case 2: dir = Head.DirM; break;
+                    default: dir = Head.DirM; break;
                 }
-                if (sht != 0)
+                if (dir != 0)
                 {
-                    if (sht == 1)
+                    if (dir == 1)
                     {
                         offset += AddXRun(offset, bitmap, layer, mask);
                     }
@@ -289,20 +289,20 @@ namespace BRANENO.Vp.Brush
                 byte* ptr = ap;
                 byte* end = ap + Data.Length;
                 for (int layer = 0; layer < 3; ++layer) {
-                    int ofs;
+                    int dir;
                     switch (layer) {
-                        case 0: ofs = Head.DirH; break;
-                        case 1: ofs = Head.DirT; break;
-                        case 2: ofs = Head.DirM; break;
-                        default: ofs = Head.DirM; break;
+                        case 0: dir = Head.DirH; break;
+                        case 1: dir = Head.DirT; break;
+                        case 2: dir = Head.DirM; break;
+                        default: dir = Head.DirM; break;
                     }
                     ValMax[layer] = 0;
                     ValMin[layer] = 255;
-                    if (ofs != 0) {
+                    if (dir != 0) {
                         int x, y;
                         int len;
                         int val, cnt;
-                        if (ofs == 1) {
+                        if (dir == 1) {
                             for (y = 0; y < Head.SizeY; ++y) {
                                 p = bp + Bitmap.GetIndex(0, y, 0);
                                 if (end - ptr < 2) {
