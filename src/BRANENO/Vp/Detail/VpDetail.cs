@@ -60,7 +60,7 @@ namespace BRANENO.Vp.Detail
             int focus;
             int materialtone=0;
             int materialx, materialy, opas;
-            int materialp;
+            int materialValue;
 
             CoreBitmapLayer imageBitmap = param.Common.Canvas;
 
@@ -132,9 +132,9 @@ namespace BRANENO.Vp.Detail
                                 materialy = CoreMath.Circular(
                                                     y+param.FractalPower*NoiseY.SmoothGet(x,y)/256,
                                                     Material.SizeY );
-                                materialp = materialp1[Material.GetIndex(materialx,materialy,0)];
-                                materialtone = param.TblLevel.Tbl[materialp];
-                                opas = param.TblBrush.Tbl[255-materialp];
+                                materialValue = materialp1[Material.GetIndex(materialx,materialy,0)];
+                                materialtone = param.TblLevel.Tbl[materialValue];
+                                opas = param.TblBrush.Tbl[255-materialValue];
                             } else {
                                 materialtone = 0;
                                 opas = 256;
@@ -194,7 +194,7 @@ namespace BRANENO.Vp.Detail
             int focus;
             int materialtone = 0;
             int materialx, materialy, opas;
-            int materialp;
+            int materialValue;
 
             CoreBitmapLayer imageBitmap = param.Common.Canvas;
 
@@ -218,7 +218,7 @@ namespace BRANENO.Vp.Detail
                         distval = param.TblDist.Tbl[l];
                         distval = distval *
                                   param.TblDistFocus.Tbl[focus] / 256;
-                        edgeval = param.TblEdge.Tbl[(int)(*(workp + 7))];
+                        edgeval = param.TblEdge.Tbl[*(workp + 7)];
                         edgeval = edgeval *
                                   param.TblEdgeFocus.Tbl[focus] / 256;
                         mototone = CoreMath.Max(distval, edgeval);
@@ -233,9 +233,9 @@ namespace BRANENO.Vp.Detail
                                                     y * param.TblContrast.Tbl[focus] / 32 +
                                                 param.FractalPower * NoiseY.SmoothGet(x, y) / 256,
                                                     Material.SizeY);
-                                materialp = materialp1[Material.GetIndex(materialx,materialy,0)];
-                                materialtone = param.TblLevel.Tbl[materialp];
-                                opas = param.TblBrush.Tbl[255-materialp];
+                                materialValue = materialp1[Material.GetIndex(materialx,materialy,0)];
+                                materialtone = param.TblLevel.Tbl[materialValue];
+                                opas = param.TblBrush.Tbl[255-materialValue];
                             } else {
                                 materialtone = 0;
                                 opas = 256;
