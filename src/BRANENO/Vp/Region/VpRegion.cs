@@ -299,7 +299,7 @@ namespace BRANENO.Vp.Region
                         B = Region[ i ].B;
                         if ( param.TblWight.IsValid )
                         {
-                            wight = param.TblWight.Tbl[ (int)Region[ i ].Focus ] + 1;
+                            wight = param.TblWight.Tbl[ Region[ i ].Focus ] + 1;
                             for ( y = Region[ i ].IndexStroke; y < Region[ i ].IndexStroke + Region[ i ].NumberOfStroke; y++ )
                             {
                                 SrcReadPt = SrcPt + Target.GetIndex(Stroke[ y ].x1,Stroke[ y ].y,0);
