@@ -564,7 +564,7 @@ namespace BRANENO.Vp.Stroke
 
 			//フレーム、スキップ確率、ランダム幅の算出
 
-			int numv = (int)( 65536.0 * param.Probably / 100.0 );
+			int paintProb = (int)( 65536.0 * param.Probably / 100.0 );
 
 			int minskip = 65536 * param.MinSkipProb / 100;
 			int maxskip = 65536 * param.MaxSkipProb / 100;
@@ -660,7 +660,7 @@ namespace BRANENO.Vp.Stroke
 				{
 					for( int m = 0; m < sizex; m++ )
 					{
-						if( Random.RandomShift( 16 ) <= numv )
+						if( Random.RandomShift( 16 ) <= paintProb )
 						{
 							//座標確定
 
@@ -689,14 +689,14 @@ namespace BRANENO.Vp.Stroke
 
 							int focus = ptrs[ 9 ];
 
-							int paintprob = TblSkipProb[ focus ];
+							int skipProb = TblSkipProb[ focus ];
 
 
 							//塗りのピクセルの取得
 
 							long sdc = 0;
-							int stx = 0;
-							int sty = 0;
+							int skipped = 0;
+							int sampledRuns = 0;
 							int focusMin = 255;
 							int focusMax = 0;
 							int cnt = 0;
@@ -711,7 +711,7 @@ namespace BRANENO.Vp.Stroke
 							int rx;
 							int step;
 							int von;
-							int mah;
+							int paintSkipped;
 							int cr;
 							int cg;
 							int cb;
@@ -722,7 +722,7 @@ namespace BRANENO.Vp.Stroke
 							mask = -1;
 							if( DoMasking == true ) mask = ptrs[ 6 ];
 
-							if( paintprob > 0 )
+							if( skipProb > 0 )
 							{
 								for( j = 0; j < BrushIndexNum; j++ )
 								{
@@ -732,19 +732,19 @@ namespace BRANENO.Vp.Stroke
 
 							for( j = 0; j < BrushIndexNum; j++ )
 							{
-								if( j > 0 && BrushRunSkip[ j - 1 ] == 0 && Random.RandomShift( 16 ) < paintprob )
+								if( j > 0 && BrushRunSkip[ j - 1 ] == 0 && Random.RandomShift( 16 ) < skipProb )
 								{
 									BrushRunSkip[ j ] = 1;
-									stx++;
+									skipped++;
 								}
 								else if( BrushIsXrun == true )
 								{
 									//Xランスキャン
 
-									ry = y + BrushIndexStart - stx + j;
+									ry = y + BrushIndexStart - skipped + j;
 									if( ry >= 0 && ry < SizeY )
 									{
-										sv = CoreMath.Max( 0, x + BrushRunStart[ j ] + BrushRunWave[ offset + j ] - stx * vector );
+										sv = CoreMath.Max( 0, x + BrushRunStart[ j ] + BrushRunWave[ offset + j ] - skipped * vector );
 										von = CoreMath.Min( SizeX, sv + BrushRunLength[ j ] );
 
 										ptrs = ptrdst + Canvas.GetIndex( sv, ry, 0 );
@@ -788,10 +788,10 @@ namespace BRANENO.Vp.Stroke
 								{
 									//Yランスキャン
 
-									rx = x + BrushIndexStart - stx + j;
+									rx = x + BrushIndexStart - skipped + j;
 									if( rx >= 0 && rx < SizeX )
 									{
-										sv = CoreMath.Max( 0, y + BrushRunStart[ j ] + BrushRunWave[ offset + j ] - stx * vector );
+										sv = CoreMath.Max( 0, y + BrushRunStart[ j ] + BrushRunWave[ offset + j ] - skipped * vector );
 										von = CoreMath.Min( SizeY, sv + BrushRunLength[ j ] );
 
 										for( i = sv; i < von; i++ )
@@ -830,7 +830,7 @@ namespace BRANENO.Vp.Stroke
 									}
 								}
 
-								sty++;
+								sampledRuns++;
 							}
 
 							if( cnt > 0 )
@@ -939,23 +939,23 @@ namespace BRANENO.Vp.Stroke
 							
 								//ランランループ・制御は最初に
 
-								mah = 0;
+								paintSkipped = 0;
 
 								fixed( byte* ptrwc = &BrushCode[ 0 ] )
 								{
 									byte* ptrw = ptrwc;
 
-									for( i = 0; i < sty; i++ )
+									for( i = 0; i < sampledRuns; i++ )
 									{
-										if( paintprob > 0 && BrushRunSkip[ i ] != 0 )
+										if( skipProb > 0 && BrushRunSkip[ i ] != 0 )
 										{
-											mah++;
+											paintSkipped++;
 
 											ptrw += 2 * BrushRunLength[ i ];
 										}
 										else if( BrushIsXrun == true )
 										{
-											ry = y + BrushIndexStart - mah + i;
+											ry = y + BrushIndexStart - paintSkipped + i;
 
 											if( ry >= 0 && ry < SizeY )
 											{
@@ -966,7 +966,7 @@ namespace BRANENO.Vp.Stroke
 
 												//X方向スタートポジション
 
-												sv = x + BrushRunStart[ i ] + step - mah * vector;
+												sv = x + BrushRunStart[ i ] + step - paintSkipped * vector;
 
 												//転送ピクセル数
 
@@ -1057,7 +1057,7 @@ namespace BRANENO.Vp.Stroke
 										}
 										else
 										{
-											rx = x + BrushIndexStart - mah + i;
+											rx = x + BrushIndexStart - paintSkipped + i;
 
 											if( rx >= 0 && rx < SizeX )
 											{
@@ -1068,7 +1068,7 @@ namespace BRANENO.Vp.Stroke
 
 												//Y方向スタートポジション
 
-												sv = y + BrushRunStart[ i ] + step - mah * vector;
+												sv = y + BrushRunStart[ i ] + step - paintSkipped * vector;
 
 												//転送ピクセル数
 												von = sv + BrushRunLength[ i ];
