@@ -706,11 +706,11 @@ namespace BRANENO.Vp.Stroke
 							int sr = 0;
 							int sg = 0;
 							int sb = 0;
-							int sv;
+							int runStart;
 							int ry;
 							int rx;
 							int step;
-							int von;
+							int runEnd;
 							int paintSkipped;
 							int cr;
 							int cg;
@@ -744,12 +744,12 @@ namespace BRANENO.Vp.Stroke
 									ry = y + BrushIndexStart - skipped + j;
 									if( ry >= 0 && ry < SizeY )
 									{
-										sv = CoreMath.Max( 0, x + BrushRunStart[ j ] + BrushRunWave[ offset + j ] - skipped * vector );
-										von = CoreMath.Min( SizeX, sv + BrushRunLength[ j ] );
+										runStart = CoreMath.Max( 0, x + BrushRunStart[ j ] + BrushRunWave[ offset + j ] - skipped * vector );
+										runEnd = CoreMath.Min( SizeX, runStart + BrushRunLength[ j ] );
 
-										ptrs = ptrdst + Canvas.GetIndex( sv, ry, 0 );
+										ptrs = ptrdst + Canvas.GetIndex( runStart, ry, 0 );
 
-										for( i = sv; i < von; i++ )
+										for( i = runStart; i < runEnd; i++ )
 										{
 											//編集可能フレームチェック
 
@@ -791,10 +791,10 @@ namespace BRANENO.Vp.Stroke
 									rx = x + BrushIndexStart - skipped + j;
 									if( rx >= 0 && rx < SizeX )
 									{
-										sv = CoreMath.Max( 0, y + BrushRunStart[ j ] + BrushRunWave[ offset + j ] - skipped * vector );
-										von = CoreMath.Min( SizeY, sv + BrushRunLength[ j ] );
+										runStart = CoreMath.Max( 0, y + BrushRunStart[ j ] + BrushRunWave[ offset + j ] - skipped * vector );
+										runEnd = CoreMath.Min( SizeY, runStart + BrushRunLength[ j ] );
 
-										for( i = sv; i < von; i++ )
+										for( i = runStart; i < runEnd; i++ )
 										{
 											ptrs = ptrdst + Canvas.GetIndex( rx, i, 0 );
 
@@ -966,13 +966,13 @@ namespace BRANENO.Vp.Stroke
 
 												//X方向スタートポジション
 
-												sv = x + BrushRunStart[ i ] + step - paintSkipped * vector;
+												runStart = x + BrushRunStart[ i ] + step - paintSkipped * vector;
 
 												//転送ピクセル数
 
-												von = sv + BrushRunLength[ i ];
+												runEnd = runStart + BrushRunLength[ i ];
 
-												for( j = sv; j < von; j++ )
+												for( j = runStart; j < runEnd; j++ )
 												{
 													ptrs = ptrdst + Canvas.GetIndex( j, ry, 0 );
 
@@ -986,7 +986,7 @@ namespace BRANENO.Vp.Stroke
 															{
 																if( step >= 0 )
 																{
-																	if( j > sv )
+																	if( j > runStart )
 																	{
 																		wgt = wgt + ( ptrw[ -2 ] - wgt ) * frac / 256;
 																		tex = tex + ( ptrw[ -1 ] - tex ) * frac / 256;
@@ -994,7 +994,7 @@ namespace BRANENO.Vp.Stroke
 																}
 																else
 																{
-																	if( j < von - 1 )
+																	if( j < runEnd - 1 )
 																	{
 																		wgt = wgt + ( ptrw[ 2 ] - wgt ) * ( 256 - frac ) / 256;
 																		tex = tex + ( ptrw[ 3 ] - tex ) * ( 256 - frac ) / 256;
@@ -1068,12 +1068,12 @@ namespace BRANENO.Vp.Stroke
 
 												//Y方向スタートポジション
 
-												sv = y + BrushRunStart[ i ] + step - paintSkipped * vector;
+												runStart = y + BrushRunStart[ i ] + step - paintSkipped * vector;
 
 												//転送ピクセル数
-												von = sv + BrushRunLength[ i ];
+												runEnd = runStart + BrushRunLength[ i ];
 
-												for( j = sv; j < von; j++ )
+												for( j = runStart; j < runEnd; j++ )
 												{
 													ptrs = ptrdst + Canvas.GetIndex( rx, j, 0 );
 
@@ -1087,7 +1087,7 @@ namespace BRANENO.Vp.Stroke
 															{
 																if( step >= 0 )
 																{
-																	if( j > sv )
+																	if( j > runStart )
 																	{
 																		wgt = wgt + ( ptrw[ -2 ] - wgt ) * frac / 256;
 																		tex = tex + ( ptrw[ -1 ] - tex ) * frac / 256;
@@ -1095,7 +1095,7 @@ namespace BRANENO.Vp.Stroke
 																}
 																else
 																{
-																	if( j < von - 1 )
+																	if( j < runEnd - 1 )
 																	{
 																		wgt = wgt + ( ptrw[ 2 ] - wgt ) * ( 256 - frac ) / 256;
 																		tex = tex + ( ptrw[ 3 ] - tex ) * ( 256 - frac ) / 256;
