@@ -274,29 +274,29 @@ public partial class VpBase
 		
 		if (AwareDilation != 0)
 			{
-			if (AwareDilation > 0) Abstract.Dilation(AwareDilation,7,9);
-			else                   Abstract.Erosion(-AwareDilation,7,9);
+			if (AwareDilation > 0) Abstract.Dilation(AwareDilation,CoreAbstract.LAYER_FOCUS,CoreAbstract.LAYER_WORK1);
+			else                   Abstract.Erosion(-AwareDilation,CoreAbstract.LAYER_FOCUS,CoreAbstract.LAYER_WORK1);
 			}
 
 		if (AwareSmooth > 0)
 			{
-			Abstract.Gaussian(AwareSmooth,7);
-			Abstract.Gaussian(AwareSmooth,5);
+			Abstract.Gaussian(AwareSmooth,CoreAbstract.LAYER_FOCUS);
+			Abstract.Gaussian(AwareSmooth,CoreAbstract.LAYER_EDGE);
 			}
 		
-		Abstract.Table(7,TableFocus.Tbl);
+		Abstract.Table(CoreAbstract.LAYER_FOCUS,TableFocus.Tbl);
 
 		if (Abstract.SizeR < Canvas.SizeR)
 			{
-			Canvas.CopyLinear (Abstract,1,7,null,5,null,null);
-			Canvas.CopyLinear (Abstract,1,8,null,6,null,null);
-			Canvas.CopyLinear (Abstract,1,9,null,7,null,null);
+			Canvas.CopyLinear (Abstract,1,VpIF.LAYER_EDGE,null,CoreAbstract.LAYER_EDGE,null,null);
+			Canvas.CopyLinear (Abstract,1,VpIF.LAYER_TEXTURE,null,CoreAbstract.LAYER_TEXTURE,null,null);
+			Canvas.CopyLinear (Abstract,1,VpIF.LAYER_FOCUS,null,CoreAbstract.LAYER_FOCUS,null,null);
 			}
 		else
 			{
-			Canvas.CopyNearest (Abstract,1,7,null,5,null,null);
-			Canvas.CopyNearest (Abstract,1,8,null,6,null,null);
-			Canvas.CopyNearest (Abstract,1,9,null,7,null,null);
+			Canvas.CopyNearest (Abstract,1,VpIF.LAYER_EDGE,null,CoreAbstract.LAYER_EDGE,null,null);
+			Canvas.CopyNearest (Abstract,1,VpIF.LAYER_TEXTURE,null,CoreAbstract.LAYER_TEXTURE,null,null);
+			Canvas.CopyNearest (Abstract,1,VpIF.LAYER_FOCUS,null,CoreAbstract.LAYER_FOCUS,null,null);
 			}
 		}
 	
@@ -383,32 +383,32 @@ public partial class VpBase
 
 		Form.Exe(a);
 		
-		Awareness.Palette.MakeCode (Canvas,6,5,4,3);	
-		Awareness.Palette.MakeBackCode(Canvas,6);
+		Awareness.Palette.MakeCode (Canvas,VpIF.LAYER_CODE,VpIF.LAYER_SRC_R,VpIF.LAYER_SRC_G,VpIF.LAYER_SRC_B);	
+		Awareness.Palette.MakeBackCode(Canvas,VpIF.LAYER_CODE);
 
 		if (AwareDilation != 0)
 			{
-			if (AwareDilation > 0) Abstract.Dilation(AwareDilation,7,9,null);
-			else                   Abstract.Erosion (-AwareDilation,7,9,null);
+			if (AwareDilation > 0) Abstract.Dilation(AwareDilation,CoreAbstract.LAYER_FOCUS,CoreAbstract.LAYER_WORK1,null);
+			else                   Abstract.Erosion (-AwareDilation,CoreAbstract.LAYER_FOCUS,CoreAbstract.LAYER_WORK1,null);
 			}
 
 		if (AwareSmooth > 0)
 			{
-			Abstract.Gaussian(AwareSmooth,7);
-			Abstract.Gaussian(AwareSmooth,5);
+			Abstract.Gaussian(AwareSmooth,CoreAbstract.LAYER_FOCUS);
+			Abstract.Gaussian(AwareSmooth,CoreAbstract.LAYER_EDGE);
 			}
 
 		if (Abstract.SizeR < Canvas.SizeR)
 			{
-			Canvas.CopyLinear (Abstract,1,7,null,5,null,null);
-			Canvas.CopyLinear (Abstract,1,8,null,6,null,null);	
-			Canvas.CopyLinear (Abstract,1,9,null,7,null,null);	
+			Canvas.CopyLinear (Abstract,1,VpIF.LAYER_EDGE,null,CoreAbstract.LAYER_EDGE,null,null);
+			Canvas.CopyLinear (Abstract,1,VpIF.LAYER_TEXTURE,null,CoreAbstract.LAYER_TEXTURE,null,null);	
+			Canvas.CopyLinear (Abstract,1,VpIF.LAYER_FOCUS,null,CoreAbstract.LAYER_FOCUS,null,null);	
 			}
 		else	
 			{
-			Canvas.CopyNearest (Abstract,1,7,null,5,null,null);
-			Canvas.CopyNearest (Abstract,1,8,null,6,null,null);	
-			Canvas.CopyNearest (Abstract,1,9,null,7,null,null);	
+			Canvas.CopyNearest (Abstract,1,VpIF.LAYER_EDGE,null,CoreAbstract.LAYER_EDGE,null,null);
+			Canvas.CopyNearest (Abstract,1,VpIF.LAYER_TEXTURE,null,CoreAbstract.LAYER_TEXTURE,null,null);	
+			Canvas.CopyNearest (Abstract,1,VpIF.LAYER_FOCUS,null,CoreAbstract.LAYER_FOCUS,null,null);	
 			}
 		}
 
