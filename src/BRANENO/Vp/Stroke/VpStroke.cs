@@ -215,8 +215,8 @@ namespace BRANENO.Vp.Stroke
 			
 			//スキャニングの初期化
 
-			int ps = CoreMath.MinMax( 256 * param.Wight / 100, 0, 256 );
-			int ts = CoreMath.Max( 0, 256 * param.TexPow / 100 );
+			int wight = CoreMath.MinMax( 256 * param.Wight / 100, 0, 256 );
+			int texPow = CoreMath.Max( 0, 256 * param.TexPow / 100 );
 			int numj;
 			int numi;
 
@@ -298,9 +298,9 @@ namespace BRANENO.Vp.Stroke
 
 						ptrs = ptrsrc + LayerBrush.GetIndex( x, y, 0 );
 
-						int f = ps * ptrs[ 2 ] / 256;
+						int f = wight * ptrs[ 2 ] / 256;
 
-						int g = 128 + ( ptrs[ 1 ] - 128 ) * ts / 256;
+						int g = 128 + ( ptrs[ 1 ] - 128 ) * texPow / 256;
 
 						CoreMath.MinMaxLimit( ref g, 0, 255 );
 
