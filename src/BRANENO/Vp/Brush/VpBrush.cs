@@ -470,7 +470,7 @@ namespace BRANENO.Vp.Brush
         public bool Load(CoreFileData file, string filename, CoreBitmapLayer bitmap,
                          int diagonal, int minLength)
         {
-            int div;
+            int padding;
             if (file.LoadCache(filename) == false) {
                 return (false);
             }
@@ -481,7 +481,7 @@ namespace BRANENO.Vp.Brush
             Head.DirH = file.GetInt32();
             Head.DirT = file.GetInt32();
             Head.DirM = file.GetInt32();
-            div = file.GetInt32();
+            padding = file.GetInt32();
             Head.TextureZoom = file.GetInt32();
             Head.HoleZoom = file.GetInt32();
             if (Head.SizeData >= 0 && Head.SizeData < 1000000 && 4 * 9 + Head.SizeData <= file.Size)
