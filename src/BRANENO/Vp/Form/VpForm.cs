@@ -68,7 +68,7 @@ namespace BRANENO.Vp.Form
 			Cardioid(Param.Cardioid);
 			Rift(Param.Rift);
 			Shear(Param.Shear);
-			Zigzag(Param.Zigzag, 200, SCALE, GRIDSIZE);
+			Zigzag(Param.Zigzag, 200, SCALE, 128);
 			Relax(Param.Relax);
 			Fix();
 			param.Common.CancelToken.ThrowIfCancellationRequested();
@@ -252,9 +252,9 @@ namespace BRANENO.Vp.Form
 			int i;
 			int vx;
 			int vy;
-			int vl;
-			int vk;
-			int vd;
+			int nearY;
+			int nearX;
+			int nearDist;
 			int dist;
 
 			if (degree != 0 && Awareness.NumberOfFocusPoint > 0)
@@ -268,23 +268,23 @@ namespace BRANENO.Vp.Form
 						CorePointSt* me = me0 + y * SCAN;
 						for (x = 0; x <= GridXn; x++)
 						{
-							vk = vl = 0;
-							vd = int.MaxValue;
+							nearX = nearY = 0;
+							nearDist = int.MaxValue;
 							for (i = 0; i < Awareness.NumberOfFocusPoint; i++)
 							{
 								vx = SCALE * SizeX * Awareness.FocusPoint[i].x / Awareness.SizeX;
 								vy = SCALE * SizeY * Awareness.FocusPoint[i].y / Awareness.SizeY;
 								dist = Math.Abs(me->x - vx) + Math.Abs(me->y - vy);
-								if (dist < vd)
+								if (dist < nearDist)
 								{
-									vd = dist;
-									vk = vx;
-									vl = vy;
+									nearDist = dist;
+									nearX = vx;
+									nearY = vy;
 								}
 							}
 
-							me->x = me->x + ((vk - me->x) * degree / SCALE);
-							me->y = me->y + ((vl - me->y) * degree / SCALE);
+							me->x = me->x + ((nearX - me->x) * degree / SCALE);
+							me->y = me->y + ((nearY - me->y) * degree / SCALE);
 							me++;
 						}
 					}
@@ -336,7 +336,7 @@ namespace BRANENO.Vp.Form
 				VpFormCardioidParam param;
 				GetBoundRect(ref wk);
 
-				param.Power = (double)degree * 0.01;
+				param.Power = degree * 0.01;
 				param.Cx = wk.CenterX();
 				param.Cy = wk.CenterY();
 				param.Kx = 1.0;
@@ -403,8 +403,8 @@ namespace BRANENO.Vp.Form
 			{
 				IsDeformed = true;
 
-				NoiseX.Setup((double)dim * 0.01, SCALE - 1);
-				NoiseY.Setup((double)dim * 0.01, SCALE - 1);
+				NoiseX.Setup(dim * 0.01, SCALE - 1);
+				NoiseY.Setup(dim * 0.01, SCALE - 1);
 				NoiseX.New(GridXn + 1, GridYn + 1, false, Param.Common.ImageID + RandomMagic);
 				NoiseY.New(GridXn + 1, GridYn + 1, false, Param.Common.ImageID + RandomMagic + 1);
 
@@ -417,14 +417,14 @@ namespace BRANENO.Vp.Form
 						CorePointSt* me = me0 + y * SCAN;
 						for (x = 0; x <= GridXn; x++)
 						{
-							w = Awareness.GetValue(me->x, me->y, 7, SCALE * SizeX, SCALE * SizeY);
+							w = Awareness.GetValue(me->x, me->y, CoreAbstract.LAYER_FOCUS, SCALE * SizeX, SCALE * SizeY);
 
 							v = wightL + ((wightH - wightL) * w / SCALE);
 
 							w = degw * v / SCALE;
 
-							me->x += w * (NoiseX.SmoothGet(x, y) - GRIDSIZE) / GRIDSIZE;
-							me->y += w * (NoiseY.SmoothGet(x, y) - GRIDSIZE) / GRIDSIZE;
+							me->x += w * (NoiseX.SmoothGet(x, y) - 128) / 128;
+							me->y += w * (NoiseY.SmoothGet(x, y) - 128) / 128;
 
 							me++;
 						}
@@ -457,16 +457,16 @@ namespace BRANENO.Vp.Form
 						CorePointSt* me = me0 + y * SCAN;
 						for (x = 0; x <= GridXn; x++)
 						{
-							w = Awareness.GetValue(me->x, me->y, 7, SCALE * SizeX, SCALE * SizeY);
+							w = Awareness.GetValue(me->x, me->y, CoreAbstract.LAYER_FOCUS, SCALE * SizeX, SCALE * SizeY);
 
-							if (w < GRIDSIZE)
+							if (w < 128)
 							{
-								w1 = -degree * (GRIDSIZE - w) / GRIDSIZE;
+								w1 = -degree * (128 - w) / 128;
 								w2 = -w1;
 							}
 							else
 							{
-								w1 = degree * (w - GRIDSIZE) / GRIDSIZE;
+								w1 = degree * (w - 128) / 128;
 								w2 = -w1;
 							}
 
@@ -802,8 +802,8 @@ namespace BRANENO.Vp.Form
 		}
 		public unsafe void MapAbstract()
 		{
-			int xa = Awareness.Abstract.SizeX;
-			int xy = Awareness.Abstract.SizeY;
+			int abstSizeX = Awareness.Abstract.SizeX;
+			int abstSizeY = Awareness.Abstract.SizeY;
 			int step = Awareness.Abstract.SizeP;
 			int gapy = Awareness.Abstract.SizeL;
 
@@ -851,19 +851,19 @@ namespace BRANENO.Vp.Form
 				{
 					fixed (byte* px0 = &Abstract.Bitmap[0], py0 = &Awareness.Abstract.Bitmap[0])
 					{
-						for (dy = 0; dy < xy; dy++)
+						for (dy = 0; dy < abstSizeY; dy++)
 						{
 							byte* px1 = px0 + Abstract.GetIndex(0, dy, 0);
 							byte* px2;
 							{
-								hy = SCALE * GridYn * dy / xy;
+								hy = SCALE * GridYn * dy / abstSizeY;
 								gy = hy / SCALE;
 								vy = hy % SCALE;
 							}
 
-							for (dx = 0; dx < xa; dx++)
+							for (dx = 0; dx < abstSizeX; dx++)
 							{
-								hx = SCALE * GridXn * dx / xa;
+								hx = SCALE * GridXn * dx / abstSizeX;
 								gx = hx / SCALE;
 								vx = hx % SCALE;
 
@@ -884,16 +884,16 @@ namespace BRANENO.Vp.Form
 								sx += (lx - sx) * vy / SCALE;
 								sy += (ly - sy) * vy / SCALE;
 
-								sx = sx * xa / SizeX;
-								sy = sy * xy / SizeY;
+								sx = sx * abstSizeX / SizeX;
+								sy = sy * abstSizeY / SizeY;
 
 								ix = sx / SCALE;
 								iy = sy / SCALE;
 								fx = sx % SCALE;
 								fy = sy % SCALE;
 
-								ix = CoreMath.MinMax(ix, 0, xa - 2);
-								iy = CoreMath.MinMax(iy, 0, xy - 2);
+								ix = CoreMath.MinMax(ix, 0, abstSizeX - 2);
+								iy = CoreMath.MinMax(iy, 0, abstSizeY - 2);
 
 								px2 = py0 + Awareness.Abstract.GetIndex(ix, iy, 0);
 

@@ -182,13 +182,13 @@ namespace BRANENO.Vp.Stroke
 
 			//ブラシのロード
 
-			double cb = (double)param.ScalePower / 1000.0;
+			double power = param.ScalePower / 1000.0;
 
-			double sz = (double)param.Common.Canvas.SizeR * (double)param.Scale / 1000.0;
+			double size = (double)param.Common.Canvas.SizeR * param.Scale / 1000.0;
 
-			int b = (int)System.Math.Pow( sz, cb );
+			int diagonal = (int)System.Math.Pow( size, power );
 
-			if( Brush.Load( param.Common.FileData, $"{param.Name}.brs", LayerBrush, b, param.MinLength ) == false ) return -1;
+			if( Brush.Load( param.Common.FileData, $"{param.Name}.brs", LayerBrush, diagonal, param.MinLength ) == false ) return -1;
 
 			int sizex = LayerBrush.SizeX;
 			int sizey = LayerBrush.SizeY;
@@ -215,8 +215,8 @@ namespace BRANENO.Vp.Stroke
 			
 			//スキャニングの初期化
 
-			int ps = CoreMath.MinMax( 256 * param.Wight / 100, 0, 256 );
-			int ts = CoreMath.Max( 0, 256 * param.TexPow / 100 );
+			int wight = CoreMath.MinMax( 256 * param.Wight / 100, 0, 256 );
+			int texPow = CoreMath.Max( 0, 256 * param.TexPow / 100 );
 			int numj;
 			int numi;
 
@@ -298,9 +298,9 @@ namespace BRANENO.Vp.Stroke
 
 						ptrs = ptrsrc + LayerBrush.GetIndex( x, y, 0 );
 
-						int f = ps * ptrs[ 2 ] / 256;
+						int f = wight * ptrs[ 2 ] / 256;
 
-						int g = 128 + ( ptrs[ 1 ] - 128 ) * ts / 256;
+						int g = 128 + ( ptrs[ 1 ] - 128 ) * texPow / 256;
 
 						CoreMath.MinMaxLimit( ref g, 0, 255 );
 
@@ -548,30 +548,30 @@ namespace BRANENO.Vp.Stroke
 			int offy = CoreMath.Max( 1, BrushSizeY * param.StepY / 100 );
 			int rndx = offx * param.RandX / 100;
 			int rndy = offy * param.RandY / 100;
-			int sincs;
+			int ditherDivide;
 
 			if( BrushPixel <= 0 ) return;
 
-			sincs = CoreMath.Max( 1, param.DitherDivide );
+			ditherDivide = CoreMath.Max( 1, param.DitherDivide );
 
 			//ディザマトリックスの割り算
 
 			for( int i = 0; i < 16; i++ )
 			{
-				Dither[ i ] = DitherBase[ i ] / sincs;
+				Dither[ i ] = DitherBase[ i ] / ditherDivide;
 			}
 
 
 			//フレーム、スキップ確率、ランダム幅の算出
 
-			int numv = (int)( 65536.0 * param.Probably / 100.0 );
+			int paintProb = (int)( 65536.0 * param.Probably / 100.0 );
 
-			int maxskip = 65536 * param.MinSkipProb / 100;
-			int minskip = 65536 * param.MaxSkipProb / 100;
+			int minskip = 65536 * param.MinSkipProb / 100;
+			int maxskip = 65536 * param.MaxSkipProb / 100;
 
 			for( int i = 0; i < 256; i++ )
 			{
-				TblSkipProb[ i ] = maxskip + ( minskip - maxskip ) * param.TblSkipProb.Tbl[ i ] / 256;
+				TblSkipProb[ i ] = minskip + ( maxskip - minskip ) * param.TblSkipProb.Tbl[ i ] / 256;
 
 				if( param.TblMinVariance.IsValid == true )
 				{
@@ -605,7 +605,7 @@ namespace BRANENO.Vp.Stroke
 
 			switch( param.Direction )
 			{
-				case 0x00:
+				case DOWN_RIGHT:
 					stepx = offx;
 					fromx = 0;
 					tox = SizeX + BrushSizeX / 2;
@@ -613,7 +613,7 @@ namespace BRANENO.Vp.Stroke
 					fromy = SizeY + BrushSizeY / 2;
 					toy = -BrushSizeY / 2;
 					break;
-				case 0x01:
+				case UP_RIGHT:
 					stepx = offx;
 					fromx = -BrushSizeX / 2;
 					tox = SizeX + BrushSizeX / 2;
@@ -621,7 +621,7 @@ namespace BRANENO.Vp.Stroke
 					fromy = -BrushSizeY / 2;
 					toy = SizeY + BrushSizeY / 2;
 					break;
-				case 0x02:
+				case DOWN_LEFT:
 					stepx = -offx;
 					fromx = SizeX + BrushSizeX / 2;
 					tox = -BrushSizeX / 2;
@@ -629,7 +629,7 @@ namespace BRANENO.Vp.Stroke
 					fromy = SizeY + BrushSizeY / 2;
 					toy = -BrushSizeY / 2;
 					break;
-				case 0x03:
+				case UP_LEFT:
 					stepx = -offx;
 					fromx = SizeX + BrushSizeX / 2;
 					tox = -BrushSizeX / 2;
@@ -660,7 +660,7 @@ namespace BRANENO.Vp.Stroke
 				{
 					for( int m = 0; m < sizex; m++ )
 					{
-						if( Random.RandomShift( 16 ) <= numv )
+						if( Random.RandomShift( 16 ) <= paintProb )
 						{
 							//座標確定
 
@@ -687,18 +687,18 @@ namespace BRANENO.Vp.Stroke
 
 							byte* ptrs = ptrdst + Canvas.GetIndex( bxs, bys, 0 );
 
-							int timg = ptrs[ 9 ];
+							int focus = ptrs[ 9 ];
 
-							int paintprob = TblSkipProb[ timg ];
+							int skipProb = TblSkipProb[ focus ];
 
 
 							//塗りのピクセルの取得
 
 							long sdc = 0;
-							int stx = 0;
-							int sty = 0;
-							int stl = 255;
-							int sth = 0;
+							int skipped = 0;
+							int sampledRuns = 0;
+							int focusMin = 255;
+							int focusMax = 0;
 							int cnt = 0;
 							int csr = 0;
 							int csg = 0;
@@ -706,12 +706,12 @@ namespace BRANENO.Vp.Stroke
 							int sr = 0;
 							int sg = 0;
 							int sb = 0;
-							int sv;
+							int runStart;
 							int ry;
 							int rx;
 							int step;
-							int von;
-							int mah;
+							int runEnd;
+							int paintSkipped;
 							int cr;
 							int cg;
 							int cb;
@@ -722,7 +722,7 @@ namespace BRANENO.Vp.Stroke
 							mask = -1;
 							if( DoMasking == true ) mask = ptrs[ 6 ];
 
-							if( paintprob > 0 )
+							if( skipProb > 0 )
 							{
 								for( j = 0; j < BrushIndexNum; j++ )
 								{
@@ -732,30 +732,30 @@ namespace BRANENO.Vp.Stroke
 
 							for( j = 0; j < BrushIndexNum; j++ )
 							{
-								if( j > 0 && BrushRunSkip[ j - 1 ] == 0 && Random.RandomShift( 16 ) < paintprob )
+								if( j > 0 && BrushRunSkip[ j - 1 ] == 0 && Random.RandomShift( 16 ) < skipProb )
 								{
 									BrushRunSkip[ j ] = 1;
-									stx++;
+									skipped++;
 								}
 								else if( BrushIsXrun == true )
 								{
 									//Xランスキャン
 
-									ry = y + BrushIndexStart - stx + j;
+									ry = y + BrushIndexStart - skipped + j;
 									if( ry >= 0 && ry < SizeY )
 									{
-										sv = CoreMath.Max( 0, x + BrushRunStart[ j ] + BrushRunWave[ offset + j ] - stx * vector );
-										von = CoreMath.Min( SizeX, sv + BrushRunLength[ j ] );
+										runStart = CoreMath.Max( 0, x + BrushRunStart[ j ] + BrushRunWave[ offset + j ] - skipped * vector );
+										runEnd = CoreMath.Min( SizeX, runStart + BrushRunLength[ j ] );
 
-										ptrs = ptrdst + Canvas.GetIndex( sv, ry, 0 );
+										ptrs = ptrdst + Canvas.GetIndex( runStart, ry, 0 );
 
-										for( i = sv; i < von; i++ )
+										for( i = runStart; i < runEnd; i++ )
 										{
 											//編集可能フレームチェック
 
-											int fmah = ptrs[ 9 ];
+											int pixelFocus = ptrs[ 9 ];
 
-											if( fmah < ScanMinF || fmah > ScanMaxF )
+											if( pixelFocus < ScanMinF || pixelFocus > ScanMaxF )
 											{
 												goto next;
 											}
@@ -774,10 +774,10 @@ namespace BRANENO.Vp.Stroke
 
 												cnt++;
 
-												sum += fmah;
+												sum += pixelFocus;
 
-												CoreMath.MinLimit( ref sth, fmah );
-												CoreMath.MaxLimit( ref stl, fmah );
+												CoreMath.MinLimit( ref focusMax, pixelFocus );
+												CoreMath.MaxLimit( ref focusMin, pixelFocus );
 											}
 
 											ptrs += Canvas.SizeP;
@@ -788,21 +788,21 @@ namespace BRANENO.Vp.Stroke
 								{
 									//Yランスキャン
 
-									rx = x + BrushIndexStart - stx + j;
+									rx = x + BrushIndexStart - skipped + j;
 									if( rx >= 0 && rx < SizeX )
 									{
-										sv = CoreMath.Max( 0, y + BrushRunStart[ j ] + BrushRunWave[ offset + j ] - stx * vector );
-										von = CoreMath.Min( SizeY, sv + BrushRunLength[ j ] );
+										runStart = CoreMath.Max( 0, y + BrushRunStart[ j ] + BrushRunWave[ offset + j ] - skipped * vector );
+										runEnd = CoreMath.Min( SizeY, runStart + BrushRunLength[ j ] );
 
-										for( i = sv; i < von; i++ )
+										for( i = runStart; i < runEnd; i++ )
 										{
 											ptrs = ptrdst + Canvas.GetIndex( rx, i, 0 );
 
 											//編集可能フレームチェック
 
-											int fmah = ptrs[ 9 ];
+											int pixelFocus = ptrs[ 9 ];
 
-											if( fmah < ScanMinF || fmah > ScanMaxF )
+											if( pixelFocus < ScanMinF || pixelFocus > ScanMaxF )
 											{
 												goto next;
 											}
@@ -821,16 +821,16 @@ namespace BRANENO.Vp.Stroke
 
 												cnt++;
 
-												sum += fmah;
+												sum += pixelFocus;
 
-												CoreMath.MinLimit( ref sth, fmah );
-												CoreMath.MaxLimit( ref stl, fmah );
+												CoreMath.MinLimit( ref focusMax, pixelFocus );
+												CoreMath.MaxLimit( ref focusMin, pixelFocus );
 											}
 										}
 									}
 								}
 
-								sty++;
+								sampledRuns++;
 							}
 
 							if( cnt > 0 )
@@ -864,7 +864,7 @@ namespace BRANENO.Vp.Stroke
 								{
 									sdc = ( sdc - cnt * ( sr * sr + sg * sg + sb * sb ) ) / cnt;
 		
-									if( sdc > TblMaxVariance[ sth ] || sdc < TblMinVariance[ stl ] )
+									if( sdc > TblMaxVariance[ focusMax ] || sdc < TblMinVariance[ focusMin ] )
 									{
 										goto next;
 									}
@@ -939,23 +939,23 @@ namespace BRANENO.Vp.Stroke
 							
 								//ランランループ・制御は最初に
 
-								mah = 0;
+								paintSkipped = 0;
 
 								fixed( byte* ptrwc = &BrushCode[ 0 ] )
 								{
 									byte* ptrw = ptrwc;
 
-									for( i = 0; i < sty; i++ )
+									for( i = 0; i < sampledRuns; i++ )
 									{
-										if( paintprob > 0 && BrushRunSkip[ i ] != 0 )
+										if( skipProb > 0 && BrushRunSkip[ i ] != 0 )
 										{
-											mah++;
+											paintSkipped++;
 
 											ptrw += 2 * BrushRunLength[ i ];
 										}
 										else if( BrushIsXrun == true )
 										{
-											ry = y + BrushIndexStart - mah + i;
+											ry = y + BrushIndexStart - paintSkipped + i;
 
 											if( ry >= 0 && ry < SizeY )
 											{
@@ -966,13 +966,13 @@ namespace BRANENO.Vp.Stroke
 
 												//X方向スタートポジション
 
-												sv = x + BrushRunStart[ i ] + step - mah * vector;
+												runStart = x + BrushRunStart[ i ] + step - paintSkipped * vector;
 
 												//転送ピクセル数
 
-												von = sv + BrushRunLength[ i ];
+												runEnd = runStart + BrushRunLength[ i ];
 
-												for( j = sv; j < von; j++ )
+												for( j = runStart; j < runEnd; j++ )
 												{
 													ptrs = ptrdst + Canvas.GetIndex( j, ry, 0 );
 
@@ -986,7 +986,7 @@ namespace BRANENO.Vp.Stroke
 															{
 																if( step >= 0 )
 																{
-																	if( j > sv )
+																	if( j > runStart )
 																	{
 																		wgt = wgt + ( ptrw[ -2 ] - wgt ) * frac / 256;
 																		tex = tex + ( ptrw[ -1 ] - tex ) * frac / 256;
@@ -994,7 +994,7 @@ namespace BRANENO.Vp.Stroke
 																}
 																else
 																{
-																	if( j < von - 1 )
+																	if( j < runEnd - 1 )
 																	{
 																		wgt = wgt + ( ptrw[ 2 ] - wgt ) * ( 256 - frac ) / 256;
 																		tex = tex + ( ptrw[ 3 ] - tex ) * ( 256 - frac ) / 256;
@@ -1057,7 +1057,7 @@ namespace BRANENO.Vp.Stroke
 										}
 										else
 										{
-											rx = x + BrushIndexStart - mah + i;
+											rx = x + BrushIndexStart - paintSkipped + i;
 
 											if( rx >= 0 && rx < SizeX )
 											{
@@ -1068,12 +1068,12 @@ namespace BRANENO.Vp.Stroke
 
 												//Y方向スタートポジション
 
-												sv = y + BrushRunStart[ i ] + step - mah * vector;
+												runStart = y + BrushRunStart[ i ] + step - paintSkipped * vector;
 
 												//転送ピクセル数
-												von = sv + BrushRunLength[ i ];
+												runEnd = runStart + BrushRunLength[ i ];
 
-												for( j = sv; j < von; j++ )
+												for( j = runStart; j < runEnd; j++ )
 												{
 													ptrs = ptrdst + Canvas.GetIndex( rx, j, 0 );
 
@@ -1087,7 +1087,7 @@ namespace BRANENO.Vp.Stroke
 															{
 																if( step >= 0 )
 																{
-																	if( j > sv )
+																	if( j > runStart )
 																	{
 																		wgt = wgt + ( ptrw[ -2 ] - wgt ) * frac / 256;
 																		tex = tex + ( ptrw[ -1 ] - tex ) * frac / 256;
@@ -1095,7 +1095,7 @@ namespace BRANENO.Vp.Stroke
 																}
 																else
 																{
-																	if( j < von - 1 )
+																	if( j < runEnd - 1 )
 																	{
 																		wgt = wgt + ( ptrw[ 2 ] - wgt ) * ( 256 - frac ) / 256;
 																		tex = tex + ( ptrw[ 3 ] - tex ) * ( 256 - frac ) / 256;
