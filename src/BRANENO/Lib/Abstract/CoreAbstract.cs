@@ -259,8 +259,8 @@ namespace BRANENO.Lib.Abstract
 					return;
 				}
 
-				Abstract.CodeSymmetric12(LAYER_GREEN, LAYER_CODE, LAYER_CODE + 6);
-				Abstract.CodeMajor(LAYER_GREEN, LAYER_CODE, Palette.NumberOfPalette);
+				Abstract.CodeSymmetric12(1, LAYER_CODE, LAYER_WORK1);
+				Abstract.CodeMajor(1, LAYER_CODE, Palette.NumberOfPalette);
 				if (progress != null && progress.Step() == false)
 				{
 					return;
@@ -374,9 +374,9 @@ namespace BRANENO.Lib.Abstract
 								}
 								n++;
 							}
-							*(ptr + 9) = (byte)bbn;
-							*(ptr + 10) = (byte)ggn;
-							*(ptr + 11) = (byte)rrn;
+							*(ptr + LAYER_WORK1) = (byte)bbn;
+							*(ptr + LAYER_WORK2) = (byte)ggn;
+							*(ptr + LAYER_WORK3) = (byte)rrn;
 							ptr += Abstract.SizeP;
 							x++;
 						}
@@ -391,9 +391,9 @@ namespace BRANENO.Lib.Abstract
 						x = 0;
 						while (x < SizeX)
 						{
-							*(ptr + 0) = *(ptr + 9);
-							*(ptr + 1) = *(ptr + 10);
-							*(ptr + 2) = *(ptr + 11);
+							*(ptr + LAYER_BLUE) = *(ptr + LAYER_WORK1);
+							*(ptr + LAYER_GREEN) = *(ptr + LAYER_WORK2);
+							*(ptr + LAYER_RED) = *(ptr + LAYER_WORK3);
 							ptr += Abstract.SizeP;
 							x++;
 						}
@@ -436,7 +436,7 @@ namespace BRANENO.Lib.Abstract
 						{
 							Color.SetRgb(*(ptr + 2), *(ptr + 1), *(ptr + 0));
 							index = ConstPalette.SetHsl(Color.HH, Color.SS, Color.LL);
-							*(ptr + 4) = ConstPalette.CodeWight[index];
+							*(ptr + LAYER_SKIN) = ConstPalette.CodeWight[index];
 							if (ConstPalette.CodeWight[index] == 255)
 							{
 								count++;
