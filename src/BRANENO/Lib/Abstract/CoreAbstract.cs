@@ -312,7 +312,7 @@ namespace BRANENO.Lib.Abstract
 		public void MakeDir()
 		{
 			int x, y, rr, gg, bb, n, p, xn, yn, pn, rd;
-			int rrn, ggn, bbn, kn, sr, srr, sgg, sbb, rr2, gg2, bb2;
+			int rrn, ggn, bbn, variance, minVariance, srr, sgg, sbb, rr2, gg2, bb2;
 
 			unsafe
 			{
@@ -328,7 +328,7 @@ namespace BRANENO.Lib.Abstract
 						x = 0;
 						while (x < SizeX)
 						{
-							sr = int.MaxValue;
+							minVariance = int.MaxValue;
 							n = 0;
 							while (n < 8)
 							{
@@ -362,11 +362,11 @@ namespace BRANENO.Lib.Abstract
 									rr /= rd;
 									gg /= rd;
 									bb /= rd;
-									kn = srr + sgg + sbb;
+									variance = srr + sgg + sbb;
 
-									if (kn < sr)
+									if (variance < minVariance)
 									{
-										sr = kn;
+										minVariance = variance;
 										rrn = rr;
 										ggn = gg;
 										bbn = bb;
@@ -477,9 +477,9 @@ namespace BRANENO.Lib.Abstract
 			}
 		}
 
-		public void SkinFill(int x, int y, int code, int spaceDetected)
+		public void SkinFill(int x, int y, int code, int numberOfSkin)
 		{
-			int x1, y1, x2, y2, n, sum, xn, xm, xs, rr, ss;
+			int x1, y1, x2, y2, n, sum, xn, xm, xs, pixels, border;
 			CoreRect rect = new CoreRect();
 
 			x1 = SizeX * 20 / 100;
@@ -492,7 +492,7 @@ namespace BRANENO.Lib.Abstract
 			Seed[0].x = x;
 			Seed[0].y = y;
 			xn = 0;
-			rr = ss = n = sum = xn;
+			pixels = border = n = sum = xn;
 			rect.InitBound();
 
 			unsafe
@@ -543,18 +543,18 @@ namespace BRANENO.Lib.Abstract
 							}
 							rect.SetBound(xm, y);
 							rect.SetBound(xn, y);
-							rr += xn - xm + 1;
+							pixels += xn - xm + 1;
 							if (xm <= 0)
 							{
-								ss++;
+								border++;
 							}
 							if (xn >= SizeX - 1)
 							{
-								ss++;
+								border++;
 							}
 							if (y <= 0 || y >= SizeY - 1)
 							{
-								ss += xn - xm + 1;
+								border += xn - xm + 1;
 							}
 
 							if (y > 0)
@@ -582,7 +582,7 @@ namespace BRANENO.Lib.Abstract
 						}
 						else
 						{
-							if (ss > (rect.Width() + rect.Height()) / 2 && rr < spaceDetected / 2)
+							if (border > (rect.Width() + rect.Height()) / 2 && pixels < numberOfSkin / 2)
 							{
 								//exclude
 								SkinFillStroke(0);
@@ -744,7 +744,7 @@ namespace BRANENO.Lib.Abstract
 
 		public void MakeEdge()
 		{
-			int x, y, n, v, dm, dv, rr, xn, yn;
+			int x, y, n, v, dm, minVariance, rr, xn, yn;
 
 			unsafe
 			{
@@ -785,7 +785,7 @@ namespace BRANENO.Lib.Abstract
 						y++;
 					}
 
-					int yy, s, ss, valMin, valSum, val;
+					int yy, s, ss, mean, variance, val;
 					CoreTable t = new CoreTable();
 					t.Sigmoid(0.06, 0.1, 0, 1.0);
 
@@ -800,7 +800,7 @@ namespace BRANENO.Lib.Abstract
 						while (x < SizeX - 1)
 						{
 							dm = 0;
-							dv = int.MaxValue;
+							minVariance = int.MaxValue;
 
 							rr = *(ptr + LAYER_WORK1);
 							n = 0;
@@ -827,12 +827,12 @@ namespace BRANENO.Lib.Abstract
 									kn += VecP[n];
 								}
 
-								valMin = val / s;
-								valSum = 256 * ss / s - 256 * val * val / (s * s);
-								if (valSum < dv)
+								mean = val / s;
+								variance = 256 * ss / s - 256 * val * val / (s * s);
+								if (variance < minVariance)
 								{
-									dv = valSum;
-									dm = valMin;
+									minVariance = variance;
+									dm = mean;
 								}
 
 								n++;
@@ -976,8 +976,8 @@ namespace BRANENO.Lib.Abstract
 		public void RegionFill(int x, int y, int code)
 		{
 			int x1, x2, xs;
-			int n3;
-			int sy, st, gr, rg, gn, np;
+			int radiusY;
+			int sumY, pixels, sumTexture, sumFocus, radius, sumX;
 			unsafe
 			{
 				fixed (byte* pb = &Abstract.Bitmap[0])
@@ -989,8 +989,8 @@ namespace BRANENO.Lib.Abstract
 					NumberOfSeed = 1;
 					Seed[0].x = x;
 					Seed[0].y = y;
-					np = st = sy = gr = rg = gn = 0;
-					gn = (Radius3[Size * x / SizeX] + Radius3[Size * y / SizeY]) / 64;
+					sumX = pixels = sumY = sumTexture = sumFocus = radius = 0;
+					radius = (Radius3[Size * x / SizeX] + Radius3[Size * y / SizeY]) / 64;
 
 					while (NumberOfSeed > 0)
 					{
@@ -1000,11 +1000,11 @@ namespace BRANENO.Lib.Abstract
 						byte* ptr0 = pb + Abstract.GetIndex(xs, y, 0);
 						if ((*(ptr0 + LAYER_CODE) & BIT_FLAG1) == 0)
 						{
-							n3 = Radius3[Size * y / SizeY];
+							radiusY = Radius3[Size * y / SizeY];
 							byte* ptr = ptr0 - Abstract.SizeP;
 							for (x = xs - 1; x >= 0; x--)
 							{
-								if (*(ptr + LAYER_CODE) != code || (Radius3[Size * x / SizeX] + n3) / 64 != gn)
+								if (*(ptr + LAYER_CODE) != code || (Radius3[Size * x / SizeX] + radiusY) / 64 != radius)
 								{
 									break;
 								}
@@ -1014,7 +1014,7 @@ namespace BRANENO.Lib.Abstract
 							ptr = ptr0 + Abstract.SizeP;
 							for (x = xs + 1; x < SizeX; x++)
 							{
-								if (*(ptr + LAYER_CODE) != code || (Radius3[Size * x / SizeX] + n3) / 64 != gn)
+								if (*(ptr + LAYER_CODE) != code || (Radius3[Size * x / SizeX] + radiusY) / 64 != radius)
 								{
 									break;
 								}
@@ -1026,14 +1026,14 @@ namespace BRANENO.Lib.Abstract
 							for (x = x1; x <= x2; x++)
 							{
 								*(ptr + LAYER_CODE) = (byte)(*(ptr + LAYER_CODE) | BIT_FLAG1);
-								gr += *(ptr + LAYER_TEXTURE);
-								rg += *(ptr + LAYER_FOCUS);
+								sumTexture += *(ptr + LAYER_TEXTURE);
+								sumFocus += *(ptr + LAYER_FOCUS);
 
-								np += x;
-								sy += y;
+								sumX += x;
+								sumY += y;
 								ptr += Abstract.SizeP;
 							}
-							st += x2 - x1 + 1;
+							pixels += x2 - x1 + 1;
 
 							Stroke[NumberOfStroke].x1 = x1;
 							Stroke[NumberOfStroke].x2 = x2;
@@ -1046,23 +1046,23 @@ namespace BRANENO.Lib.Abstract
 
 							if (y > 0)
 							{
-								RegionFillSearch(x1, x2, y - 1, code, gn);
+								RegionFillSearch(x1, x2, y - 1, code, radius);
 							}
 							if (y < SizeY - 1)
 							{
-								RegionFillSearch(x1, x2, y + 1, code, gn);
+								RegionFillSearch(x1, x2, y + 1, code, radius);
 							}
 						}
 					}
 
-					if (st > 0)
+					if (pixels > 0)
 					{
 						Region[NumberOfRegion].NumberOfStroke = NumberOfStroke - Region[NumberOfRegion].IndexStroke;
-						Region[NumberOfRegion].Pixels = st;
-						Region[NumberOfRegion].Texture = (byte)(gr / st);
-						Region[NumberOfRegion].Focus = (byte)(rg / st);
-						Region[NumberOfRegion].Gravity.x = np / st;
-						Region[NumberOfRegion].Gravity.y = sy / st;
+						Region[NumberOfRegion].Pixels = pixels;
+						Region[NumberOfRegion].Texture = (byte)(sumTexture / pixels);
+						Region[NumberOfRegion].Focus = (byte)(sumFocus / pixels);
+						Region[NumberOfRegion].Gravity.x = sumX / pixels;
+						Region[NumberOfRegion].Gravity.y = sumY / pixels;
 						NumberOfRegion++;
 						if (NumberOfRegion >= Region.Length)
 						{
@@ -1075,21 +1075,21 @@ namespace BRANENO.Lib.Abstract
 
 		public void RegionFillSearch(int x1, int x2, int y, int code, int radius)
 		{
-			int x, n2;
+			int x, radiusY;
 			bool f;
 
 			unsafe
 			{
 				fixed (byte* pb = &Abstract.Bitmap[0])
 				{
-					n2 = Radius3[Size * y / SizeY];
+					radiusY = Radius3[Size * y / SizeY];
 					byte* ptr = pb + Abstract.GetIndex(x1, y, 0);
 					f = false;
 					for (x = x1; x <= x2; x++)
 					{
 						if (f == false)
 						{
-							if (*(ptr + LAYER_CODE) == code && (Radius3[Size * x / SizeX] + n2) / 64 == radius)
+							if (*(ptr + LAYER_CODE) == code && (Radius3[Size * x / SizeX] + radiusY) / 64 == radius)
 							{
 								f = true;
 								Seed[NumberOfSeed].x = x;
@@ -1103,7 +1103,7 @@ namespace BRANENO.Lib.Abstract
 						}
 						else
 						{
-							if (*(ptr + LAYER_CODE) != code || (Radius3[Size * x / SizeX] + n2) / 64 != radius)
+							if (*(ptr + LAYER_CODE) != code || (Radius3[Size * x / SizeX] + radiusY) / 64 != radius)
 							{
 								f = false;
 							}
@@ -1119,12 +1119,12 @@ namespace BRANENO.Lib.Abstract
 
 		public void MakeContour()
 		{
-			int mm, nn, kn, v;
+			int mm, nn, bestScore, bestLevel;
 			int n;
-			int org = SizeX * SizeY / 100;//%
+			int minPixels = SizeX * SizeY / 100;//%
 
-			kn = int.MinValue;
-			v = 0;
+			bestScore = int.MinValue;
+			bestLevel = 0;
 			for (n = 0 + 8; n < 256 - 8; n++)
 			{
 				mm = nn = 0;
@@ -1142,19 +1142,19 @@ namespace BRANENO.Lib.Abstract
 					}
 				}
 
-				if (mm > org && nn > org)
+				if (mm > minPixels && nn > minPixels)
 				{
 					mm = ScoreContour();
-					if (mm > kn)
+					if (mm > bestScore)
 					{
-						kn = mm;
-						v = n;
+						bestScore = mm;
+						bestLevel = n;
 					}
 				}
 			}
 			for (int i = 0; i < NumberOfRegion; i++)
 			{
-				if (Region[i].Focus >= v)
+				if (Region[i].Focus >= bestLevel)
 				{
 					Region[i].Status = 1;
 				}
