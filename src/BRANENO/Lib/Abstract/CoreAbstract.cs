@@ -43,12 +43,6 @@ namespace BRANENO.Lib.Abstract
 
 		public const int CONTOUR_BACK = 0;
 		public const int CONTOUR_FORE = 1;
-
-		// the level of analysis the painting engine asks for (Setup's level)
-		public static class EnumConstraint
-		{
-			public const int Constraint = LEVEL_MASK;
-		}
 		
 		public int Size;//生成可能最大サイズ
 		public int SizeR;//対角距離

@@ -370,7 +370,7 @@ public partial class VpBase
 
 
 		if (Setting.RequireMakeAbstract == true)
-			Awareness.Setup(Canvas,CoreAbstract.EnumConstraint.Constraint,CoreMath.MinMax(Setting.SizeAbstract,100,800),Setting.NumberOfFocusRect,Setting.FocusRect,Setting.FocusRotation,Progress);
+			Awareness.Setup(Canvas,CoreAbstract.LEVEL_MASK,CoreMath.MinMax(Setting.SizeAbstract,100,800),Setting.NumberOfFocusRect,Setting.FocusRect,Setting.FocusRotation,Progress);
 
 		Abstract.Setup(Awareness.Abstract);
 
