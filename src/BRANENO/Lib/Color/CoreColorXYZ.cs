@@ -5,13 +5,6 @@ namespace BRANENO.Lib.Color
 {
 	public class CoreColorXYZ : CoreColor
 	{
-		// colour space the constructor's mode names: RGB works through HSL, HCL through hue, chroma, lightness
-		public static class COLOR_XYZ
-		{
-			public const int RGB = COLOR_SPACE_HSL;
-			public const int HCL = COLOR_SPACE_HCL;
-		}
-
 		public int				X, Y, Z;
 		public int				HH, SS, LL;
 		public int				ScaleZ;
@@ -29,8 +22,8 @@ namespace BRANENO.Lib.Color
 		private int[]			HslToXyzS	= new int[]{0,40,90,120,140,160,180,200,256};
 		private int[]			HslToXyzL	= new int[]{40,45,85,120,145,170,190,210,240};
 
-		public CoreColorXYZ(int mode = 1)
-			: base(1)
+		public CoreColorXYZ(int mode = COLOR_SPACE_HSL)
+			: base(COLOR_SPACE_HSL)
 		{
 			ColorSpace		= mode;
 			X	= Y	= Z	= HH = SS = LL = 0;

@@ -52,8 +52,8 @@ namespace BRANENO.Vp.Color
     public class VpColor:object
     {
         const int RandomMagic = 101;
-        private CoreColorXYZ ColorHcl = new CoreColorXYZ(CoreColorXYZ.COLOR_XYZ.HCL);
-        private CoreColorXYZ Color = new CoreColorXYZ(CoreColorXYZ.COLOR_XYZ.RGB);
+        private CoreColorXYZ ColorHcl = new CoreColorXYZ(CoreColorXYZ.COLOR_SPACE_HCL);
+        private CoreColorXYZ Color = new CoreColorXYZ(CoreColorXYZ.COLOR_SPACE_HSL);
         private CoreColorMap ColorMap = new CoreColorMap();
         private CoreConstPalette ConstPalette = new CoreConstPalette();
         private CoreTable TblHistL = new CoreTable();

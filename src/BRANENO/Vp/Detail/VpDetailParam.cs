@@ -40,7 +40,7 @@ namespace BRANENO.Vp.Detail
         private CoreBitmapLayer Material=new CoreBitmapLayer(BitmapLayerType.NONE);
         private VpMaterialHeadSt Head;
         public string Name = "";
-        private CoreColorXYZ Color = new CoreColorXYZ(CoreColorXYZ.COLOR_XYZ.RGB);
+        private CoreColorXYZ Color = new CoreColorXYZ(CoreColorXYZ.COLOR_SPACE_HSL);
         private RandomMD Random = new RandomMD();
         private FractalNoise NoiseX = new FractalNoise();
         private FractalNoise NoiseY = new FractalNoise();
