@@ -69,7 +69,7 @@ namespace BRANENO.Lib.Clustering {
             if ((this.MinDistance > 0) && (devideDistribute > 1)) {
                 this.DevideOfSampleDistributer = devideDistribute;
                 this.NumberOfSampleDistributer = (int)Math.Pow(this.DevideOfSampleDistributer, this.Dimension);
-                this.DenomSampleDistributer = (int)Math.Ceiling((double)(256.0 / this.DevideOfSampleDistributer));
+                this.DenomSampleDistributer = (int)Math.Ceiling(256.0 / this.DevideOfSampleDistributer);
                 if (this.NumberOfSampleDistributer > CLUSTERING_MAX_SAMPLEDISTRIBUTER) {
                     this.NumberOfSampleDistributer = 0;
                     this.MinDistance = 0;
@@ -97,64 +97,64 @@ namespace BRANENO.Lib.Clustering {
 
         public void AddSample(byte[] data) {
             if (this.NumberOfSample < this.NumberOfMaxSample) {
-                int num;
-                int num2;
-                int num3;
-                int num4;
-                int num7;
-                int num9;
+                int d;
+                int portion;
+                int i;
+                int distance;
+                int place;
+                int ofsSample;
                 if (this.MinDistance > 0) {
                     if (this.NumberOfSampleDistributer <= 0) {
-                        num2 = 0;
-                        while (num2 < this.NumberOfSample) {
-                            num4 = 0;
-                            num9 = num2 * this.Dimension;
-                            for (num = 0; num < this.Dimension; num++) {
-                                num4 += (data[num] - this.Sample[num9 + num]) * (data[num] - this.Sample[num9 + num]) * this.ScaleDimension[num] / 0x100;
+                        i = 0;
+                        while (i < this.NumberOfSample) {
+                            distance = 0;
+                            ofsSample = i * this.Dimension;
+                            for (d = 0; d < this.Dimension; d++) {
+                                distance += (data[d] - this.Sample[ofsSample + d]) * (data[d] - this.Sample[ofsSample + d]) * this.ScaleDimension[d] / 0x100;
                             }
-                            if (num4 < this.MinDistance) {
+                            if (distance < this.MinDistance) {
                                 return;
                             }
-                            num2++;
+                            i++;
                         }
                     }
                     else {
-                        num2 = 0;
-                        num7 = 1;
-                        for (num = 0; num < this.Dimension; num++) {
-                            num2 += (data[num] / this.DenomSampleDistributer) * num7;
-                            num7 *= this.DevideOfSampleDistributer;
+                        portion = 0;
+                        place = 1;
+                        for (d = 0; d < this.Dimension; d++) {
+                            portion += (data[d] / this.DenomSampleDistributer) * place;
+                            place *= this.DevideOfSampleDistributer;
                         }
-                        num3 = 0;
-                        while (num3 < this.NumberOfPortionSample[num2]) {
-                            num4 = 0;
-                            num9 = num3 * this.Dimension;
-                            for (num = 0; num < this.Dimension; num++) {
-                                num4 += ((data[num] - this.SampleDistributer[num2][num9 + num]) * (data[num] - this.SampleDistributer[num2][num9 + num])) * this.ScaleDimension[num] / 0x100;
+                        i = 0;
+                        while (i < this.NumberOfPortionSample[portion]) {
+                            distance = 0;
+                            ofsSample = i * this.Dimension;
+                            for (d = 0; d < this.Dimension; d++) {
+                                distance += ((data[d] - this.SampleDistributer[portion][ofsSample + d]) * (data[d] - this.SampleDistributer[portion][ofsSample + d])) * this.ScaleDimension[d] / 0x100;
                             }
-                            if (num4 < this.MinDistance) {
+                            if (distance < this.MinDistance) {
                                 return;
                             }
-                            num3++;
+                            i++;
                         }
-                        this.NumberOfPortionSample[num2]++;
-                        if ((this.NumberOfPortionSample[num2] * this.Dimension) > this.SampleDistributer[num2].Length) {
-                            Array.Resize<byte>(ref this.SampleDistributer[num2], (this.NumberOfPortionSample[num2] + 100) * this.Dimension);
+                        this.NumberOfPortionSample[portion]++;
+                        if ((this.NumberOfPortionSample[portion] * this.Dimension) > this.SampleDistributer[portion].Length) {
+                            Array.Resize<byte>(ref this.SampleDistributer[portion], (this.NumberOfPortionSample[portion] + 100) * this.Dimension);
                         }
-                        Array.Copy(data, 0, this.SampleDistributer[num2], (this.NumberOfPortionSample[num2] - 1) * this.Dimension, this.Dimension);
+                        Array.Copy(data, 0, this.SampleDistributer[portion], (this.NumberOfPortionSample[portion] - 1) * this.Dimension, this.Dimension);
                     }
                 }
-                int num8 = this.NumberOfSample * this.Dimension;
-                for (num = 0; num < this.Dimension; num++) {
-                    this.Sample[num8 + num] = data[num];
+                int ofs = this.NumberOfSample * this.Dimension;
+                for (d = 0; d < this.Dimension; d++) {
+                    this.Sample[ofs + d] = data[d];
                 }
                 this.NumberOfSample++;
                 if (this.NumberOfDifferSample < this.NumberOfFloat) {
-                    num8 = this.NumberOfFixed * this.Dimension;
-                    for (num3 = 0; num3 < this.NumberOfDifferSample; num3++) {
+                    ofs = this.NumberOfFixed * this.Dimension;
+                    for (i = 0; i < this.NumberOfDifferSample; i++) {
                         bool differ = false;
-                        for (num = 0; num < this.Dimension; num++) {
-                            if (this.Cluster[num8 + num] != data[num]) {
+                        for (d = 0; d < this.Dimension; d++) {
+                            if (this.Cluster[ofs + d] != data[d]) {
                                 differ = true;
                                 break;
                             }
@@ -162,11 +162,11 @@ namespace BRANENO.Lib.Clustering {
                         if (!differ) {
                             return;
                         }
-                        num8 += this.Dimension;
+                        ofs += this.Dimension;
                     }
-                    num8 = (this.NumberOfFixed + this.NumberOfDifferSample) * this.Dimension;
-                    for (num = 0; num < this.Dimension; num++) {
-                        this.Cluster[num8 + num] = data[num];
+                    ofs = (this.NumberOfFixed + this.NumberOfDifferSample) * this.Dimension;
+                    for (d = 0; d < this.Dimension; d++) {
+                        this.Cluster[ofs + d] = data[d];
                     }
                     this.NumberOfDifferSample++;
                 }
@@ -174,73 +174,73 @@ namespace BRANENO.Lib.Clustering {
         }
 
         public int Exe(int nLoops, int merge, int reso) {
-            bool flag;
+            bool isMoved;
             int[] sum = new int[256];
             this.NumberOfDifferSample = CoreMath.Max(1, this.NumberOfDifferSample);
-            int num;
-            int num2;
-            int num3;
-            int num4;
-            int num5;
-            int num6;
-            int num7;
+            int loop;
+            int d;
+            int nearest;
+            int count;
+            int mean;
+            int ofsCluster;
+            int ofsSample;
             int i;
             int j;
             for (j = 0; j < this.NumberOfFloat; j++) {
-                num6 = (this.NumberOfFixed + j) * this.Dimension;
-                num7 = (this.NumberOfFixed + (j % this.NumberOfDifferSample)) * this.Dimension;
-                if (num6 != num7) {
-                    for (num2 = 0; num2 < this.Dimension; num2++) {
-                        this.Cluster[num6 + num2] = this.Cluster[num7 + num2];
+                ofsCluster = (this.NumberOfFixed + j) * this.Dimension;
+                ofsSample = (this.NumberOfFixed + (j % this.NumberOfDifferSample)) * this.Dimension;
+                if (ofsCluster != ofsSample) {
+                    for (d = 0; d < this.Dimension; d++) {
+                        this.Cluster[ofsCluster + d] = this.Cluster[ofsSample + d];
                     }
                 }
             }
-            for (num = 0; num < nLoops; num++) {
+            for (loop = 0; loop < nLoops; loop++) {
                 for (i = 0; i < this.NumberOfSample; i++) {
-                    uint num8;
-                    uint num9 = uint.MaxValue;
-                    num3 = 0;
+                    uint distance;
+                    uint nearestDistance = uint.MaxValue;
+                    nearest = 0;
                     for (j = 0; j < this.NumberOfFloat; j++) {
-                        num6 = (this.NumberOfFixed + j) * this.Dimension;
-                        num7 = i * this.Dimension;
-                        num8 = 0;
-                        for (num2 = 0; num2 < this.Dimension; num2++) {
-                            num8 += (uint)(((this.Sample[num7 + num2] - this.Cluster[num6 + num2]) * (this.Sample[num7 + num2] - this.Cluster[num6 + num2])) * this.ScaleDimension[num2] / 0x100);
+                        ofsCluster = (this.NumberOfFixed + j) * this.Dimension;
+                        ofsSample = i * this.Dimension;
+                        distance = 0;
+                        for (d = 0; d < this.Dimension; d++) {
+                            distance += (uint)(((this.Sample[ofsSample + d] - this.Cluster[ofsCluster + d]) * (this.Sample[ofsSample + d] - this.Cluster[ofsCluster + d])) * this.ScaleDimension[d] / 0x100);
                         }
-                        if (num8 < num9) {
-                            num9 = num8;
-                            num3 = j;
+                        if (distance < nearestDistance) {
+                            nearestDistance = distance;
+                            nearest = j;
                         }
                     }
-                    this.Label[i] = (byte)(this.NumberOfFixed + num3);
+                    this.Label[i] = (byte)(this.NumberOfFixed + nearest);
                 }
-                flag = false;
+                isMoved = false;
                 for (j = this.NumberOfFixed; j < this.NumberOfCluster; j++) {
-                    num6 = j * this.Dimension;
-                    for (num2 = 0; num2 < this.Dimension; num2++) {
-                        sum[num2] = 0;
+                    ofsCluster = j * this.Dimension;
+                    for (d = 0; d < this.Dimension; d++) {
+                        sum[d] = 0;
                     }
-                    num4 = 0;
+                    count = 0;
                     for (i = 0; i < this.NumberOfSample; i++) {
-                        num7 = i * this.Dimension;
+                        ofsSample = i * this.Dimension;
                         if (this.Label[i] == j) {
-                            num4++;
-                            for (num2 = 0; num2 < this.Dimension; num2++) {
-                                sum[num2] += this.Sample[num7 + num2];
+                            count++;
+                            for (d = 0; d < this.Dimension; d++) {
+                                sum[d] += this.Sample[ofsSample + d];
                             }
                         }
                     }
-                    if (num4 > 0) {
-                        for (num2 = 0; num2 < this.Dimension; num2++) {
-                            num5 = sum[num2] / num4;
-                            if (Math.Abs(this.Cluster[num6 + num2] - num5) > reso) {
-                                flag = true;
+                    if (count > 0) {
+                        for (d = 0; d < this.Dimension; d++) {
+                            mean = sum[d] / count;
+                            if (Math.Abs(this.Cluster[ofsCluster + d] - mean) > reso) {
+                                isMoved = true;
                             }
-                            this.Cluster[num6 + num2] = (byte)num5;
+                            this.Cluster[ofsCluster + d] = (byte)mean;
                         }
                     }
                 }
-                if (!flag) {
+                if (!isMoved) {
                     break;
                 }
             }
@@ -248,46 +248,46 @@ namespace BRANENO.Lib.Clustering {
                 this.Merge(merge);
             }
             this.Optimize();
-            return num;
+            return loop;
         }
 
         public int Merge(int merge) {
-            int num2;
-            int num14;
-            int num15;
-            uint num16;
-            uint num13 = (uint)((merge * merge) * this.Dimension);
+            int k;
+            int ofsJ;
+            int ofsI;
+            uint distance;
+            uint mergeDistance = (uint)((merge * merge) * this.Dimension);
             if (this.NumberOfFloat <= 2) {
                 return this.NumberOfFloat;
             }
-            int num = 0;
-            while (num < (this.NumberOfCluster - 1)) {
-                num14 = num * this.Dimension;
-                for (int i = num + 1; i < this.NumberOfCluster; i++) {
-                    num15 = i * this.Dimension;
-                    num16 = 0;
+            int j = 0;
+            while (j < (this.NumberOfCluster - 1)) {
+                ofsJ = j * this.Dimension;
+                for (int i = j + 1; i < this.NumberOfCluster; i++) {
+                    ofsI = i * this.Dimension;
+                    distance = 0;
                     int index = 0;
                     while (index < this.Dimension) {
-                        num16 += (uint)(((this.Cluster[num14 + index] - this.Cluster[num15 + index]) * (this.Cluster[num14 + index] - this.Cluster[num15 + index])) * this.ScaleDimension[index] / 0x100);
+                        distance += (uint)(((this.Cluster[ofsJ + index] - this.Cluster[ofsI + index]) * (this.Cluster[ofsJ + index] - this.Cluster[ofsI + index])) * this.ScaleDimension[index] / 0x100);
                         index++;
                     }
-                    if ((num16 < num13) && (i >= this.NumberOfFixed)) {
-                        if (num >= this.NumberOfFixed) {
+                    if ((distance < mergeDistance) && (i >= this.NumberOfFixed)) {
+                        if (j >= this.NumberOfFixed) {
                             for (index = 0; index < this.Dimension; index++) {
-                                this.Cluster[num14 + index] = (byte)((this.Cluster[num14 + index] + this.Cluster[num15 + index]) / 2);
+                                this.Cluster[ofsJ + index] = (byte)((this.Cluster[ofsJ + index] + this.Cluster[ofsI + index]) / 2);
                             }
                         }
-                        for (num2 = 0; num2 < this.NumberOfSample; num2++) {
-                            if (this.Label[num2] == i) {
-                                this.Label[num2] = (byte)num;
+                        for (k = 0; k < this.NumberOfSample; k++) {
+                            if (this.Label[k] == i) {
+                                this.Label[k] = (byte)j;
                             }
-                            else if (this.Label[num2] > i) {
-                                this.Label[num2]--;
+                            else if (this.Label[k] > i) {
+                                this.Label[k]--;
                             }
                         }
-                        int num17 = (this.NumberOfCluster - i) - 1;
-                        for (num2 = 0; num2 < (num17 * this.Dimension); num2++) {
-                            this.Cluster[num15 + num2] = this.Cluster[(num15 + num2) + this.Dimension];
+                        int rest = (this.NumberOfCluster - i) - 1;
+                        for (k = 0; k < (rest * this.Dimension); k++) {
+                            this.Cluster[ofsI + k] = this.Cluster[(ofsI + k) + this.Dimension];
                         }
                         this.NumberOfFloat--;
                         this.NumberOfCluster--;
@@ -298,46 +298,46 @@ namespace BRANENO.Lib.Clustering {
                         continue;
                     }
                 }
-                num++;
+                j++;
             }
             return this.NumberOfFloat;
         }
 
         public void Optimize() {
-            int num;
-            int num8;
-            int num9;
-            int num15;
-            bool flag;
-            uint num7 = uint.MaxValue;
+            int j;
+            int ofsOther;
+            int ofs;
+            int nearest;
+            bool isSwapped;
+            uint nearestDistance = uint.MaxValue;
             int index = 0;
             while (index < this.NumberOfCluster) {
-                num9 = index * this.Dimension;
-                num7 = uint.MaxValue;
-                num15 = 0;
-                for (num = 0; num < this.NumberOfCluster; num++) {
-                    num8 = num * this.Dimension;
-                    if (index != num) {
-                        uint num12 = 0;
-                        int num6 = 0;
-                        while (num6 < this.Dimension) {
-                            num12 += (uint)(((this.Cluster[num9 + num6] - this.Cluster[num8 + num6]) * (this.Cluster[num9 + num6] - this.Cluster[num8 + num6])) * this.ScaleDimension[num6] / 0x100);
-                            num6++;
+                ofs = index * this.Dimension;
+                nearestDistance = uint.MaxValue;
+                nearest = 0;
+                for (j = 0; j < this.NumberOfCluster; j++) {
+                    ofsOther = j * this.Dimension;
+                    if (index != j) {
+                        uint distance = 0;
+                        int d = 0;
+                        while (d < this.Dimension) {
+                            distance += (uint)(((this.Cluster[ofs + d] - this.Cluster[ofsOther + d]) * (this.Cluster[ofs + d] - this.Cluster[ofsOther + d])) * this.ScaleDimension[d] / 0x100);
+                            d++;
                         }
-                        if (num12 < num7) {
-                            num7 = num12;
-                            num15 = num;
+                        if (distance < nearestDistance) {
+                            nearestDistance = distance;
+                            nearest = j;
                         }
                     }
                 }
                 if (index < this.NumberOfFixed) {
-                    this.Zone[index] = num7 / 10;
+                    this.Zone[index] = nearestDistance / 10;
                 }
-                else if (num15 < this.NumberOfFixed) {
-                    this.Zone[index] = (num7 * 9) / 10;
+                else if (nearest < this.NumberOfFixed) {
+                    this.Zone[index] = (nearestDistance * 9) / 10;
                 }
                 else {
-                    this.Zone[index] = num7 / 2;
+                    this.Zone[index] = nearestDistance / 2;
                 }
                 index++;
             }
@@ -348,37 +348,37 @@ namespace BRANENO.Lib.Clustering {
                 this.Hist[this.Label[index]]++;
             }
             do {
-                flag = false;
+                isSwapped = false;
                 for (index = this.NumberOfFixed; index < (this.NumberOfCluster - 1); index++) {
                     if (this.Hist[index] < this.Hist[index + 1]) {
-                        num9 = index * this.Dimension;
-                        int num4 = (index + 1) * this.Dimension;
-                        num = 0;
-                        while (num < this.Dimension) {
-                            uint num5 = this.Cluster[num9 + num];
-                            this.Cluster[num9 + num] = this.Cluster[num4 + num];
-                            this.Cluster[num4 + num] = (byte)num5;
-                            num++;
+                        ofs = index * this.Dimension;
+                        int ofsNext = (index + 1) * this.Dimension;
+                        j = 0;
+                        while (j < this.Dimension) {
+                            uint tmp = this.Cluster[ofs + j];
+                            this.Cluster[ofs + j] = this.Cluster[ofsNext + j];
+                            this.Cluster[ofsNext + j] = (byte)tmp;
+                            j++;
                         }
-                        num7 = this.Hist[index];
+                        nearestDistance = this.Hist[index];
                         this.Hist[index] = this.Hist[index + 1];
-                        this.Hist[index + 1] = num7;
-                        num7 = this.Zone[index];
+                        this.Hist[index + 1] = nearestDistance;
+                        nearestDistance = this.Zone[index];
                         this.Zone[index] = this.Zone[index + 1];
-                        this.Zone[index + 1] = num7;
-                        for (num = 0; num < this.NumberOfSample; num++) {
-                            if (this.Label[num] == index) {
-                                this.Label[num] = (byte)(index + 1);
+                        this.Zone[index + 1] = nearestDistance;
+                        for (j = 0; j < this.NumberOfSample; j++) {
+                            if (this.Label[j] == index) {
+                                this.Label[j] = (byte)(index + 1);
                             }
-                            else if (this.Label[num] == (index + 1)) {
-                                this.Label[num] = (byte)index;
+                            else if (this.Label[j] == (index + 1)) {
+                                this.Label[j] = (byte)index;
                             }
                         }
-                        flag = true;
+                        isSwapped = true;
                     }
                 }
             }
-            while (flag);
+            while (isSwapped);
         }
 
         public int GetLabel(int nSample) {
@@ -386,95 +386,94 @@ namespace BRANENO.Lib.Clustering {
         }
 
         public int GetLabel(byte[] data) {
-            int num2;
-            int num4;
-            uint num = uint.MaxValue;
-            int num3 = 0;
+            int d;
+            int ofs;
+            uint nearestDistance = uint.MaxValue;
+            int label = 0;
             for (int i = 0; i < this.NumberOfCluster; i++) {
-                num4 = i * this.Dimension;
-                uint num5 = 0;
-                for (num2 = 0; num2 < this.Dimension; num2++) {
-                    num5 += (uint)(((data[num2] - this.Cluster[num4 + num2]) * (data[num2] - this.Cluster[num4 + num2])) * this.ScaleDimension[num2] / 0x100);
+                ofs = i * this.Dimension;
+                uint distance = 0;
+                for (d = 0; d < this.Dimension; d++) {
+                    distance += (uint)(((data[d] - this.Cluster[ofs + d]) * (data[d] - this.Cluster[ofs + d])) * this.ScaleDimension[d] / 0x100);
                 }
-                if (num5 < num) {
-                    num = num5;
-                    num3 = i;
-                    if (num5 <= this.Zone[i]) {
+                if (distance < nearestDistance) {
+                    nearestDistance = distance;
+                    label = i;
+                    if (distance <= this.Zone[i]) {
                         break;
                     }
                 }
             }
-            return num3;
+            return label;
         }
 
         public double GetLabel(byte[] data, ref int code1, ref int code2) {
             code1 = code2 = 0;
             for (int j = 0; j < 2; j++) {
-                uint num5 = uint.MaxValue;
+                uint nearestDistance = uint.MaxValue;
                 for (int i = 0; i < this.NumberOfCluster; i++) {
-                    int num2 = i * this.Dimension;
+                    int ofs = i * this.Dimension;
                     if ((j == 0) || (i != code1)) {
-                        uint num4 = 0;
+                        uint distance = 0;
                         for (int k = 0; k < this.Dimension; k++) {
-                            num4 += (uint)(((data[k] - this.Cluster[num2 + k]) * (data[k] - this.Cluster[num2 + k])) * this.ScaleDimension[k] / 0x100);
+                            distance += (uint)(((data[k] - this.Cluster[ofs + k]) * (data[k] - this.Cluster[ofs + k])) * this.ScaleDimension[k] / 0x100);
                         }
-                        if (num4 < num5) {
-                            num5 = num4;
+                        if (distance < nearestDistance) {
+                            nearestDistance = distance;
                             if (j == 0) {
                                 code1 = i;
                             }
                             else {
                                 code2 = i;
                             }
-                            if (num4 <= this.Zone[i]) {
+                            if (distance <= this.Zone[i]) {
                                 break;
                             }
                         }
                     }
                 }
             }
-            int num = code1 * this.Dimension;
-            double num7 = this.Cluster[num];
-            double num8 = this.Cluster[num + 1];
-            double num9 = this.Cluster[num + 2];
-            num = code2 * this.Dimension;
-            double num10 = this.Cluster[num];
-            double num11 = this.Cluster[num + 1];
-            double num12 = this.Cluster[num + 2];
-            double v = num10 - num7;
-            double num14 = num11 - num8;
-            double num15 = num12 - num9;
-            if (((v != 0.0) || (num14 != 0.0)) || (num15 != 0.0)) {
-                return -((((num7 - data[0]) * v) + ((num8 - data[1]) * num14)) + ((num9 - data[2]) * num15)) / (((v * v) + (num14 * num14)) + (num15 * num15));
+            int ofsCode = code1 * this.Dimension;
+            double x1 = this.Cluster[ofsCode];
+            double y1 = this.Cluster[ofsCode + 1];
+            double z1 = this.Cluster[ofsCode + 2];
+            ofsCode = code2 * this.Dimension;
+            double x2 = this.Cluster[ofsCode];
+            double y2 = this.Cluster[ofsCode + 1];
+            double z2 = this.Cluster[ofsCode + 2];
+            double dx = x2 - x1;
+            double dy = y2 - y1;
+            double dz = z2 - z1;
+            if (((dx != 0.0) || (dy != 0.0)) || (dz != 0.0)) {
+                return -((((x1 - data[0]) * dx) + ((y1 - data[1]) * dy)) + ((z1 - data[2]) * dz)) / (((dx * dx) + (dy * dy)) + (dz * dz));
             }
             return 0.0;
         }
 
         public int GetLabelLimited(byte[] data, int param) {
             int k;
-            int num3 = CoreMath.MinMax((this.NumberOfCluster * param) / 0x100, 1, this.NumberOfCluster);
-            uint num2 = uint.MaxValue;
-            int num4 = 0;
-            for (int i = 0; i < num3; i++) {
-                int num6 = i * this.Dimension;
-                uint num5 = 0;
+            int limit = CoreMath.MinMax((this.NumberOfCluster * param) / 0x100, 1, this.NumberOfCluster);
+            uint nearestDistance = uint.MaxValue;
+            int label = 0;
+            for (int i = 0; i < limit; i++) {
+                int ofs = i * this.Dimension;
+                uint distance = 0;
                 for (k = 0; k < this.Dimension; k++) {
-                    num5 += (uint)(((data[k] - this.Cluster[num6 + k]) * (data[k] - this.Cluster[num6 + k])) * this.ScaleDimension[k] / 0x100);
+                    distance += (uint)(((data[k] - this.Cluster[ofs + k]) * (data[k] - this.Cluster[ofs + k])) * this.ScaleDimension[k] / 0x100);
                 }
-                if (num5 < num2) {
-                    num2 = num5;
-                    num4 = i;
-                    if (num5 <= this.Zone[i]) {
+                if (distance < nearestDistance) {
+                    nearestDistance = distance;
+                    label = i;
+                    if (distance <= this.Zone[i]) {
                         break;
                     }
                 }
             }
-            return num4;
+            return label;
         }
 
         public byte GetCluster(int index, int dim) {
-            int num = (CoreMath.Min(index, this.NumberOfCluster - 1) * this.Dimension) + CoreMath.Min(dim, this.Dimension - 1);
-            return this.Cluster[num];
+            return this.Cluster[(CoreMath.Min(index, this.NumberOfCluster - 1) * this.Dimension) + CoreMath.Min(dim, this.Dimension - 1)];
         }
     }
 }
