@@ -512,7 +512,7 @@ namespace BRANENO.Lib.ColorMap
 			if(!file.CheckID("CoreColorMap", 0)){
 				return false;
 			}
-			file.InitPointer(GRIDSIZE);
+			file.InitPointer(16);
 			TotalHistReq		= file.GetInt32();
 			MaxHistReq			= file.GetInt32();
 			BoundReq.x1			= file.GetInt32();
@@ -534,7 +534,7 @@ namespace BRANENO.Lib.ColorMap
 		public	void	SaveCore(CoreFileData file)
 		{
 			file.InitPointer(0);
-			file.SetName("CoreColorMap",GRIDSIZE);
+			file.SetName("CoreColorMap",16);
 			file.SetInt32(TotalHistReq);
 			file.SetInt32(MaxHistReq);
 			file.SetInt32(BoundReq.x1);
