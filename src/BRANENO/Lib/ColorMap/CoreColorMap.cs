@@ -303,35 +303,35 @@ namespace BRANENO.Lib.ColorMap
 					int		s	= Random.RandomInt(GRIDSIZE);
 					if(s < X0 || s > X1)
 						continue;
-					int		y, Y, x, X;
+					int		highL, lowL, highC, lowC;
 					if(l > 0){
-						Y	= TransL[l-1, s];
+						lowL	= TransL[l-1, s];
 					}
 					else{
-						Y	= y0;
+						lowL	= y0;
 					}
 					if(l < GRIDSIZE){
-						y	= TransL[l+1, s];
+						highL	= TransL[l+1, s];
 					}
 					else{
-						y	= y1;
+						highL	= y1;
 					}
 					if(s > 0){
-						X	= TransC[l, s-1];
+						lowC	= TransC[l, s-1];
 					}
 					else{
-						X	= x0;
+						lowC	= x0;
 					}
 					if(s < GRIDSIZE){
-						x	= TransC[l, s+1];
+						highC	= TransC[l, s+1];
 					}
 					else{
-						x	= x1;
+						highC	= x1;
 					}
 					int		sl	= TransL[l, s];
 					int		ss	= TransC[l, s];
-					TransL[l, s]	= Y + Random.RandomInt(y - Y);
-					TransC[l, s]	= X + Random.RandomInt(x - X);
+					TransL[l, s]	= lowL + Random.RandomInt(highL - lowL);
+					TransC[l, s]	= lowC + Random.RandomInt(highC - lowC);
 					d	= GetDistance();
 					if(d < Distance){
 						Distance	= d;
