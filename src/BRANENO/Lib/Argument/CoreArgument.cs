@@ -80,13 +80,13 @@ namespace BRANENO.Lib.Argument {
             if (maxlen <= 0) {
                 maxlen = SIZE_KEY_MAX;
             }
-            byte[] bufkey = new byte[maxlen+1];
+            byte[] bufval = new byte[maxlen+1];
             byte[] buf = new byte[maxlen+1];
-            if (Get(key, buf, bufkey, maxlen)) {
+            if (Get(key, buf, bufval, maxlen)) {
                 if (isUnicode) {
-                    result = Encoding.GetEncoding("utf-8").GetString(bufkey, 0, maxlen);
+                    result = Encoding.GetEncoding("utf-8").GetString(bufval, 0, maxlen);
                 } else {
-                    result = Encoding.GetEncoding("us-ascii").GetString(bufkey, 0, maxlen);
+                    result = Encoding.GetEncoding("us-ascii").GetString(bufval, 0, maxlen);
                 }
             } else {
                 result = defaults;
