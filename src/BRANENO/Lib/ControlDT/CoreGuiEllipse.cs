@@ -149,15 +149,10 @@ namespace BRANENO.Lib.ControlDT
 
                 if ((xdif != 0) || (ydif != 0))
                 {
-                    int nowX = OrgFocusRect.x1 + xdif;
-                    int nowY = OrgFocusRect.y1 + ydif;
-                    int newX = OrgFocusRect.x2 + xdif;
-                    int newY = OrgFocusRect.y2 + ydif;
-
-                    RectEllipse[IndexEdit].x1 = nowX;
-                    RectEllipse[IndexEdit].y1 = nowY;
-                    RectEllipse[IndexEdit].x2 = newX;
-                    RectEllipse[IndexEdit].y2 = newY;
+                    RectEllipse[IndexEdit].x1 = OrgFocusRect.x1 + xdif;
+                    RectEllipse[IndexEdit].y1 = OrgFocusRect.y1 + ydif;
+                    RectEllipse[IndexEdit].x2 = OrgFocusRect.x2 + xdif;
+                    RectEllipse[IndexEdit].y2 = OrgFocusRect.y2 + ydif;
 
                     Draw(true);
                 }
