@@ -107,50 +107,50 @@ namespace BRANENO.Lib.Color {
                     this.R = this.G = this.B = this.MinV = this.MaxV = this.L;
                 }
                 else {
-                    int num2;
-                    int num3;
+                    int min;
+                    int max;
                     if (this.L < 0x80) {
-                        num3 = (this.L * (0xff + this.S)) / 0xff;
+                        max = (this.L * (0xff + this.S)) / 0xff;
                     }
                     else {
-                        num3 = (this.L + this.S) - ((this.L * this.S) / 0xff);
+                        max = (this.L + this.S) - ((this.L * this.S) / 0xff);
                     }
-                    num2 = (2 * l) - num3;
+                    min = (2 * l) - max;
                     switch (this.H / 0x2a) {
                         case 0:
-                            this.R = num3;
-                            this.G = num2 + (((num3 - num2) * h) / 0x2a);
-                            this.B = num2;
+                            this.R = max;
+                            this.G = min + (((max - min) * h) / 0x2a);
+                            this.B = min;
                             break;
 
                         case 1:
-                            this.R = num2 + (((num3 - num2) * (0x54 - h)) / 0x2a);
-                            this.G = num3;
-                            this.B = num2;
+                            this.R = min + (((max - min) * (0x54 - h)) / 0x2a);
+                            this.G = max;
+                            this.B = min;
                             break;
 
                         case 2:
-                            this.R = num2;
-                            this.G = num3;
-                            this.B = num2 + (((num3 - num2) * (h - 0x54)) / 0x2a);
+                            this.R = min;
+                            this.G = max;
+                            this.B = min + (((max - min) * (h - 0x54)) / 0x2a);
                             break;
 
                         case 3:
-                            this.R = num2;
-                            this.G = num2 + (((num3 - num2) * (0xa8 - h)) / 0x2a);
-                            this.B = num3;
+                            this.R = min;
+                            this.G = min + (((max - min) * (0xa8 - h)) / 0x2a);
+                            this.B = max;
                             break;
 
                         case 4:
-                            this.R = num2 + (((num3 - num2) * (h - 0xa8)) / 0x2a);
-                            this.G = num2;
-                            this.B = num3;
+                            this.R = min + (((max - min) * (h - 0xa8)) / 0x2a);
+                            this.G = min;
+                            this.B = max;
                             break;
 
                         case 5:
-                            this.R = num3;
-                            this.G = num2;
-                            this.B = num2 + (((num3 - num2) * (COLOR_HUE_RANGE - h)) / 0x2a);
+                            this.R = max;
+                            this.G = min;
+                            this.B = min + (((max - min) * (COLOR_HUE_RANGE - h)) / 0x2a);
                             break;
                     }
                 }
@@ -160,53 +160,53 @@ namespace BRANENO.Lib.Color {
                     this.R = this.G = this.B = this.MinV = this.MaxV = this.L;
                 }
                 else {
-                    int num4;
+                    int maxC;
                     if (this.L >= 0x80) {
-                        num4 = (0xff - this.L) * 2;
+                        maxC = (0xff - this.L) * 2;
                     }
                     else {
-                        num4 = this.L * 2;
+                        maxC = this.L * 2;
                     }
-                    if (this.S > num4) {
-                        this.S = num4;
+                    if (this.S > maxC) {
+                        this.S = maxC;
                     }
-                    int num5 = this.L + (this.S / 2);
-                    int num6 = (2 * this.L) - num5;
+                    int max = this.L + (this.S / 2);
+                    int min = (2 * this.L) - max;
                     switch (this.H / 0x2a) {
                         case 0:
-                            this.R = num5;
-                            this.G = num6 + (((num5 - num6) * h) / 0x2a);
-                            this.B = num6;
+                            this.R = max;
+                            this.G = min + (((max - min) * h) / 0x2a);
+                            this.B = min;
                             break;
 
                         case 1:
-                            this.R = num6 + (((num5 - num6) * (0x54 - h)) / 0x2a);
-                            this.G = num5;
-                            this.B = num6;
+                            this.R = min + (((max - min) * (0x54 - h)) / 0x2a);
+                            this.G = max;
+                            this.B = min;
                             break;
 
                         case 2:
-                            this.R = num6;
-                            this.G = num5;
-                            this.B = num6 + (((num5 - num6) * (h - 0x54)) / 0x2a);
+                            this.R = min;
+                            this.G = max;
+                            this.B = min + (((max - min) * (h - 0x54)) / 0x2a);
                             break;
 
                         case 3:
-                            this.R = num6;
-                            this.G = num6 + (((num5 - num6) * (0xa8 - h)) / 0x2a);
-                            this.B = num5;
+                            this.R = min;
+                            this.G = min + (((max - min) * (0xa8 - h)) / 0x2a);
+                            this.B = max;
                             break;
 
                         case 4:
-                            this.R = num6 + (((num5 - num6) * (h - 0xa8)) / 0x2a);
-                            this.G = num6;
-                            this.B = num5;
+                            this.R = min + (((max - min) * (h - 0xa8)) / 0x2a);
+                            this.G = min;
+                            this.B = max;
                             break;
 
                         case 5:
-                            this.R = num5;
-                            this.G = num6;
-                            this.B = num6 + (((num5 - num6) * (COLOR_HUE_RANGE - h)) / 0x2a);
+                            this.R = max;
+                            this.G = min;
+                            this.B = min + (((max - min) * (COLOR_HUE_RANGE - h)) / 0x2a);
                             break;
                     }
                 }
@@ -244,20 +244,20 @@ namespace BRANENO.Lib.Color {
         public void SetCorrectiveCroma(int c) {
             if (this.ColorSpace == COLOR_SPACE_HCL) {
                 if (this.L >= 0x80) {
-                    int num = (0xff - this.L) * 2;
-                    if (c > num) {
-                        this.L = CoreMath.Max(0x80, this.L - ((c - num) / 2));
-                        this.S = num;
+                    int maxC = (0xff - this.L) * 2;
+                    if (c > maxC) {
+                        this.L = CoreMath.Max(0x80, this.L - ((c - maxC) / 2));
+                        this.S = maxC;
                     }
                     else {
                         this.S = c;
                     }
                 }
                 else {
-                    int num2 = this.L * 2;
-                    if (c > num2) {
-                        this.L = CoreMath.Min(0x80, this.L + ((c - num2) / 2));
-                        this.S = num2;
+                    int maxC = this.L * 2;
+                    if (c > maxC) {
+                        this.L = CoreMath.Min(0x80, this.L + ((c - maxC) / 2));
+                        this.S = maxC;
                     }
                     else {
                         this.S = c;
