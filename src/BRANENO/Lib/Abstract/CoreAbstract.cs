@@ -446,7 +446,7 @@ namespace BRANENO.Lib.Abstract
 				Abstract.Dilation(dilateLevel, LAYER_SKIN, LAYER_WORK1);
 				Abstract.Erosion(dilateLevel - erodeLevel, LAYER_SKIN, LAYER_WORK1);
 
-				Abstract.Set(0, LAYER_WORK1, (CoreRect)null);
+				Abstract.Set(0, LAYER_WORK1, null);
 
 				fixed (byte* pb = &Abstract.Bitmap[0])
 				{
@@ -784,7 +784,7 @@ namespace BRANENO.Lib.Abstract
 					t.Sigmoid(0.06, 0.1, 0, 1.0);
 
 					// 近傍は書き換え前のエッジ率を読む（その場で書き換えた値を読むと走査順に偏る）
-					Abstract.CopyChannel(LAYER_WORK1, LAYER_EDGE, 1, (CoreRect)null, (byte[])null);
+					Abstract.CopyChannel(LAYER_WORK1, LAYER_EDGE, 1, null, null);
 
 					y = 1;
 					while (y < SizeY - 1)
@@ -857,7 +857,7 @@ namespace BRANENO.Lib.Abstract
 			int[,] ds = new int[NUM_FOCUS_GRID, NUM_FOCUS_GRID];
 
 			//アズレをぼかしておくことで、不規則なコードの領域が重なって（図形的に見える）ことを回避して、全体が正円状に近くなるようにしたい。
-			Abstract.CopyChannel(LAYER_WORK1, LAYER_FOCUS, 1, (CoreRect)null, (byte[])null);
+			Abstract.CopyChannel(LAYER_WORK1, LAYER_FOCUS, 1, null, null);
 
 			//ブラーをかけないと小さな１ドット白が一番目立つようなフォーカスマップになってしまうことがある。
 			//ライトボール系などの極めて集中焦点の像は、川筋になる確率が高く、それにフォーカスラインを合わせると焦点が分散してしまい、
@@ -1159,7 +1159,7 @@ namespace BRANENO.Lib.Abstract
 			}
 			MaskScore = ScoreContour() / (1 + SizeX * SizeY / 100);
 
-			Abstract.CopyChannel(LAYER_MASK, LAYER_WORK1, 1, (CoreRect)null, (byte[])null);
+			Abstract.CopyChannel(LAYER_MASK, LAYER_WORK1, 1, null, null);
 			Abstract.Gaussian(2, LAYER_MASK);
 			Abstract.And(MASK_CODE, LAYER_CODE);
 		}
@@ -1451,7 +1451,7 @@ namespace BRANENO.Lib.Abstract
 		public int ScoreContour()
 		{
 			long nF = 0, nB = 0, fF = 0, fB = 0, border = 0;
-			Abstract.Set(0, LAYER_WORK1, (CoreRect)null);
+			Abstract.Set(0, LAYER_WORK1, null);
 			for (int i = 0; i < NumberOfRegion; i++)
 			{
 				if (Region[i].Status == CONTOUR_FORE)

@@ -136,7 +136,7 @@ namespace BRANENO.Lib.Bitmap
                             for (i = 0; i < numLayer; i++)
                                 *(pixDst + i) = *(pixSrc + i);
                             if (numLayer < 4)
-                                *(pixDst + 3) = unchecked((byte)0xff);
+                                *(pixDst + 3) = 0xff;
                             pixSrc += this.SizeP;
                             pixDst += 4;
                         }
@@ -186,14 +186,14 @@ namespace BRANENO.Lib.Bitmap
                                 *(pixDst + 0) = *(pixSrc + 0);
                                 *(pixDst + 1) = *(pixSrc + 1);
                                 *(pixDst + 2) = *(pixSrc + 2);
-                                *(pixDst + 3) = unchecked((byte)0xff);
+                                *(pixDst + 3) = 0xff;
                             }
                             else
                             {
                                 *(pixDst + 0) = *(pixSrc + 2);
                                 *(pixDst + 1) = *(pixSrc + 1);
                                 *(pixDst + 2) = *(pixSrc + 0);
-                                *(pixDst + 3) = unchecked((byte)0xff);
+                                *(pixDst + 3) = 0xff;
                             }
                             pixDst += 4;
                         }
@@ -402,7 +402,6 @@ namespace BRANENO.Lib.Bitmap
             this.SetArea(out xw1, out yw1, out xw2, out yw2, area);
             int index;
             var val2 = (byte)val;
-            index = indexLayer;
             for (y = yw1; y < yw2; y++)
             {
                 index = this.GetIndex(xw1, y, indexLayer);
@@ -584,7 +583,7 @@ namespace BRANENO.Lib.Bitmap
                     byte* pix = ptr + this.GetIndex(xw1, y, 0);
                     for (x = xw1; x < xw2; x++)
                     {
-                        pix[dstLayer] = (byte)Math.Max((int)pix[dstLayer], (int)pix[srcLayer]);
+                        pix[dstLayer] = Math.Max(pix[dstLayer], pix[srcLayer]);
                         pix += this.SizeP;
                     }
                 }
@@ -602,7 +601,7 @@ namespace BRANENO.Lib.Bitmap
                     byte* pix = ptr + this.GetIndex(xw1, y, 0);
                     for (x = xw1; x < xw2; x++)
                     {
-                        pix[dstLayer] = (byte)Math.Min((int)pix[dstLayer], (int)pix[srcLayer]);
+                        pix[dstLayer] = Math.Min(pix[dstLayer], pix[srcLayer]);
                         pix += this.SizeP;
                     }
                 }
