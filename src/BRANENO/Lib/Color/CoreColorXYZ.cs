@@ -104,7 +104,7 @@ namespace BRANENO.Lib.Color
 			HH = TblHslToXyzH[H];
 			SS = TblHslToXyzS[S];
 			LL = TblHslToXyzL[L];
-			int		angle = 256 * HH / 252;
+			int		angle = 256 * HH / COLOR_HUE_RANGE;
 			int		scale = SS * (128-System.Math.Abs(LL-128))/256;
 			X		= 128 + Angle.CosX(angle,scale);
 			Y		= 128 + Angle.SinX(angle,scale);
@@ -117,7 +117,7 @@ namespace BRANENO.Lib.Color
 			HH = TblHslToXyzH[H];
 			SS = TblHslToXyzS[S];
 			LL = TblHslToXyzL[L];
-			int		angle = 256 * HH / 252;
+			int		angle = 256 * HH / COLOR_HUE_RANGE;
 			int		scale = SS * (128-System.Math.Abs(LL-128))/256;
 			X		= 128 + Angle.CosX(angle,scale);
 			Y		= 128 + Angle.SinX(angle,scale);
@@ -129,7 +129,7 @@ namespace BRANENO.Lib.Color
 			X	= x;
 			Y	= y;
 			Z	= z;
-			HH	= 252 * Angle.GetAngle(x-128,y-128) / 256;
+			HH	= COLOR_HUE_RANGE * Angle.GetAngle(x-128,y-128) / 256;
 			int		h = TblXyzToHslH[HH];
 			LL	= Z;
 			int		l = TblXyzToHslL[LL];
