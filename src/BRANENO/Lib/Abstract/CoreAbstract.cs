@@ -664,7 +664,7 @@ namespace BRANENO.Lib.Abstract
 
 		public void MakeTexture()
 		{
-			int x, y, n, j, k, kn, xn, yn, pn, v, kk, ll, pp, rr, ss, t;
+			int x, y, n, j, k, kn, xn, yn, pn, v, prev, first, same, maxSame, changes, bestChanges;
 
 			unsafe
 			{
@@ -677,7 +677,7 @@ namespace BRANENO.Lib.Abstract
 						x = 0;
 						while (x < SizeX)
 						{
-							t = rr = 0;
+							bestChanges = maxSame = 0;
 							n = 0;
 							while (n < 4)
 							{
@@ -688,39 +688,39 @@ namespace BRANENO.Lib.Abstract
 								yn = y + k * 8;
 								if (xn >= 0 && xn < SizeX && yn >= 0 && yn < SizeY)
 								{
-									pp = ss = 0;
+									same = changes = 0;
 									xn = x + j;
 									yn = y + k;
 									byte* ptr2 = ptr + kn + LAYER_CODE;
-									kk = *(ptr + LAYER_CODE);
-									ll = kk;
+									prev = *(ptr + LAYER_CODE);
+									first = prev;
 									pn = 0;
 									while (pn < 8)
 									{
 										v = *ptr2;
-										if (v == ll)
+										if (v == first)
 										{
-											pp++;
+											same++;
 										}
-										if (v != kk)
+										if (v != prev)
 										{
-											ss++;
-											kk = v;
+											changes++;
+											prev = v;
 										}
 										xn += j;
 										yn += k;
 										ptr2 += kn;
 										pn++;
 									}
-									if (pp > rr)
+									if (same > maxSame)
 									{
-										rr = pp;
-										t = ss;
+										maxSame = same;
+										bestChanges = changes;
 									}
 								}
 								n++;
 							}
-							*(ptr + LAYER_TEXTURE) = (byte)(255 * t / 8);
+							*(ptr + LAYER_TEXTURE) = (byte)(255 * bestChanges / 8);
 							ptr += Abstract.SizeP;
 							x++;
 						}
