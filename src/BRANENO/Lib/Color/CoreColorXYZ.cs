@@ -5,13 +5,6 @@ namespace BRANENO.Lib.Color
 {
 	public class CoreColorXYZ : CoreColor
 	{
-		// colour space the constructor's mode names: RGB works through HSL, HCL through hue, chroma, lightness
-		public static class COLOR_XYZ
-		{
-			public const int RGB = COLOR_SPACE_HSL;
-			public const int HCL = COLOR_SPACE_HCL;
-		}
-
 		public int				X, Y, Z;
 		public int				HH, SS, LL;
 		public int				ScaleZ;
@@ -29,8 +22,8 @@ namespace BRANENO.Lib.Color
 		private int[]			HslToXyzS	= new int[]{0,40,90,120,140,160,180,200,256};
 		private int[]			HslToXyzL	= new int[]{40,45,85,120,145,170,190,210,240};
 
-		public CoreColorXYZ(int mode = 1)
-			: base(1)
+		public CoreColorXYZ(int mode = COLOR_SPACE_HSL)
+			: base(COLOR_SPACE_HSL)
 		{
 			ColorSpace		= mode;
 			X	= Y	= Z	= HH = SS = LL = 0;
@@ -111,7 +104,7 @@ namespace BRANENO.Lib.Color
 			HH = TblHslToXyzH[H];
 			SS = TblHslToXyzS[S];
 			LL = TblHslToXyzL[L];
-			int		angle = 256 * HH / 252;
+			int		angle = 256 * HH / COLOR_HUE_RANGE;
 			int		scale = SS * (128-System.Math.Abs(LL-128))/256;
 			X		= 128 + Angle.CosX(angle,scale);
 			Y		= 128 + Angle.SinX(angle,scale);
@@ -124,7 +117,7 @@ namespace BRANENO.Lib.Color
 			HH = TblHslToXyzH[H];
 			SS = TblHslToXyzS[S];
 			LL = TblHslToXyzL[L];
-			int		angle = 256 * HH / 252;
+			int		angle = 256 * HH / COLOR_HUE_RANGE;
 			int		scale = SS * (128-System.Math.Abs(LL-128))/256;
 			X		= 128 + Angle.CosX(angle,scale);
 			Y		= 128 + Angle.SinX(angle,scale);
@@ -136,7 +129,7 @@ namespace BRANENO.Lib.Color
 			X	= x;
 			Y	= y;
 			Z	= z;
-			HH	= 252 * Angle.GetAngle(x-128,y-128) / 256;
+			HH	= COLOR_HUE_RANGE * Angle.GetAngle(x-128,y-128) / 256;
 			int		h = TblXyzToHslH[HH];
 			LL	= Z;
 			int		l = TblXyzToHslL[LL];
