@@ -177,7 +177,7 @@ namespace BRANENO.Lib.Table
             ** テーブルの接合 **
             0〜MAXXが1で MAXX〜 が2のテーブル
         --------------------------- */
-        public void Conect(byte[] tbl1, byte[] tbl2, byte mx, byte my)
+        public void Connect(byte[] tbl1, byte[] tbl2, byte mx, byte my)
         {
 	        for(int i=0; i < SIZE; i++)
             {

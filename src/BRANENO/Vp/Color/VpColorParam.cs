@@ -203,7 +203,7 @@ namespace BRANENO.Vp.Color
             CoreTable twin = new CoreTable();
             if (tbl1.IsValid || tbl2.IsValid)
             {
-                twin.Conect(tbl1.IsValid ? tbl1.Tbl : flat.Tbl, tbl2.IsValid ? tbl2.Tbl : flat.Tbl,
+                twin.Connect(tbl1.IsValid ? tbl1.Tbl : flat.Tbl, tbl2.IsValid ? tbl2.Tbl : flat.Tbl,
                     (byte)CoreMath.MinMax(cx, 1, 255), (byte)CoreMath.MinMax(cy, 0, 255));
             }
             for (int i = 0; i < 256; i++)

@@ -895,7 +895,7 @@ namespace BRANENO.Vp.Score
 				int cx = Procedure[nProc].ParamInt[nPropCx, rgb];
 				int cy = Procedure[nProc].ParamInt[nPropCy, rgb];
 
-				tbl.Conect(t1.Tbl, t2.Tbl, (byte)cx, (byte)cy);
+				tbl.Connect(t1.Tbl, t2.Tbl, (byte)cx, (byte)cy);
 
 				for (int i = 0; i < PROC_MAX; i++)
 				{
