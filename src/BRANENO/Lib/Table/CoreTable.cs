@@ -87,7 +87,7 @@ namespace BRANENO.Lib.Table
             vmin *= MAXVAL;
             vmax *= MAXVAL;
 
-            bool flag;
+            bool isInverse;
             int i;
             int x;
             if (vmin == vmax)
@@ -109,7 +109,7 @@ namespace BRANENO.Lib.Table
                 }
                 return;
             }
-            if (p < 0) { flag = true; p = -p; } else { flag = false; }
+            if (p < 0) { isInverse = true; p = -p; } else { isInverse = false; }
 
             //入力を255倍する
             m *= MAXVAL;
@@ -120,7 +120,7 @@ namespace BRANENO.Lib.Table
             xd = (vmax - vmin) / (dx - d0);		
             for (i = 0; i <= MAXVAL; i++)
             {
-                if (!flag)
+                if (!isInverse)
                 {
                     dx = vmin + xd *
                         ((vmax - vmin) / (1 + Math.Exp(p * (m - i))) - d0);
