@@ -258,9 +258,9 @@ namespace BRANENO.Lib.Table
 	        // スムーシング
 	        if( smooth > 0){
 		        Tbl[0] = 0;
-		        Tbl[MAXVAL] = (byte)MAXVAL;
+		        Tbl[MAXVAL] = MAXVAL;
 		        for(int i=0; i<smooth; ++i){
-			        for(n=1; n<255; ++n){
+			        for(n=1; n<MAXVAL; ++n){
 				        Tbl[n] = (byte)((Tbl[n-1] + Tbl[n] + Tbl[n] + Tbl[n+1])/4);
 			        }
 			        for(n=254; n>0; --n){
