@@ -288,8 +288,8 @@ namespace BRANENO.Lib.Polygon
                 Ajag[i] = 0;
             }
 
-            int lys = Int32.MaxValue;
-            int lye = Int32.MinValue;
+            int lxs = Int32.MaxValue;
+            int lxe = Int32.MinValue;
 
             fixed (byte* pos0 = &Param.Bitmap.Bitmap[0])
             {
@@ -373,8 +373,8 @@ namespace BRANENO.Lib.Polygon
                             ly = step / AjagScale;
                             jstart = aox1 / AjagScale;
                             jstop = aox2 / AjagScale;
-                            lys = CoreMath.Min(jstart, lys);
-                            lye = CoreMath.Max(jstop, lye);
+                            lxs = CoreMath.Min(jstart, lxs);
+                            lxe = CoreMath.Max(jstop, lxe);
 
                             if (AjagMask > 0)
                             {
@@ -439,7 +439,7 @@ namespace BRANENO.Lib.Polygon
                     }
                 }
 
-                if ((step % AjagScale) == 0 && lys <= lye)
+                if ((step % AjagScale) == 0 && lxs <= lxe)
                 {
                     ly = (step / AjagScale) - 1;
                     ly = CoreMath.MinMax(ly, 0, SizeY - 1);
@@ -449,8 +449,8 @@ namespace BRANENO.Lib.Polygon
                         {
                             //a-layer
                             byte* pos;
-                            pos = pos0 + Param.Bitmap.GetIndex(lys, ly, Param.IndexLayerAlpha);
-                            for (lx = lys; lx <= lye; lx++)
+                            pos = pos0 + Param.Bitmap.GetIndex(lxs, ly, Param.IndexLayerAlpha);
+                            for (lx = lxs; lx <= lxe; lx++)
                             {
                                 *pos = (byte)(*pos + ((Param.ColorA - *pos) * CoreMath.Min(Ajag[lx], AjagTotal) / AjagTotal));
                                 pos += Param.Bitmap.SizeP;
@@ -464,8 +464,8 @@ namespace BRANENO.Lib.Polygon
                         {
                             //2-layer
                             byte* pos;
-                            pos = pos0 + Param.Bitmap.GetIndex(lys, ly, Param.IndexLayerRGB);
-                            for (lx = lys; lx <= lye; lx++)
+                            pos = pos0 + Param.Bitmap.GetIndex(lxs, ly, Param.IndexLayerRGB);
+                            for (lx = lxs; lx <= lxe; lx++)
                             {
                                 s = Param.ColorA * CoreMath.Min(Ajag[lx], AjagTotal) / AjagTotal;
                                 *pos = (byte)(*pos + ((Param.ColorB - *pos) * s / 256));
@@ -479,8 +479,8 @@ namespace BRANENO.Lib.Polygon
                         {
                             //4-layer
                             byte* pos;
-                            pos = pos0 + Param.Bitmap.GetIndex(lys, ly, 0);
-                            for (lx = lys; lx <= lye; lx++)
+                            pos = pos0 + Param.Bitmap.GetIndex(lxs, ly, 0);
+                            for (lx = lxs; lx <= lxe; lx++)
                             {
                                 s = Param.ColorA * CoreMath.Min(Ajag[lx], AjagTotal) / AjagTotal;
                                 pos[Param.IndexLayerRGB] = (byte)(pos[Param.IndexLayerRGB] + ((Param.ColorB - pos[Param.IndexLayerRGB]) * s / 256));
@@ -499,8 +499,8 @@ namespace BRANENO.Lib.Polygon
                             }
                         }
                     }
-                    lys = Int32.MaxValue;
-                    lye = Int32.MinValue;
+                    lxs = Int32.MaxValue;
+                    lxe = Int32.MinValue;
                 }
             }
             }
