@@ -106,7 +106,7 @@ namespace BRANENO.Lib.Draw {
 		/// ③ビットマップを縦に分割したバンドごとに、交差しうる線分の範囲を格納する
 		/// </summary>
 		public void PreProcess() {
-			int i,j,id,h,x1,y1,x2,y2,bandy,f;
+			int i,j,r1,h,x1,y1,x2,y2,bandy,f;
 
 			int maxR = 1;
 			i = Param.IndexPointS;
@@ -130,8 +130,8 @@ namespace BRANENO.Lib.Draw {
 			for (; i < Param.IndexPointE; i++) {
 				x1 = Point[i].x;
 				y1 = Point[i].y;
-				id = Point[i].r;
-				if (id >= 0) {
+				r1 = Point[i].r;
+				if (r1 >= 0) {
 					x2 = Point[i + 1].x;
 					y2 = Point[i + 1].y;
 					h = Math.Abs(Point[i + 1].r);
@@ -148,11 +148,11 @@ namespace BRANENO.Lib.Draw {
 					Point[i].cx4 = Point[i].cy4 = -1;
 					for (j = 0; j < 2; j++) { // 接線は両側に2本出来るので２周する
 						if (j == 0) {
-							a0 = id;
+							a0 = r1;
 							a1 = h;
 						}
 						else {
-							a0 = -id;
+							a0 = -r1;
 							a1 = -h;
 						}
 						a = a1 - a0;
@@ -179,7 +179,7 @@ namespace BRANENO.Lib.Draw {
 							cy2 = (int)(oy + dy * t2);
 
 							// 端点が両端の円の範囲内にある場合だけ採用する
-							if (Math.Abs(cx1-x1) <= id && Math.Abs( cy1-y1) <= id && Math.Abs(cx2-x2) <= h && Math.Abs(cy2-y2) <= h) {
+							if (Math.Abs(cx1-x1) <= r1 && Math.Abs( cy1-y1) <= r1 && Math.Abs(cx2-x2) <= h && Math.Abs(cy2-y2) <= h) {
 								if (j == 0) {
 									Point[i].cx1 = cx1;
 									Point[i].cy1 = cy1;
@@ -271,7 +271,7 @@ namespace BRANENO.Lib.Draw {
 			this.SizeX = this.Param.Bitmap.SizeX;
 			this.SizeY = this.Param.Bitmap.SizeY;
 
-			int a,i,j,k,h,x,y,x1,y1,x2,y2,tmp,x3,x4,y3,y4,bx,offset;
+			int a,i,j,k,h,x,y,x1,y1,x2,y2,r2,x3,x4,y3,y4,bx,offset;
 
 			// 描画色と書き込み先のレイヤー位置
 			int colR = this.Param.ColorR;
@@ -327,10 +327,10 @@ namespace BRANENO.Lib.Draw {
 							if (h >= 0) {
 								x2 = Point[j+1].x;
 								y2 = Point[j+1].y;
-								tmp = Math.Abs(Point[j+1].r);
+								r2 = Math.Abs(Point[j+1].r);
 
 								// 以下に該当する線分は対象外。。。どの円とも交差しない判定
-								if (!(y1-h > y && y2-tmp > y) && !(y1+h < y && y2+tmp < y)) {
+								if (!(y1-h > y && y2-r2 > y) && !(y1+h < y && y2+r2 < y)) {
 									int f = AjagSizeX;
 									int t = 0;
 
@@ -342,8 +342,8 @@ namespace BRANENO.Lib.Draw {
 									}
 
 									// 線分の終端側の点も同様に丸端の領域の交点。横切りする
-									if (y2-tmp <= y && y2+tmp >= y ) {
-										bx = GetCircleScan(tmp, y2 - y);
+									if (y2-r2 <= y && y2+r2 >= y ) {
+										bx = GetCircleScan(r2, y2 - y);
 										f = CoreMath.Min(f, x2 - bx);
 										t = CoreMath.Max(t, x2 + bx);
 									}
