@@ -75,14 +75,14 @@ namespace BRANENO.Lib.Geometric
         public static int DistancePointToLine(int x, int y, int x1, int y1, int x2, int y2)
         {
             int dx = (x2 - x1), dy = (y2 - y1);
-            int lgn2 = (dx * dx), llt2 = (dy * dy);
+            int dx2 = (dx * dx), dy2 = (dy * dy);
             int dist;
-            if (lgn2 + llt2 > 0)
+            if (dx2 + dy2 > 0)
             {
                 int pp = dx * dy;
                 int dm1 = x - x1, dm2 = y - y1;
-                long sx = (long)llt2 * dm1 - (long)pp * dm2, sy = (long)lgn2 * dm2 - (long)pp * dm1;
-                long dis2 = (sx * sx + sy * sy) / ((long)(lgn2 + llt2) * (lgn2 + llt2));
+                long sx = (long)dy2 * dm1 - (long)pp * dm2, sy = (long)dx2 * dm2 - (long)pp * dm1;
+                long dis2 = (sx * sx + sy * sy) / ((long)(dx2 + dy2) * (dx2 + dy2));
                 dist = (int)Math.Sqrt(dis2);
             }
             else dist = -1;
