@@ -124,7 +124,7 @@ namespace BRANENO.Lib.Noise
 
             //ｚ軸までループ
 
-            int frac = 0;
+            int depth = 0;
             for (int lenz = FRACTAL_LENGTH; lenz >= 2; lenz /= 2)
             {
                 //トーラスが指定されている場合
@@ -140,7 +140,7 @@ namespace BRANENO.Lib.Noise
                 }
 
                 int len = lenz / 2;
-                int var = Variance[frac];
+                int var = Variance[depth];
 
                 //y軸に対する走査
 
@@ -173,7 +173,7 @@ namespace BRANENO.Lib.Noise
                     }
                 }
                 //次のフラクタルへ
-                frac++;
+                depth++;
             }
             //トーラスが指定されている場合、最後の段の境界部もそろえる
             if (torus)
