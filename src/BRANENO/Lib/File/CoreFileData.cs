@@ -32,8 +32,7 @@ namespace BRANENO.Lib.File {
 			byte[] s = new byte[256];
 			CoreAnsiText.SetString(s, id);
 			int l = CoreAnsiText.Length(s);
-			bool ret = CoreAnsiText.Equal(this.Data, s, l, offset);
-			return ret;
+			return CoreAnsiText.Equal(this.Data, s, l, offset);
 		}
 
 		public void GetName(out string name, int size) {
@@ -83,7 +82,6 @@ namespace BRANENO.Lib.File {
 			byte[] tmp = new byte[size];
 			System.Array.Clear(tmp, 0, size);
 			CoreAnsiText.SetString(tmp, name);
-			int n = CoreAnsiText.Length(tmp);
 			if (this.Pointer + size > this.Data.Length) {
 				System.Array.Resize(ref this.Data, this.Pointer + size);
 			}

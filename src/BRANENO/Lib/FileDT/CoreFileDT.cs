@@ -40,8 +40,7 @@ namespace BRANENO.Lib.FileDT {
 				break;
 			}
 			fullpath = root.Replace('\\', System.IO.Path.DirectorySeparatorChar);
-			bool result = System.IO.Directory.Exists(fullpath);
-			return result;
+			return System.IO.Directory.Exists(fullpath);
 		}
 
 		/// <summary>
@@ -64,8 +63,7 @@ namespace BRANENO.Lib.FileDT {
 				break;
 			}
 			fullpath = root.Replace('\\', System.IO.Path.DirectorySeparatorChar);
-			bool result = System.IO.File.Exists(fullpath);
-			return result;
+			return System.IO.File.Exists(fullpath);
 		}
 
 		/// <summary>
@@ -88,8 +86,7 @@ namespace BRANENO.Lib.FileDT {
 				break;
 			}
 			fullpath = root.Replace('\\', System.IO.Path.DirectorySeparatorChar);
-			bool result = System.IO.File.Exists(fullpath);
-			return result;
+			return System.IO.File.Exists(fullpath);
 		}
 
 		public enum LocationType {
