@@ -83,11 +83,11 @@ namespace BRANENO.Lib.Update
                                 // アップデートのファイル名を取得
                                 string filename = System.IO.Path.GetFileName(UrlUpdate);
                                 // アプリが保存するフォルダパスを生成
-                                string appDataSet;
-                                if (CoreFileDT.MakePath(out appDataSet, CoreFileDT.LocationType.AppDataRoot) == true)
+                                string appDataPath;
+                                if (CoreFileDT.MakePath(out appDataPath, CoreFileDT.LocationType.AppDataRoot) == true)
                                 {
                                     // アプリが保存するフォルダ+ファイル名のファイルパスを生成 --> アップデート保存用のファイルパスに
-                                    LocalUpdateExe = System.IO.Path.Combine(appDataSet, filename);
+                                    LocalUpdateExe = System.IO.Path.Combine(appDataPath, filename);
                                     // アップデートメッセージを取得、設定
                                     UpdateMessage = GetValue(e.Result, "<UpdateMessage:", ">");
                                     // ダウンロードする
