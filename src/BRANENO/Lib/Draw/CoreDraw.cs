@@ -368,7 +368,7 @@ namespace BRANENO.Lib.Draw {
 												if (y3 != y4) {
 													if (x3 != x4) {
 														// 斜めの接線
-														x = (int)(((long)y * (long)(x4-x3) + (long)x3*(long)y4 - (long)x4*(long)y3) / (y4-y3));
+														x = (int)(((long)y * (x4-x3) + (long)x3*y4 - (long)x4*y3) / (y4-y3));
 													}
 													else {
 														// 垂直の接線

@@ -79,7 +79,7 @@ namespace BRANENO.Lib.MathEx
             else
             {
                 // Если не попадает в диапазон значений, то возвращаем верхнюю или нижнюю границу, а иначе - обратный расчёт 
-                double a = ((1 / (((double)(x - Tmin) / Tk + T0) / (Tmax - Tmin))) - 1);
+                double a = ((1 / (((x - Tmin) / Tk + T0) / (Tmax - Tmin))) - 1);
                 if (a <= 0) { if (x < Tm) return 0; else return 1; }
                 return Tm - (Math.Log(a) / Tp);
             }

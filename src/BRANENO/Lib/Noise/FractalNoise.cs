@@ -93,7 +93,7 @@ namespace BRANENO.Lib.Noise
             //フラクタルの分布を決める
             for (int i = 0; i <= FRACTAL_DEPTH; i++)
             {
-                Variance[i] = (int)(System.Math.Exp(-(double)i * frac) * MaxV);
+                Variance[i] = (int)(System.Math.Exp(-i * frac) * MaxV);
             }
         }
 

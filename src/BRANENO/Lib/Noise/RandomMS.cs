@@ -49,7 +49,7 @@ namespace BRANENO.Lib.Noise
         // Методы для получения очередного случайного числа разного типа
         public uint RandomUlong() { if (++Index >= 521) { Rand521(); Index = 0; } return X[Index]; }
         public int RandomInt(int value) { return value * RandomShift(16) / (1 << 16); } // Вернуть значения в диапазоне от 0 до value с целочисленным значением
-        public double RandomDouble(double value) { return value * RandomShift(16) / (double)65535; } // Вернуть значения в диапазоне от 0.0 до value с плавающей точкой
+        public double RandomDouble(double value) { return value * RandomShift(16) / 65535; } // Вернуть значения в диапазоне от 0.0 до value с плавающей точкой
         public Int32 RandomShift(Int32 shift) { return (Int32)(RandomUlong() >> shift); } // Возвращает значение с требуемым сдвигом битов
 
         // Сгенерировать число в диапазоне ( - value ... + value ) целочисленное

@@ -184,7 +184,7 @@ namespace BRANENO.Lib.Polygon
 
             for (i = 0; i < trns + 2; i++)
             {
-                s = (double)i / (double)(trns + 1);
+                s = (double)i / (trns + 1);
                 xx[1 + i] = (int)(a + p * s + r * s * s);
                 yy[1 + i] = (int)(b + q * s + t * s * s);
             }
@@ -204,7 +204,7 @@ namespace BRANENO.Lib.Polygon
 
             for (i = 1; i < trns + 2; i++)
             {
-                s = (double)i / (double)(trns + 1);
+                s = (double)i / (trns + 1);
                 xx[1 + trns + 1 + i] = (int)(a + p * s + r * s * s);
                 yy[1 + trns + 1 + i] = (int)(b + q * s + t * s * s);
             }
