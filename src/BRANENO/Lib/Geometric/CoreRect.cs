@@ -202,10 +202,10 @@ namespace BRANENO.Lib.Geometric
         // Получить угол по искомому направлению
         public int GetAngle(int dx, int dy)
         {
-            bool xa = false; bool ya = false; bool ch = false;
+            bool isNegX = false; bool isNegY = false; bool isSwapped = false;
 
-            if (dy < 0) { ya = true; dy = -dy; } if (dx < 0) { xa = true; dx = -dx; };
-            if (dy > dx) { ch = true; int tmp = dx; dx = dy; dy = tmp; }
+            if (dy < 0) { isNegY = true; dy = -dy; } if (dx < 0) { isNegX = true; dx = -dx; };
+            if (dy > dx) { isSwapped = true; int tmp = dx; dx = dy; dy = tmp; }
 
             int angle = 0;
             if (dx > 0)
@@ -214,9 +214,9 @@ namespace BRANENO.Lib.Geometric
                 for (angle = 0; angle < 32; angle++) if (tan <= Tan[angle]) break;
             }
 
-            if (ch) angle = 64 - angle;
-            if (xa) angle = 128 - angle;
-            if (ya) angle = 256 - angle;
+            if (isSwapped) angle = 64 - angle;
+            if (isNegX) angle = 128 - angle;
+            if (isNegY) angle = 256 - angle;
 
             return (angle & 0xFF);
         }
