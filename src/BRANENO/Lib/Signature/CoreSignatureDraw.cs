@@ -244,16 +244,16 @@ namespace BRANENO.Lib.Signature
         public void PointToSpec()
         {
             // 署名の対角線の長さ
-            double HF = Math.Sqrt(
+            double diagonal = Math.Sqrt(
                 (Fx2-Fx1)*(Fx2-Fx1) + (Fy2-Fy1)*(Fy2-Fy1));
 
             SizeCanvas = Math.Max(1,SizeCanvas);
 
             // スケール
-            Scale = (int)(10000 * HF / SizeCanvas);
+            Scale = (int)(10000 * diagonal / SizeCanvas);
 
             // 中央からのずれで水平配置を探す
-            int p1 = Math.Abs((int)(Fx1+Fx2)/2 - RectCanvas.Width()/2) * 5;
+            int offCenter = Math.Abs((int)(Fx1+Fx2)/2 - RectCanvas.Width()/2) * 5;
 
             // 底辺が高い位置にある画像は上辺から判断
             if( Fy1 < RectCanvas.Height()-Fy2 )
@@ -271,7 +271,7 @@ namespace BRANENO.Lib.Signature
                     PosX = (int)(10000 * Fx1 / SizeCanvas);
                 }
 
-                if( p1 < (int)Fx1 && p1 < RectCanvas.Width() - (int)Fx2 )
+                if( offCenter < (int)Fx1 && offCenter < RectCanvas.Width() - (int)Fx2 )
                 {
                     TypeAnchor = 1;
                 }
@@ -291,7 +291,7 @@ namespace BRANENO.Lib.Signature
                     PosX = (int)(10000 * Fx1 / SizeCanvas);
                 }
 
-                if( p1 < (int)Fx1 && p1 < RectCanvas.Width() - (int)Fx2 )
+                if( offCenter < (int)Fx1 && offCenter < RectCanvas.Width() - (int)Fx2 )
                 {
                     TypeAnchor = 4;
                 }
