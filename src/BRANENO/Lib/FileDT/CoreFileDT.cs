@@ -32,8 +32,8 @@ namespace BRANENO.Lib.FileDT {
 			case LocationType.AppDataRoot:
 				root = Application.UserAppDataPath;
 				Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
-				string b = string.Format("{0}{1}", System.IO.Path.DirectorySeparatorChar, assembly.GetName().Version);
-				int pos = root.IndexOf(b, 0, System.StringComparison.OrdinalIgnoreCase);
+				string versionDir = string.Format("{0}{1}", System.IO.Path.DirectorySeparatorChar, assembly.GetName().Version);
+				int pos = root.IndexOf(versionDir, 0, System.StringComparison.OrdinalIgnoreCase);
 				if (pos > 0) {
 					root = root.Substring(0, pos);
 				}
