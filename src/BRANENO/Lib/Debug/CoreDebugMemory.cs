@@ -24,13 +24,13 @@ namespace BRANENO.Lib.Debug
         }
 
         //! 開放可能なメモリを評価
-        public long GetGCMemory(int colectionGeneration)
+        public long GetGCMemory(int collectionGeneration)
         {
             //	世代Nが残存しているリソースを破棄
-            if (colectionGeneration >= 0)
+            if (collectionGeneration >= 0)
             {
-                colectionGeneration = Math.Min(2, colectionGeneration);
-                GC.Collect(colectionGeneration);
+                collectionGeneration = Math.Min(2, collectionGeneration);
+                GC.Collect(collectionGeneration);
             }
             //	残存メモリ量を表示
             return GC.GetTotalMemory(false);
