@@ -77,7 +77,7 @@ namespace BRANENO.Lib.Debug
             int y;
             int objXs;
             int objYs;
-            byte temp;
+            byte code;
             fixed (byte* v = &Screen.Bitmap[0])
             fixed (byte* u = &obj.Bitmap[0])
             {
@@ -91,10 +91,10 @@ namespace BRANENO.Lib.Debug
                             objXs = obj.SizeX * (x - RectObj.x1) / RectObj.Width();
                             objYs = obj.SizeY * (y - RectObj.y1) / RectObj.Height();
                             byte* pu = u + obj.GetIndex(objXs, objYs, 0);
-                            temp = pu[index];
-                            pv[CoreBitmapLayer.RED] = (byte)palR[temp];
-                            pv[CoreBitmapLayer.GREEN] = (byte)palG[temp];
-                            pv[CoreBitmapLayer.BLUE] = (byte)palB[temp];
+                            code = pu[index];
+                            pv[CoreBitmapLayer.RED] = (byte)palR[code];
+                            pv[CoreBitmapLayer.GREEN] = (byte)palG[code];
+                            pv[CoreBitmapLayer.BLUE] = (byte)palB[code];
                         }
                         pv += Screen.SizeP;
                     }
