@@ -17,7 +17,7 @@ namespace BRANENO.Lib.Polygon
         public struct CorePolygonActSt
         {
             public int ax;
-            public int ay;
+            public int ayleft;
             public int adx;
             public int ady;
             public int ae;
@@ -273,7 +273,7 @@ namespace BRANENO.Lib.Polygon
             int i, j, k, step;
             int im, jstart, jstop;
             int aox1, aox2;
-            int ly, lways, lx;
+            int ly, done, lx;
             int s;
 
             int SizeX = Param.Bitmap.SizeX;
@@ -307,7 +307,7 @@ namespace BRANENO.Lib.Polygon
                         }
 
                         Act[NumberOfAct].ax = Fill[im].x;
-                        Act[NumberOfAct].ay = Fill[im].dy - Fill[im].sign;
+                        Act[NumberOfAct].ayleft = Fill[im].dy - Fill[im].sign;
                         Act[NumberOfAct].adx = Math.Abs(Fill[im].dx);
                         Act[NumberOfAct].ady = Math.Abs(Fill[im].dy);
                         Act[NumberOfAct].axs = Fill[im].dx == 0 ? 0 : Fill[im].dx > 0 ? 1 : -1;
@@ -399,8 +399,8 @@ namespace BRANENO.Lib.Polygon
 
                     for (im = 0; im < NumberOfAct; im++)
                     {
-                        Act[im].ay--;
-                        if (Act[im].ay < 0)
+                        Act[im].ayleft--;
+                        if (Act[im].ayleft < 0)
                         {
                             for (j = im; j < NumberOfAct - 1; j++)
                             {
@@ -411,8 +411,8 @@ namespace BRANENO.Lib.Polygon
                             continue;
                         }
 
-                        lways = 0;
-                        while (lways == 0)
+                        done = 0;
+                        while (done == 0)
                         {
                             if (Act[im].ae >= 0)
                             {
@@ -422,13 +422,13 @@ namespace BRANENO.Lib.Polygon
                                 }
                                 else
                                 {
-                                    lways = 1;
+                                    done = 1;
                                 }
                                 Act[im].ae = Act[im].ae - (2 * Act[im].adx);
                             }
                             if (Act[im].aic == 1)
                             {
-                                lways = 1;
+                                done = 1;
                             }
                             else
                             {
