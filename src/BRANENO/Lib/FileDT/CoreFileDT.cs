@@ -32,16 +32,15 @@ namespace BRANENO.Lib.FileDT {
 			case LocationType.AppDataRoot:
 				root = Application.UserAppDataPath;
 				Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
-				string b = string.Format("{0}{1}", System.IO.Path.DirectorySeparatorChar, assembly.GetName().Version);
-				int pos = root.IndexOf(b, 0, System.StringComparison.OrdinalIgnoreCase);
+				string versionDir = string.Format("{0}{1}", System.IO.Path.DirectorySeparatorChar, assembly.GetName().Version);
+				int pos = root.IndexOf(versionDir, 0, System.StringComparison.OrdinalIgnoreCase);
 				if (pos > 0) {
 					root = root.Substring(0, pos);
 				}
 				break;
 			}
 			fullpath = root.Replace('\\', System.IO.Path.DirectorySeparatorChar);
-			bool result = System.IO.Directory.Exists(fullpath);
-			return result;
+			return System.IO.Directory.Exists(fullpath);
 		}
 
 		/// <summary>
@@ -64,8 +63,7 @@ namespace BRANENO.Lib.FileDT {
 				break;
 			}
 			fullpath = root.Replace('\\', System.IO.Path.DirectorySeparatorChar);
-			bool result = System.IO.File.Exists(fullpath);
-			return result;
+			return System.IO.File.Exists(fullpath);
 		}
 
 		/// <summary>
@@ -88,8 +86,7 @@ namespace BRANENO.Lib.FileDT {
 				break;
 			}
 			fullpath = root.Replace('\\', System.IO.Path.DirectorySeparatorChar);
-			bool result = System.IO.File.Exists(fullpath);
-			return result;
+			return System.IO.File.Exists(fullpath);
 		}
 
 		public enum LocationType {

@@ -17,7 +17,7 @@ namespace BRANENO.Lib.Polygon
         public struct CorePolygonActSt
         {
             public int ax;
-            public int ay;
+            public int ayleft;
             public int adx;
             public int ady;
             public int ae;
@@ -184,7 +184,7 @@ namespace BRANENO.Lib.Polygon
 
             for (i = 0; i < trns + 2; i++)
             {
-                s = (double)i / (double)(trns + 1);
+                s = (double)i / (trns + 1);
                 xx[1 + i] = (int)(a + p * s + r * s * s);
                 yy[1 + i] = (int)(b + q * s + t * s * s);
             }
@@ -204,7 +204,7 @@ namespace BRANENO.Lib.Polygon
 
             for (i = 1; i < trns + 2; i++)
             {
-                s = (double)i / (double)(trns + 1);
+                s = (double)i / (trns + 1);
                 xx[1 + trns + 1 + i] = (int)(a + p * s + r * s * s);
                 yy[1 + trns + 1 + i] = (int)(b + q * s + t * s * s);
             }
@@ -273,7 +273,7 @@ namespace BRANENO.Lib.Polygon
             int i, j, k, step;
             int im, jstart, jstop;
             int aox1, aox2;
-            int ly, lways, lx;
+            int ly, done, lx;
             int s;
 
             int SizeX = Param.Bitmap.SizeX;
@@ -288,8 +288,8 @@ namespace BRANENO.Lib.Polygon
                 Ajag[i] = 0;
             }
 
-            int lys = Int32.MaxValue;
-            int lye = Int32.MinValue;
+            int lxs = Int32.MaxValue;
+            int lxe = Int32.MinValue;
 
             fixed (byte* pos0 = &Param.Bitmap.Bitmap[0])
             {
@@ -307,7 +307,7 @@ namespace BRANENO.Lib.Polygon
                         }
 
                         Act[NumberOfAct].ax = Fill[im].x;
-                        Act[NumberOfAct].ay = Fill[im].dy - Fill[im].sign;
+                        Act[NumberOfAct].ayleft = Fill[im].dy - Fill[im].sign;
                         Act[NumberOfAct].adx = Math.Abs(Fill[im].dx);
                         Act[NumberOfAct].ady = Math.Abs(Fill[im].dy);
                         Act[NumberOfAct].axs = Fill[im].dx == 0 ? 0 : Fill[im].dx > 0 ? 1 : -1;
@@ -373,8 +373,8 @@ namespace BRANENO.Lib.Polygon
                             ly = step / AjagScale;
                             jstart = aox1 / AjagScale;
                             jstop = aox2 / AjagScale;
-                            lys = CoreMath.Min(jstart, lys);
-                            lye = CoreMath.Max(jstop, lye);
+                            lxs = CoreMath.Min(jstart, lxs);
+                            lxe = CoreMath.Max(jstop, lxe);
 
                             if (AjagMask > 0)
                             {
@@ -399,8 +399,8 @@ namespace BRANENO.Lib.Polygon
 
                     for (im = 0; im < NumberOfAct; im++)
                     {
-                        Act[im].ay--;
-                        if (Act[im].ay < 0)
+                        Act[im].ayleft--;
+                        if (Act[im].ayleft < 0)
                         {
                             for (j = im; j < NumberOfAct - 1; j++)
                             {
@@ -411,8 +411,8 @@ namespace BRANENO.Lib.Polygon
                             continue;
                         }
 
-                        lways = 0;
-                        while (lways == 0)
+                        done = 0;
+                        while (done == 0)
                         {
                             if (Act[im].ae >= 0)
                             {
@@ -422,13 +422,13 @@ namespace BRANENO.Lib.Polygon
                                 }
                                 else
                                 {
-                                    lways = 1;
+                                    done = 1;
                                 }
                                 Act[im].ae = Act[im].ae - (2 * Act[im].adx);
                             }
                             if (Act[im].aic == 1)
                             {
-                                lways = 1;
+                                done = 1;
                             }
                             else
                             {
@@ -439,7 +439,7 @@ namespace BRANENO.Lib.Polygon
                     }
                 }
 
-                if ((step % AjagScale) == 0 && lys <= lye)
+                if ((step % AjagScale) == 0 && lxs <= lxe)
                 {
                     ly = (step / AjagScale) - 1;
                     ly = CoreMath.MinMax(ly, 0, SizeY - 1);
@@ -449,8 +449,8 @@ namespace BRANENO.Lib.Polygon
                         {
                             //a-layer
                             byte* pos;
-                            pos = pos0 + Param.Bitmap.GetIndex(lys, ly, Param.IndexLayerAlpha);
-                            for (lx = lys; lx <= lye; lx++)
+                            pos = pos0 + Param.Bitmap.GetIndex(lxs, ly, Param.IndexLayerAlpha);
+                            for (lx = lxs; lx <= lxe; lx++)
                             {
                                 *pos = (byte)(*pos + ((Param.ColorA - *pos) * CoreMath.Min(Ajag[lx], AjagTotal) / AjagTotal));
                                 pos += Param.Bitmap.SizeP;
@@ -464,8 +464,8 @@ namespace BRANENO.Lib.Polygon
                         {
                             //2-layer
                             byte* pos;
-                            pos = pos0 + Param.Bitmap.GetIndex(lys, ly, Param.IndexLayerRGB);
-                            for (lx = lys; lx <= lye; lx++)
+                            pos = pos0 + Param.Bitmap.GetIndex(lxs, ly, Param.IndexLayerRGB);
+                            for (lx = lxs; lx <= lxe; lx++)
                             {
                                 s = Param.ColorA * CoreMath.Min(Ajag[lx], AjagTotal) / AjagTotal;
                                 *pos = (byte)(*pos + ((Param.ColorB - *pos) * s / 256));
@@ -479,8 +479,8 @@ namespace BRANENO.Lib.Polygon
                         {
                             //4-layer
                             byte* pos;
-                            pos = pos0 + Param.Bitmap.GetIndex(lys, ly, 0);
-                            for (lx = lys; lx <= lye; lx++)
+                            pos = pos0 + Param.Bitmap.GetIndex(lxs, ly, 0);
+                            for (lx = lxs; lx <= lxe; lx++)
                             {
                                 s = Param.ColorA * CoreMath.Min(Ajag[lx], AjagTotal) / AjagTotal;
                                 pos[Param.IndexLayerRGB] = (byte)(pos[Param.IndexLayerRGB] + ((Param.ColorB - pos[Param.IndexLayerRGB]) * s / 256));
@@ -499,8 +499,8 @@ namespace BRANENO.Lib.Polygon
                             }
                         }
                     }
-                    lys = Int32.MaxValue;
-                    lye = Int32.MinValue;
+                    lxs = Int32.MaxValue;
+                    lxe = Int32.MinValue;
                 }
             }
             }

@@ -87,7 +87,7 @@ namespace BRANENO.Lib.Table
             vmin *= MAXVAL;
             vmax *= MAXVAL;
 
-            bool flag;
+            bool isInverse;
             int i;
             int x;
             if (vmin == vmax)
@@ -109,7 +109,7 @@ namespace BRANENO.Lib.Table
                 }
                 return;
             }
-            if (p < 0) { flag = true; p = -p; } else { flag = false; }
+            if (p < 0) { isInverse = true; p = -p; } else { isInverse = false; }
 
             //入力を255倍する
             m *= MAXVAL;
@@ -120,7 +120,7 @@ namespace BRANENO.Lib.Table
             xd = (vmax - vmin) / (dx - d0);		
             for (i = 0; i <= MAXVAL; i++)
             {
-                if (!flag)
+                if (!isInverse)
                 {
                     dx = vmin + xd *
                         ((vmax - vmin) / (1 + Math.Exp(p * (m - i))) - d0);
@@ -177,7 +177,7 @@ namespace BRANENO.Lib.Table
             ** テーブルの接合 **
             0〜MAXXが1で MAXX〜 が2のテーブル
         --------------------------- */
-        public void Conect(byte[] tbl1, byte[] tbl2, byte mx, byte my)
+        public void Connect(byte[] tbl1, byte[] tbl2, byte mx, byte my)
         {
 	        for(int i=0; i < SIZE; i++)
             {
@@ -258,9 +258,9 @@ namespace BRANENO.Lib.Table
 	        // スムーシング
 	        if( smooth > 0){
 		        Tbl[0] = 0;
-		        Tbl[MAXVAL] = (byte)MAXVAL;
+		        Tbl[MAXVAL] = MAXVAL;
 		        for(int i=0; i<smooth; ++i){
-			        for(n=1; n<255; ++n){
+			        for(n=1; n<MAXVAL; ++n){
 				        Tbl[n] = (byte)((Tbl[n-1] + Tbl[n] + Tbl[n] + Tbl[n+1])/4);
 			        }
 			        for(n=254; n>0; --n){
