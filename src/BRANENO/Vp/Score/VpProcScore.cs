@@ -828,12 +828,12 @@ namespace BRANENO.Vp.Score
 				Procedure[indexProc].ParamTable[indexProp, 2, 1] < 0 || 
 				isAlways)
 			{
-				for (int rgb=0; rgb<3; rgb++)
+				for (int req=0; req<3; req++)
 				{
-					Procedure[indexProc].ParamTable[indexProp, rgb, 0] = v1;
-					Procedure[indexProc].ParamTable[indexProp, rgb, 1] = v2;
-					Procedure[indexProc].ParamTable[indexProp, rgb, 2] = v3;
-					Procedure[indexProc].ParamTable[indexProp, rgb, 3] = v4;
+					Procedure[indexProc].ParamTable[indexProp, req, 0] = v1;
+					Procedure[indexProc].ParamTable[indexProp, req, 1] = v2;
+					Procedure[indexProc].ParamTable[indexProp, req, 2] = v3;
+					Procedure[indexProc].ParamTable[indexProp, req, 3] = v4;
 				}
 				return true;
 			}
@@ -860,12 +860,12 @@ namespace BRANENO.Vp.Score
 		{
 			CoreTable tbl = new CoreTable();
 
-			for (int rgb = 0; rgb < 3; rgb++)
+			for (int req = 0; req < 3; req++)
 			{
-				double sValue = Procedure[nProc].ParamTable[nProp, rgb, 0] * 0.001;
-				double cX = Procedure[nProc].ParamTable[nProp, rgb, 1] * 0.01;
-				double eX = Procedure[nProc].ParamTable[nProp, rgb, 2] * 0.01;
-				double eY = Procedure[nProc].ParamTable[nProp, rgb, 3] * 0.01;
+				double sValue = Procedure[nProc].ParamTable[nProp, req, 0] * 0.001;
+				double cX = Procedure[nProc].ParamTable[nProp, req, 1] * 0.01;
+				double eX = Procedure[nProc].ParamTable[nProp, req, 2] * 0.01;
+				double eY = Procedure[nProc].ParamTable[nProp, req, 3] * 0.01;
 
 				if (sValue >= 0)
 				{
@@ -878,7 +878,7 @@ namespace BRANENO.Vp.Score
 
 				for (int i = 0; i < PROC_MAX; i++)
 				{
-					Procedure[nProc].TableExpand[nProp, rgb, i] = (byte)tbl.Tbl[i];
+					Procedure[nProc].TableExpand[nProp, req, i] = (byte)tbl.Tbl[i];
 				}
 			}
 		}
@@ -887,24 +887,24 @@ namespace BRANENO.Vp.Score
 		{
 			CoreTable tbl = new CoreTable();
 
-			for (int rgb=0; rgb<3; rgb++)
+			for (int req=0; req<3; req++)
 			{
-				CoreTable t1 = OverrideCorrect_MakeTableCore(nProc, nPropT1, rgb);
-				CoreTable t2 = OverrideCorrect_MakeTableCore(nProc, nPropT2, rgb);
+				CoreTable t1 = OverrideCorrect_MakeTableCore(nProc, nPropT1, req);
+				CoreTable t2 = OverrideCorrect_MakeTableCore(nProc, nPropT2, req);
 
-				int cx = Procedure[nProc].ParamInt[nPropCx, rgb];
-				int cy = Procedure[nProc].ParamInt[nPropCy, rgb];
+				int cx = Procedure[nProc].ParamInt[nPropCx, req];
+				int cy = Procedure[nProc].ParamInt[nPropCy, req];
 
 				tbl.Conect(t1.Tbl, t2.Tbl, (byte)cx, (byte)cy);
 
 				for (int i = 0; i < PROC_MAX; i++)
 				{
-					Procedure[nProc].TableExpand[nPropDstT, rgb, i] = (byte)tbl.Tbl[i];
+					Procedure[nProc].TableExpand[nPropDstT, req, i] = (byte)tbl.Tbl[i];
 				}
 
-				Procedure[nProc].ParamTable[nPropDstT, rgb, 1] = -1;
-				Procedure[nProc].ParamTable[nPropT1, rgb, 1] = -1;
-				Procedure[nProc].ParamTable[nPropT2, rgb, 1] = -1;
+				Procedure[nProc].ParamTable[nPropDstT, req, 1] = -1;
+				Procedure[nProc].ParamTable[nPropT1, req, 1] = -1;
+				Procedure[nProc].ParamTable[nPropT2, req, 1] = -1;
 			}
 		}
 
@@ -1570,9 +1570,9 @@ namespace BRANENO.Vp.Score
 					//**************
 					for (int npi = 0; npi < Procedure[pI].NumberOfTable; npi++)
 					{
-						for (int rgba = 0; rgba < 4; rgba++)
+						for (int curveParam = 0; curveParam < 4; curveParam++)
 						{
-							Procedure[pI].ParamTable[npi, 1, rgba] = Procedure[pI].ParamTable[npi, 0, rgba] = Procedure[pI].ParamTable[npi, 2, rgba] = ScoreWriter.GetBlock(layer, 1, false) - ValueResolution;
+							Procedure[pI].ParamTable[npi, 1, curveParam] = Procedure[pI].ParamTable[npi, 0, curveParam] = Procedure[pI].ParamTable[npi, 2, curveParam] = ScoreWriter.GetBlock(layer, 1, false) - ValueResolution;
 						}
 
 						for (int i = 0; i < PROC_MAX; i++)
@@ -2664,11 +2664,11 @@ namespace BRANENO.Vp.Score
 						//**********
 						// Int型プロパティ
 						//**********
-						const int wc = 1;
+						const int req = REQUEST_NORMAL;
 
 						for (int pa = 0; pa < Procedure[pi].NumberOfInt; pa++)
 						{
-							ScoreWriter.SetBlock( Procedure[pi].ParamInt[pa, wc], 2, icHead == 0, false);
+							ScoreWriter.SetBlock( Procedure[pi].ParamInt[pa, req], 2, icHead == 0, false);
 						}
 
 						//**********
@@ -2676,15 +2676,15 @@ namespace BRANENO.Vp.Score
 						//**********
 						for (int pa = 0; pa < Procedure[pi].NumberOfTable; pa++)
 						{
-							for (int rgba = 0; rgba < 4; rgba++)
+							for (int curveParam = 0; curveParam < 4; curveParam++)
 							{
-								int v = Procedure[pi].ParamTable[pa, wc, rgba] + ValueResolution;
+								int v = Procedure[pi].ParamTable[pa, req, curveParam] + ValueResolution;
 								ScoreWriter.SetBlock(v, 1, icHead == 0, false);
 							}
 
 							for (int i = 0; i < PROC_MAX; i++)
 							{
-								ScoreWriter.SetBlock( Procedure[pi].TableExpand[pa, wc, i], 1, icHead == 0, false);
+								ScoreWriter.SetBlock( Procedure[pi].TableExpand[pa, req, i], 1, icHead == 0, false);
 							}
 						}
 					}
