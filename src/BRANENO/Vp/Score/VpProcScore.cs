@@ -213,7 +213,7 @@ namespace BRANENO.Vp.Score
 			DetectedPictSuffix = new int[NumberOfSuffix];
 			DetectedPictAtr = new int[NumberOfAtr];
 			DetectedPictProperty = new int[NumberOfProperty];
-			DetectedInstance = new int[16];
+			DetectedInstance = new int[PROC_NUM];
 
 			//**********
 			// ブロック
@@ -591,12 +591,12 @@ namespace BRANENO.Vp.Score
 
 				switch(proc)
 				{
-					case 1://------------------------------------------
+					case PROC_AWARE://------------------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, 0, ValueResolution);
 						break;
 					}
-					case 2://----------------------------------
+					case PROC_COLOR://----------------------------------
 					{
 						Procedure[np].ParamInt[0, 1] = 0;
 
@@ -627,30 +627,30 @@ namespace BRANENO.Vp.Score
 
 						break;
 					}
-					case 3://------------------------------------
+					case PROC_FORM://------------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 4://------------------------------------
+					case PROC_GROUND://------------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						OverrideCheckInvalidTable(np, 1, 0, 0, 0, 0);
 						OverrideCheckInvalidTable(np, 2, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 5://----------------------------------
+					case PROC_LOW://----------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						OverrideCheckInvalidTable(np, 1, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 6://----------------------------------
+					case PROC_REGION://----------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 7://--------------------------------
+					case PROC_PLANE://--------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						OverrideCheckInvalidTable(np, 1, 0, 0, ValueResolution, ValueResolution);
@@ -660,19 +660,19 @@ namespace BRANENO.Vp.Score
 						OverrideCheckInvalidTable(np, 5, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 8://---------------------------------
+					case PROC_LINE://---------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						OverrideCheckInvalidTable(np, 1, 0, 0, ValueResolution, ValueResolution);
 						OverrideCheckInvalidTable(np, 2, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 9://---------------------------------
+					case PROC_RENDER://---------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 10://--------------------------------
+					case PROC_BLOT://--------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						OverrideCheckInvalidTable(np, 1, 0, 0, 0, 0);
@@ -683,7 +683,7 @@ namespace BRANENO.Vp.Score
 						OverrideCheckInvalidTable(np, 6, 0, 0, 0, ValueResolution);
 						break;
 					}
-					case 11://-------------------------------------
+					case PROC_FILTER://-------------------------------------
 					{
 						OverrideCorrectInt(np, 5, 1, 10);
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
@@ -696,7 +696,7 @@ namespace BRANENO.Vp.Score
 						OverrideCheckInvalidTable(np, 7, 0, 0, 0, 0);
 						break;
 					}
-					case 12://----------------------------------------
+					case PROC_BRUSH://----------------------------------------
 					{
 						if (isFromRegular)
 						{
@@ -747,7 +747,7 @@ namespace BRANENO.Vp.Score
 						OverrideCheckInvalidTable(np, 1, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 13://-----------------------------------
+					case PROC_BRUSH_WIPE://-----------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, 0, 0);
 						OverrideCheckInvalidTable(np, 1, 0, 0, ValueResolution, ValueResolution);
@@ -755,7 +755,7 @@ namespace BRANENO.Vp.Score
 						OverrideCheckInvalidTable(np, 3, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 14://----------------------------------
+					case PROC_BRUSH_TRACE://----------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						OverrideCheckInvalidTable(np, 1, 0, 0, ValueResolution, ValueResolution);
@@ -764,7 +764,7 @@ namespace BRANENO.Vp.Score
 						OverrideCheckInvalidTable(np, 4, 0, 0, 0, 0);
 						break;
 					}
-					case 15://----------------------------
+					case PROC_DETAIL://----------------------------
 					{
 						if (isFromRegular)
 						{
@@ -1108,7 +1108,7 @@ namespace BRANENO.Vp.Score
 			int indexBaseProc = -1;
 			if (data.CodeProp >= CodeProp_BrushTop && data.CodeProp <= CodeProp_BrushBottom && data.IndexBaseProc > 0)
 			{
-				if (System.Math.Abs(Procedure[data.IndexBaseProc-1].ProcedureCode) == 12)
+				if (System.Math.Abs(Procedure[data.IndexBaseProc-1].ProcedureCode) == PROC_BRUSH)
 				{
 					indexBaseProc = data.IndexBaseProc;
 					data.IndexBaseProc--;
@@ -1614,11 +1614,11 @@ namespace BRANENO.Vp.Score
 			{
 				int code = System.Math.Abs(Procedure[indexProc].ProcedureCode);
 
-				if (code == 13 || code == 14)
+				if (code == PROC_BRUSH_WIPE || code == PROC_BRUSH_TRACE)
 				{
 					// ブラシ削除
 					int indexBrushProc = indexProc - 1;
-					if (System.Math.Abs(Procedure[indexBrushProc].ProcedureCode) != 12)
+					if (System.Math.Abs(Procedure[indexBrushProc].ProcedureCode) != PROC_BRUSH)
 					{
 						Console.WriteLine("DeleteClass invalid");
 						return;
@@ -1631,7 +1631,7 @@ namespace BRANENO.Vp.Score
 					for (int i=0; i<NumberOfProcedure; i++)
 					{
 						code = System.Math.Abs(Procedure[i].ProcedureCode);
-						if (code == 12)
+						if (code == PROC_BRUSH)
 						{
 							int s = Procedure[i].ParamInt[1, 1];
 							if (s > sBrush)
@@ -1706,7 +1706,7 @@ namespace BRANENO.Vp.Score
 
 				VpProcManager.VpProcSt newProc = new VpProcManager.VpProcSt();
 
-				if (codeProc == 13 || codeProc == 14)
+				if (codeProc == PROC_BRUSH_WIPE || codeProc == PROC_BRUSH_TRACE)
 				{
 					bool foundSameClass = false;
 					sameClass = 1;
@@ -1715,7 +1715,7 @@ namespace BRANENO.Vp.Score
 					for (np=0; np<NumberOfProcedure; np++)
 					{
 						int code = System.Math.Abs(Procedure[np].ProcedureCode);
-						if (code == 12)
+						if (code == PROC_BRUSH)
 						{
 							sameClass++;
 						}
@@ -1733,15 +1733,15 @@ namespace BRANENO.Vp.Score
 						for (np=0; np<NumberOfProcedure; np++)
 						{
 							int code = System.Math.Abs(Procedure[np].ProcedureCode);
-							if (code == 10 || code == 15 || (code == 9 && Procedure[np].ParamInt[0, 1] == 1))
+							if (code == PROC_BLOT || code == PROC_DETAIL || (code == PROC_RENDER && Procedure[np].ParamInt[0, 1] == 1))
 							{
 								pointInsert = np;
 								Console.WriteLine(string.Format("このコードの前に入れる:{0} {1}", code, Procedure[np].NameProc));
 								break;
 							}
-							if (code == 14 && np > 0)	// ブラシの前
+							if (code == PROC_BRUSH_TRACE && np > 0)	// ブラシの前
 							{
-								if (System.Math.Abs(Procedure[np-1].ProcedureCode) == 12)
+								if (System.Math.Abs(Procedure[np-1].ProcedureCode) == PROC_BRUSH)
 								{
 									pointInsert = np-1;
 									Console.WriteLine("このコードの前に入れる(PROC_BRUSH)");
@@ -1752,7 +1752,7 @@ namespace BRANENO.Vp.Score
 					}
 
 					VpProcManager.VpProcSt newProcBrush = new VpProcManager.VpProcSt();
-					newProcBrush.ProcedureCode = 12;
+					newProcBrush.ProcedureCode = PROC_BRUSH;
 					Default(newProcBrush);
 					newProcBrush.ParamInt[1, 1] = sameClass;
 
@@ -1801,13 +1801,13 @@ namespace BRANENO.Vp.Score
 		//********************
 		public void TrimProcedureWithScore()
 		{
-			int[] num = new int[16];
+			int[] num = new int[PROC_NUM];
 
 			while (true)
 			{
 				bool isDeleted = false;
 
-				for (int i=0; i<16; i++)
+				for (int i=0; i<PROC_NUM; i++)
 				{
 					num[i] = 0;
 				}
@@ -1820,7 +1820,7 @@ namespace BRANENO.Vp.Score
 
 					if (DetectedInstance[code]>=0)
 					{
-						if (code==13 || code==14)
+						if (code==PROC_BRUSH_WIPE || code==PROC_BRUSH_TRACE)
 						{
 							if (num[code]>DetectedInstance[code])
 							{
@@ -1863,10 +1863,10 @@ namespace BRANENO.Vp.Score
 		//********************
 		public void CorrectBrushScalePower()
 		{
-			int[] num = new int[16];
-			int[] sum = new int[16];
+			int[] num = new int[PROC_NUM];
+			int[] sum = new int[PROC_NUM];
 
-			for (int i=0; i<16; i++)
+			for (int i=0; i<PROC_NUM; i++)
 			{
 				sum[i] = 0;
 			}
@@ -1878,7 +1878,7 @@ namespace BRANENO.Vp.Score
 				sum[code]++;
 			}
 
-			for (int i=0; i<16; i++)
+			for (int i=0; i<PROC_NUM; i++)
 			{
 				num[i] = 0;
 			}
@@ -1887,16 +1887,16 @@ namespace BRANENO.Vp.Score
 			{
 				int code = System.Math.Abs(Procedure[np].ProcedureCode);
 
-				if (code==13 || code==14)
+				if (code==PROC_BRUSH_WIPE || code==PROC_BRUSH_TRACE)
 				{
 					if (sum[code]>1 && np>0)
 					{
 						VpProcManager.VpProcSt bProc = Procedure[np-1];
-						if (System.Math.Abs(bProc.ProcedureCode) == 12)
+						if (System.Math.Abs(bProc.ProcedureCode) == PROC_BRUSH)
 						{
 							int prop = 6;
 							int fmin = bProc.ParamInt[prop, 1];
-							if (code == 14)
+							if (code == PROC_BRUSH_TRACE)
 							{
 								fmin = 950;
 							}
@@ -2812,7 +2812,7 @@ namespace BRANENO.Vp.Score
 
 				ResetFlagProcedureCode();
 
-				for (int i=0; i<16; i++)
+				for (int i=0; i<PROC_NUM; i++)
 				{
 					DetectedInstance[i] = -1;
 				}
@@ -2894,7 +2894,7 @@ namespace BRANENO.Vp.Score
 						//********************
 						if (!IsSkeletonModified)
 						{
-							if (DetectedInstance[13]>=0 || DetectedInstance[14]>=0)
+							if (DetectedInstance[PROC_BRUSH_WIPE]>=0 || DetectedInstance[PROC_BRUSH_TRACE]>=0)
 							{
 								TrimProcedureWithScore();
 							}
@@ -3162,7 +3162,7 @@ namespace BRANENO.Vp.Score
 
 							if (IndexProcedure < 0 && IndexClass != 0)
 							{
-								if (IndexClass == 13 || IndexClass == 14)
+								if (IndexClass == PROC_BRUSH_WIPE || IndexClass == PROC_BRUSH_TRACE)
 								{
 									Console.WriteLine(string.Format("現Proc[]には存在しないパートのスコアを追加します)：ProcCode:{0} SuffixClass:{1}", IndexClass, SuffixClass));
 									AddProcedure(IndexClass);
@@ -3450,7 +3450,7 @@ namespace BRANENO.Vp.Score
 						{
 							for (int np=0; np<NumberOfProcedure; np++)
 							{
-								if (System.Math.Abs(Procedure[np].ProcedureCode) == 2)
+								if (System.Math.Abs(Procedure[np].ProcedureCode) == PROC_COLOR)
 								{
 									proc = np;
 									break;
