@@ -3440,13 +3440,13 @@ namespace BRANENO.Vp.Score
 					CoreRect boundObj = new CoreRect();
 					int val = 123;
 
-					int found = SearchPropertyPict(bound);
-					if (found >= 0)
+					int codeProp = SearchPropertyPict(bound);
+					if (codeProp >= 0)
 					{
-						found++;
+						codeProp++;
 
 						int proc = IndexProcedure;
-						if (found == 3)
+						if (codeProp == CodeProp_Cmp)
 						{
 							for (int np=0; np<NumberOfProcedure; np++)
 							{
@@ -3472,17 +3472,17 @@ namespace BRANENO.Vp.Score
 						{
 							data.CodeProc = System.Math.Abs(Procedure[proc].ProcedureCode);
 						}
-						data.CodeProp = found;
+						data.CodeProp = codeProp;
 						data.IndexBaseProc = proc;
-						data.IndexBaseProp = OverridePropertyIndex[found];
+						data.IndexBaseProp = OverridePropertyIndex[codeProp];
 						data.Layer = null;
 						data.Bound = null;
 
-						switch(OverridePropertyType[found])
+						switch(OverridePropertyType[codeProp])
 						{
 							case OrType.Volume:
 							{
-								int div = OverridePropertyDivide[found];
+								int div = OverridePropertyDivide[codeProp];
 								if (System.Math.Abs(div) > ValueResolution)
 								{
 									div = ValueResolution * CoreMath.Sign(div);
