@@ -3982,8 +3982,7 @@ namespace BRANENO.Vp.Score
 						int px, py;
 						if (GetScoreProperty(isCalcSize, i, j, isFull, type, layerProp, x, y, out px, out py))
 						{
-							ref int dw = ref numProp[i, sc];
-							dw++;
+							numProp[i, sc]++;
 							w = System.Math.Max(w, px);
 							h = System.Math.Max(h, py);
 						}
@@ -4051,7 +4050,7 @@ namespace BRANENO.Vp.Score
 						}
 
 						int cnt = 0;
-						int tft = 0;
+						int besideCount = 0;
 
 						//**************
 						// パートの配置を特定
@@ -4068,16 +4067,16 @@ namespace BRANENO.Vp.Score
 
 								if (type == OrType.Volume || type == OrType.Table)
 								{
-									if ((x-xo+px) <= ScoreSizeX && cnt < numProp[i, sc] && tft < 1)
+									if ((x-xo+px) <= ScoreSizeX && cnt < numProp[i, sc] && besideCount < 1)
 									{
 										x += px-ScoreSpace*3;
-										tft++;
+										besideCount++;
 										continue;
 									}
 								}
 								y += py;
 								x = xo;
-								tft = 0;
+								besideCount = 0;
 							}
 						}
 					}
@@ -4116,7 +4115,7 @@ namespace BRANENO.Vp.Score
 			for (int i = 0; i < NumberOfFlow; i++)
 			{
 				int code = OverrideClassPict[i];
-				bool isP = false;
+				bool isPlay = false;
 
 				if (rectClass[i].Width() > 0 && rectClass[i].Height() > 0)
 				{
@@ -4135,7 +4134,7 @@ namespace BRANENO.Vp.Score
 						}
 						if (code == 0)
 						{
-							isP = true;
+							isPlay = true;
 							isHead = true;
 						}
 					}
@@ -4170,7 +4169,7 @@ namespace BRANENO.Vp.Score
 							}
 
 							int cnt = 0;
-							int tft = 0;
+							int besideCount = 0;
 
 							//**************
 							// パートの配置を特定
@@ -4180,26 +4179,26 @@ namespace BRANENO.Vp.Score
 								int px, py;
 								if (GetScoreProperty(isCalcSize, i, j, isFull, type, layerProp, x, y, out px, out py))
 								{
-									isP = true;
+									isPlay = true;
 									cnt++;
 
 									if (type == OrType.Volume || type == OrType.Table)
 									{
-										if ((x-rectClass[i].x1+px) <= ScoreSizeX && cnt < numProp[i, sc] && tft < 1)
+										if ((x-rectClass[i].x1+px) <= ScoreSizeX && cnt < numProp[i, sc] && besideCount < 1)
 										{
 											x += px-ScoreSpace*3;
-											tft++;
+											besideCount++;
 											continue;
 										}
 									}
 									y -= py;
 									x = rectClass[i].x1;
-									tft = 0;
+									besideCount = 0;
 								}
 							}
 						}
 					}
-					if (isP)
+					if (isPlay)
 					{
 						y -= ScoreSpace;
 					}
@@ -4211,8 +4210,8 @@ namespace BRANENO.Vp.Score
 		{
 			VpScoreInterface data = ScoreData;
 
-			int supC = OverrideClassPict[nProc];
-			int supA = OverridePropertyPict[supC][nProp];
+			int codeClass = OverrideClassPict[nProc];
+			int codeProp = OverridePropertyPict[codeClass][nProp];
 
 			//******
 			// Get値
@@ -4231,9 +4230,9 @@ namespace BRANENO.Vp.Score
 
 			if (data.IsModified || isFull)
 			{
-				if (OverridePropertyType[supA] == type)
+				if (OverridePropertyType[codeProp] == type)
 				{
-					switch(OverridePropertyType[supA])
+					switch(OverridePropertyType[codeProp])
 					{
 						case OrType.Bitmap:
 						{
@@ -4261,7 +4260,7 @@ namespace BRANENO.Vp.Score
 							break;
 						}
 					}
-					EncodeAddProperty(isCalcSize, supA, layerProp, posX, posY, out sizeX, out sizeY);
+					EncodeAddProperty(isCalcSize, codeProp, layerProp, posX, posY, out sizeX, out sizeY);
 					return true;
 				}
 			}
