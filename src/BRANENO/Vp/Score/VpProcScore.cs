@@ -3552,33 +3552,33 @@ namespace BRANENO.Vp.Score
 
 		private bool SearchPropertyRect(CoreRect bound, CoreRect boundObj)
 		{
-			byte cs = FlagClass | FlagProperty;
+			byte flagBorder = FlagClass | FlagProperty;
 			int x, y;
-			int mu1, mu2, mv1, mv2, ix, iy;
+			int maxX1, maxX2, maxY1, maxY2, ix, iy;
 			int cx1, cx2, cy1, cy2;
-			int[] cu1, cu2, cv1, cv2;
+			int[] borderX1, borderX2, borderY1, borderY2;
 
 			try
 			{
-				cu1 = new int[bound.Width()];
-				cu2 = new int[bound.Width()];
-				cv1 = new int[bound.Height()];
-				cv2 = new int[bound.Height()];
+				borderX1 = new int[bound.Width()];
+				borderX2 = new int[bound.Width()];
+				borderY1 = new int[bound.Height()];
+				borderY2 = new int[bound.Height()];
 
 				boundObj.InitBound();
 
 				cx2 = cx1 = cy2 = cy1 = 0;
 
 				ix = iy = 0;
-				mu1 = mu2 = mv1 = mv2 = 0;
+				maxX1 = maxX2 = maxY1 = maxY2 = 0;
 				for (x=0; x<bound.Width(); x++)
 				{
-					cu1[x] = cu2[x] = 0;
+					borderX1[x] = borderX2[x] = 0;
 				}
 
 				for (y=0; y<bound.Height(); y++)
 				{
-					cv1[y] = cv2[y] = 0;
+					borderY1[y] = borderY2[y] = 0;
 				}
 
 				unsafe
@@ -3596,39 +3596,39 @@ namespace BRANENO.Vp.Score
 
 								if (*(bt+LayerFlag) == 0)
 								{
-									if (*(bt+LayerFlag-BitmapScoore.SizeP) == cs)
+									if (*(bt+LayerFlag-BitmapScoore.SizeP) == flagBorder)
 									{
-										cu1[ix]++;
-										if (cu1[ix] > mu1)
+										borderX1[ix]++;
+										if (borderX1[ix] > maxX1)
 										{
-											mu1 = cu1[ix];
+											maxX1 = borderX1[ix];
 											cx1 = x;
 										}
 									}
-									if (*(bt+LayerFlag+BitmapScoore.SizeP) == cs)
+									if (*(bt+LayerFlag+BitmapScoore.SizeP) == flagBorder)
 									{
-										cu2[ix]++;
-										if (cu2[ix] > mu2)
+										borderX2[ix]++;
+										if (borderX2[ix] > maxX2)
 										{
-											mu2 = cu2[ix];
+											maxX2 = borderX2[ix];
 											cx2 = x;
 										}
 									}
-									if (*(bt+LayerFlag-BitmapScoore.SizeL) == cs)
+									if (*(bt+LayerFlag-BitmapScoore.SizeL) == flagBorder)
 									{
-										cv1[iy]++;
-										if (cv1[iy] > mv1)
+										borderY1[iy]++;
+										if (borderY1[iy] > maxY1)
 										{
-											mv1 = cv1[iy];
+											maxY1 = borderY1[iy];
 											cy1 = y;
 										}
 									}
-									if (*(bt+LayerFlag+BitmapScoore.SizeL) == cs)
+									if (*(bt+LayerFlag+BitmapScoore.SizeL) == flagBorder)
 									{
-										cv2[iy]++;
-										if (cv2[iy] > mv2)
+										borderY2[iy]++;
+										if (borderY2[iy] > maxY2)
 										{
-											mv2 = cv2[iy];
+											maxY2 = borderY2[iy];
 											cy2 = y;
 										}
 									}
@@ -3644,7 +3644,7 @@ namespace BRANENO.Vp.Score
 							byte *bt = pBits + BitmapScoore.GetIndex(boundObj.x1, boundObj.y1, 0);
 							for (x=boundObj.x1; x < boundObj.x2; x++)
 							{
-								if (*(bt+LayerFlag) == 0 && *(bt+LayerFlag-BitmapScoore.SizeL) == cs)
+								if (*(bt+LayerFlag) == 0 && *(bt+LayerFlag-BitmapScoore.SizeL) == flagBorder)
 								{
 									cnt++;
 								}
@@ -3654,7 +3654,7 @@ namespace BRANENO.Vp.Score
 							bt = pBits + BitmapScoore.GetIndex(boundObj.x1, boundObj.y2-1, 0);
 							for (x=boundObj.x1; x < boundObj.x2; x++)
 							{
-								if (*(bt+LayerFlag) == 0 && *(bt+LayerFlag+BitmapScoore.SizeL) == cs)
+								if (*(bt+LayerFlag) == 0 && *(bt+LayerFlag+BitmapScoore.SizeL) == flagBorder)
 								{
 									cnt++;
 								}
@@ -3664,7 +3664,7 @@ namespace BRANENO.Vp.Score
 							bt = pBits + BitmapScoore.GetIndex(boundObj.x1, boundObj.y1, 0);
 							for (y=boundObj.y1; y < boundObj.y2; y++)
 							{
-								if (*(bt+LayerFlag) == 0 && *(bt+LayerFlag-BitmapScoore.SizeP) == cs)
+								if (*(bt+LayerFlag) == 0 && *(bt+LayerFlag-BitmapScoore.SizeP) == flagBorder)
 								{
 									cnt++;
 								}
@@ -3674,7 +3674,7 @@ namespace BRANENO.Vp.Score
 							bt = pBits + BitmapScoore.GetIndex(boundObj.x2-1, boundObj.y1, 0);
 							for (y=boundObj.y1; y < boundObj.y2; y++)
 							{
-								if (*(bt+LayerFlag) == 0 && *(bt+LayerFlag+BitmapScoore.SizeP) == cs)
+								if (*(bt+LayerFlag) == 0 && *(bt+LayerFlag+BitmapScoore.SizeP) == flagBorder)
 								{
 									cnt++;
 								}
