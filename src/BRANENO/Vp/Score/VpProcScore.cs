@@ -705,23 +705,23 @@ namespace BRANENO.Vp.Score
 							//**************
 							indexBrush = Procedure[np].ParamInt[1, 1];
 							int sAgent = System.Math.Max(0, Procedure[np].ParamInt[0, 1]-1);
-							string suffix = string.Format("{0}{1}.brs", NameBrush[sAgent], indexBrush);
+							string fname = string.Format("{0}{1}.brs", NameBrush[sAgent], indexBrush);
 
 							// ブラシファイルをロード&セーブ
-							if (AppFile.FileData.LoadCache(suffix))
+							if (AppFile.FileData.LoadCache(fname))
 							{
 								AppFile.Save(GetSlotFilename(string.Format("OR{0}.brs", onBrush+1)));
 								OverrideCorrectInt(np, 1, onBrush+1, onBrush+1);
 							}
 							else
 							{
-								Console.WriteLine(string.Format("err LoadCache:{0}", suffix));
+								Console.WriteLine(string.Format("err LoadCache:{0}", fname));
 							}
 	
 							// 拡張子PNG形式のサンプル画像をロード
-							suffix = string.Format("Score\\{0}_Brs{1}", RegularName, indexBrush);
+							fname = string.Format("Score\\{0}_Brs{1}", RegularName, indexBrush);
 
-							if (CoreFileDT.MakePath(out string image, suffix, "png", CoreFileDT.LocationType.Assets))
+							if (CoreFileDT.MakePath(out string image, fname, "png", CoreFileDT.LocationType.Assets))
 							{
 								AppFile.Load(image);
 								AppFile.Save(GetSlotFilename(string.Format("Brs{0}_OR.png", onBrush+1)));
