@@ -64,9 +64,9 @@ namespace BRANENO.App.Vp6Desktop
 
 		// Vp_WorkDataから移動
 		public int NumberOfFocusRect;
-		public CoreRect[] FocusRectWork = new CoreRect[8];
+		public CoreRect[] FocusRectWork = new CoreRect[Globals.NumberOfFocusRect];
 		public CoreRect[] FocusRect;
-		public int[] FocusRotation = new int[8];
+		public int[] FocusRotation = new int[Globals.NumberOfFocusRect];
 		private CoreRect RectWork = new CoreRect();
 		
 		// Vp_MakeiOS.cppから移動
@@ -107,9 +107,9 @@ namespace BRANENO.App.Vp6Desktop
 			Manager = new VpProcScore(File, PathAppData);
 
 			// 自由制作エリア
-			FocusRect = new CoreRect[8];
-			FocusRectWork = new CoreRect[8];
-			for (int i = 0; i < 8; i++)
+			FocusRect = new CoreRect[Globals.NumberOfFocusRect];
+			FocusRectWork = new CoreRect[Globals.NumberOfFocusRect];
+			for (int i = 0; i < Globals.NumberOfFocusRect; i++)
 			{
 				FocusRect[i] = new CoreRect();
 				FocusRectWork[i] = new CoreRect();
@@ -177,7 +177,7 @@ namespace BRANENO.App.Vp6Desktop
 
 					if (setting != null)
 					{
-						if (setting.VersionSetting == 1)
+						if (setting.VersionSetting == Globals.VersionSetting)
 						{
 							SettingApp = setting;
 
@@ -266,9 +266,8 @@ namespace BRANENO.App.Vp6Desktop
 		// 作品制作でセットアップ 
 		public void LoadScoreImage(string assets)
 		{
-			Assembly vpAssembly = Assembly.GetExecutingAssembly();
 
-			for (int i = 0; i < 16; i++)
+			for (int i = 0; i < VpProcScore.NumberOfBase; i++)
 			{
 				string relativeSource = $"Score\\{Vp.GetPainterName(i)}";
 				string path;
@@ -287,7 +286,7 @@ namespace BRANENO.App.Vp6Desktop
 				}
 			}
 
-			for (int i = 0; i < 16; i++)
+			for (int i = 0; i < VpProcScore.NumberOfClass; i++)
 			{
 				string relativeSource = $"Score\\c{i}";
 				string path;
@@ -303,7 +302,7 @@ namespace BRANENO.App.Vp6Desktop
 				}
 			}
 
-			for (int i = 0; i < 8; i++)
+			for (int i = 0; i < VpProcScore.NumberOfSuffix; i++)
 			{
 				string relativeSource = $"Score\\s{i + 1}";
 				string path;
@@ -318,7 +317,7 @@ namespace BRANENO.App.Vp6Desktop
 				}
 			}
 
-			for (int i = 0; i < 3; i++)
+			for (int i = 0; i < VpProcScore.NumberOfAtr; i++)
 			{
 				string relativeSource = $"Score\\a{i + 1}";
 				string path;
@@ -333,7 +332,7 @@ namespace BRANENO.App.Vp6Desktop
 				}
 			}
 
-			for (int i = 0; i < 79; i++)
+			for (int i = 0; i < VpProcScore.NumberOfProperty; i++)
 			{
 				string relativeSource = $"Score\\p{i + 1}";
 				string path;
@@ -421,7 +420,6 @@ namespace BRANENO.App.Vp6Desktop
 		{
 			try
 			{
-				Assembly vpAssembly = Assembly.GetExecutingAssembly();
 				int indexSlot, indexPainter;
 				string pathName;
 				string pathInfo;

@@ -62,7 +62,7 @@ namespace BRANENO.App.Vp6Desktop
 
 		public Vp6DesktopSetting()
 		{
-			VersionSetting = 1;
+			VersionSetting = Globals.VersionSetting;
 			IsRegistered = 0;
 
 			RackIndexSlot = new int[32];
@@ -98,8 +98,8 @@ namespace BRANENO.App.Vp6Desktop
 			}
 
 			NumberOfFocusRect = 0;
-			FocusRect = new Rectangle[8];
-			FocusRotation = new int[8];
+			FocusRect = new Rectangle[Globals.NumberOfFocusRect];
+			FocusRotation = new int[Globals.NumberOfFocusRect];
 
 			string AppDataRoot;
 			CoreFileDT.MakePath(out AppDataRoot, CoreFileDT.LocationType.AppDataRoot);
@@ -109,7 +109,7 @@ namespace BRANENO.App.Vp6Desktop
 			PathMotif = string.Format("{0}\\SampleMotif.jpg", AppDataRoot);
 
 			IsViewMaterial = true;
-			IsDoneMessage = new bool[4];
+			IsDoneMessage = new bool[Globals.NumberOfDoneMessage];
 		}
 	}
 
