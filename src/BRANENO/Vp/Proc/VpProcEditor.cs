@@ -123,10 +123,10 @@ namespace BRANENO.Vp.Proc {
 				}
 				// シグモイドカーブにする
 				else {
-					side=(double)(param.ParamTable[f,1,0])*0.001;
-					mid=(double)(param.ParamTable[f,1,1])*0.01;
-					pow=(double)(param.ParamTable[f,1,2])*0.01;
-					dim=(double)(param.ParamTable[f,1,3])*0.01;
+					side=param.ParamTable[f,1,0]*0.001;
+					mid=param.ParamTable[f,1,1]*0.01;
+					pow=param.ParamTable[f,1,2]*0.01;
+					dim=param.ParamTable[f,1,3]*0.01;
 					if(side>=0.0) {
 						ctable.Sigmoid(side,mid,pow,dim);
 					}
@@ -135,7 +135,7 @@ namespace BRANENO.Vp.Proc {
 						ctable.TwinSigmoid(-side,mid,pow,dim);
 					}
 					for(i=0;i<VpProcManager.PROC_MAX;i++) {
-						param.TableExpand[f,1,i]=(byte)ctable.Tbl[i];
+						param.TableExpand[f,1,i]=ctable.Tbl[i];
 					}
 				}
 			}
@@ -1022,10 +1022,10 @@ namespace BRANENO.Vp.Proc {
 					else {
 						// とりあえずデフォルト設定
 						for(k=0;k<3;k++) {
-							side=(double)(Procedure[i].ParamTable[j,k,0])*0.001;
-							mid =(double)(Procedure[i].ParamTable[j,k,1])*0.01;
-							pow =(double)(Procedure[i].ParamTable[j,k,2])*0.01;
-							dim =(double)(Procedure[i].ParamTable[j,k,3])*0.01;
+							side=Procedure[i].ParamTable[j,k,0]*0.001;
+							mid =Procedure[i].ParamTable[j,k,1]*0.01;
+							pow =Procedure[i].ParamTable[j,k,2]*0.01;
+							dim =Procedure[i].ParamTable[j,k,3]*0.01;
 							ctable.Init();
 							if(side!=0.0) {
 								if(side>=0.0) {

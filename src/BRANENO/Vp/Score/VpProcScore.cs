@@ -878,7 +878,7 @@ namespace BRANENO.Vp.Score
 
 				for (int i = 0; i < PROC_MAX; i++)
 				{
-					Procedure[nProc].TableExpand[nProp, req, i] = (byte)tbl.Tbl[i];
+					Procedure[nProc].TableExpand[nProp, req, i] = tbl.Tbl[i];
 				}
 			}
 		}
@@ -899,7 +899,7 @@ namespace BRANENO.Vp.Score
 
 				for (int i = 0; i < PROC_MAX; i++)
 				{
-					Procedure[nProc].TableExpand[nPropDstT, req, i] = (byte)tbl.Tbl[i];
+					Procedure[nProc].TableExpand[nPropDstT, req, i] = tbl.Tbl[i];
 				}
 
 				Procedure[nProc].ParamTable[nPropDstT, req, 1] = -1;
@@ -1313,7 +1313,7 @@ namespace BRANENO.Vp.Score
 							if (Procedure[np].TableExpand[npr, 1, i] != data.Table.Tbl[i])
 							{
 								isChange = true;
-								Procedure[np].TableExpand[npr, 1, i] = (byte)data.Table.Tbl[i];
+								Procedure[np].TableExpand[npr, 1, i] = data.Table.Tbl[i];
 							}
 						}
 						break;
