@@ -3794,7 +3794,7 @@ namespace BRANENO.Vp.Score
 				int ix, iy;
 				int width, height;
 
-				int[] iy1 = new int[PROC_MAX];
+				int[] decodedY = new int[PROC_MAX];
 
 				if (layer == null)
 				{
@@ -3827,9 +3827,9 @@ namespace BRANENO.Vp.Score
 
 				for (x=0; x<PROC_MAX; x++)
 				{
-					iy1[x] = -1;
+					decodedY[x] = -1;
 				}
-				int ys1 = -1;
+				int lastY = -1;
 
 				unsafe
 				{
@@ -3848,25 +3848,25 @@ namespace BRANENO.Vp.Score
 
 							ix = CoreMath.Min(PROC_MAX*(x-bound.x1) / width, 255);
 							iy = CoreMath.Min(PROC_MAX*(y-bound.y1) / height, 255);
-							iy1[ix] = iy;
+							decodedY[ix] = iy;
 
-							if (ys1 < 0)
+							if (lastY < 0)
 							{
-								ys1 = iy;
+								lastY = iy;
 							}
 						}
 
 						// 未検出点は直前の値で埋める
 						for (x=0; x<PROC_MAX; x++)
 						{
-							if (iy1[x] >= 0)
+							if (decodedY[x] >= 0)
 							{
-								data.Table.Tbl[x] = (byte)iy1[x];
-								ys1 = iy1[x];
+								data.Table.Tbl[x] = (byte)decodedY[x];
+								lastY = decodedY[x];
 							}
 							else
 							{
-								data.Table.Tbl[x] = (byte)ys1;
+								data.Table.Tbl[x] = (byte)lastY;
 							}
 						}
 
@@ -3875,7 +3875,7 @@ namespace BRANENO.Vp.Score
 						{
 							for (x=254; x>0; x--)
 							{
-								if (iy1[x] < 0)
+								if (decodedY[x] < 0)
 								{
 									data.Table.Tbl[x] = (byte)((data.Table.Tbl[x-1] + data.Table.Tbl[x+1]) /2 );
 								}
