@@ -213,7 +213,7 @@ namespace BRANENO.Vp.Score
 			DetectedPictSuffix = new int[NumberOfSuffix];
 			DetectedPictAtr = new int[NumberOfAtr];
 			DetectedPictProperty = new int[NumberOfProperty];
-			DetectedInstance = new int[16];
+			DetectedInstance = new int[PROC_NUM];
 
 			//**********
 			// ブロック
@@ -591,12 +591,12 @@ namespace BRANENO.Vp.Score
 
 				switch(proc)
 				{
-					case 1://------------------------------------------
+					case PROC_AWARE://------------------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, 0, ValueResolution);
 						break;
 					}
-					case 2://----------------------------------
+					case PROC_COLOR://----------------------------------
 					{
 						Procedure[np].ParamInt[0, 1] = 0;
 
@@ -627,30 +627,30 @@ namespace BRANENO.Vp.Score
 
 						break;
 					}
-					case 3://------------------------------------
+					case PROC_FORM://------------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 4://------------------------------------
+					case PROC_GROUND://------------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						OverrideCheckInvalidTable(np, 1, 0, 0, 0, 0);
 						OverrideCheckInvalidTable(np, 2, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 5://----------------------------------
+					case PROC_LOW://----------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						OverrideCheckInvalidTable(np, 1, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 6://----------------------------------
+					case PROC_REGION://----------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 7://--------------------------------
+					case PROC_PLANE://--------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						OverrideCheckInvalidTable(np, 1, 0, 0, ValueResolution, ValueResolution);
@@ -660,19 +660,19 @@ namespace BRANENO.Vp.Score
 						OverrideCheckInvalidTable(np, 5, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 8://---------------------------------
+					case PROC_LINE://---------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						OverrideCheckInvalidTable(np, 1, 0, 0, ValueResolution, ValueResolution);
 						OverrideCheckInvalidTable(np, 2, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 9://---------------------------------
+					case PROC_RENDER://---------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 10://--------------------------------
+					case PROC_BLOT://--------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						OverrideCheckInvalidTable(np, 1, 0, 0, 0, 0);
@@ -683,7 +683,7 @@ namespace BRANENO.Vp.Score
 						OverrideCheckInvalidTable(np, 6, 0, 0, 0, ValueResolution);
 						break;
 					}
-					case 11://-------------------------------------
+					case PROC_FILTER://-------------------------------------
 					{
 						OverrideCorrectInt(np, 5, 1, 10);
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
@@ -696,7 +696,7 @@ namespace BRANENO.Vp.Score
 						OverrideCheckInvalidTable(np, 7, 0, 0, 0, 0);
 						break;
 					}
-					case 12://----------------------------------------
+					case PROC_BRUSH://----------------------------------------
 					{
 						if (isFromRegular)
 						{
@@ -705,23 +705,23 @@ namespace BRANENO.Vp.Score
 							//**************
 							indexBrush = Procedure[np].ParamInt[1, 1];
 							int sAgent = System.Math.Max(0, Procedure[np].ParamInt[0, 1]-1);
-							string suffix = string.Format("{0}{1}.brs", NameBrush[sAgent], indexBrush);
+							string fname = string.Format("{0}{1}.brs", NameBrush[sAgent], indexBrush);
 
 							// ブラシファイルをロード&セーブ
-							if (AppFile.FileData.LoadCache(suffix))
+							if (AppFile.FileData.LoadCache(fname))
 							{
 								AppFile.Save(GetSlotFilename(string.Format("OR{0}.brs", onBrush+1)));
 								OverrideCorrectInt(np, 1, onBrush+1, onBrush+1);
 							}
 							else
 							{
-								Console.WriteLine(string.Format("err LoadCache:{0}", suffix));
+								Console.WriteLine(string.Format("err LoadCache:{0}", fname));
 							}
 	
 							// 拡張子PNG形式のサンプル画像をロード
-							suffix = string.Format("Score\\{0}_Brs{1}", RegularName, indexBrush);
+							fname = string.Format("Score\\{0}_Brs{1}", RegularName, indexBrush);
 
-							if (CoreFileDT.MakePath(out string image, suffix, "png", CoreFileDT.LocationType.Assets))
+							if (CoreFileDT.MakePath(out string image, fname, "png", CoreFileDT.LocationType.Assets))
 							{
 								AppFile.Load(image);
 								AppFile.Save(GetSlotFilename(string.Format("Brs{0}_OR.png", onBrush+1)));
@@ -747,7 +747,7 @@ namespace BRANENO.Vp.Score
 						OverrideCheckInvalidTable(np, 1, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 13://-----------------------------------
+					case PROC_BRUSH_WIPE://-----------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, 0, 0);
 						OverrideCheckInvalidTable(np, 1, 0, 0, ValueResolution, ValueResolution);
@@ -755,7 +755,7 @@ namespace BRANENO.Vp.Score
 						OverrideCheckInvalidTable(np, 3, 0, 0, ValueResolution, ValueResolution);
 						break;
 					}
-					case 14://----------------------------------
+					case PROC_BRUSH_TRACE://----------------------------------
 					{
 						OverrideCheckInvalidTable(np, 0, 0, 0, ValueResolution, ValueResolution);
 						OverrideCheckInvalidTable(np, 1, 0, 0, ValueResolution, ValueResolution);
@@ -764,7 +764,7 @@ namespace BRANENO.Vp.Score
 						OverrideCheckInvalidTable(np, 4, 0, 0, 0, 0);
 						break;
 					}
-					case 15://----------------------------
+					case PROC_DETAIL://----------------------------
 					{
 						if (isFromRegular)
 						{
@@ -828,12 +828,12 @@ namespace BRANENO.Vp.Score
 				Procedure[indexProc].ParamTable[indexProp, 2, 1] < 0 || 
 				isAlways)
 			{
-				for (int rgb=0; rgb<3; rgb++)
+				for (int req=0; req<3; req++)
 				{
-					Procedure[indexProc].ParamTable[indexProp, rgb, 0] = v1;
-					Procedure[indexProc].ParamTable[indexProp, rgb, 1] = v2;
-					Procedure[indexProc].ParamTable[indexProp, rgb, 2] = v3;
-					Procedure[indexProc].ParamTable[indexProp, rgb, 3] = v4;
+					Procedure[indexProc].ParamTable[indexProp, req, 0] = v1;
+					Procedure[indexProc].ParamTable[indexProp, req, 1] = v2;
+					Procedure[indexProc].ParamTable[indexProp, req, 2] = v3;
+					Procedure[indexProc].ParamTable[indexProp, req, 3] = v4;
 				}
 				return true;
 			}
@@ -860,12 +860,12 @@ namespace BRANENO.Vp.Score
 		{
 			CoreTable tbl = new CoreTable();
 
-			for (int rgb = 0; rgb < 3; rgb++)
+			for (int req = 0; req < 3; req++)
 			{
-				double sValue = Procedure[nProc].ParamTable[nProp, rgb, 0] * 0.001;
-				double cX = Procedure[nProc].ParamTable[nProp, rgb, 1] * 0.01;
-				double eX = Procedure[nProc].ParamTable[nProp, rgb, 2] * 0.01;
-				double eY = Procedure[nProc].ParamTable[nProp, rgb, 3] * 0.01;
+				double sValue = Procedure[nProc].ParamTable[nProp, req, 0] * 0.001;
+				double cX = Procedure[nProc].ParamTable[nProp, req, 1] * 0.01;
+				double eX = Procedure[nProc].ParamTable[nProp, req, 2] * 0.01;
+				double eY = Procedure[nProc].ParamTable[nProp, req, 3] * 0.01;
 
 				if (sValue >= 0)
 				{
@@ -878,7 +878,7 @@ namespace BRANENO.Vp.Score
 
 				for (int i = 0; i < PROC_MAX; i++)
 				{
-					Procedure[nProc].TableExpand[nProp, rgb, i] = (byte)tbl.Tbl[i];
+					Procedure[nProc].TableExpand[nProp, req, i] = tbl.Tbl[i];
 				}
 			}
 		}
@@ -887,24 +887,24 @@ namespace BRANENO.Vp.Score
 		{
 			CoreTable tbl = new CoreTable();
 
-			for (int rgb=0; rgb<3; rgb++)
+			for (int req=0; req<3; req++)
 			{
-				CoreTable t1 = OverrideCorrect_MakeTableCore(nProc, nPropT1, rgb);
-				CoreTable t2 = OverrideCorrect_MakeTableCore(nProc, nPropT2, rgb);
+				CoreTable t1 = OverrideCorrect_MakeTableCore(nProc, nPropT1, req);
+				CoreTable t2 = OverrideCorrect_MakeTableCore(nProc, nPropT2, req);
 
-				int cx = Procedure[nProc].ParamInt[nPropCx, rgb];
-				int cy = Procedure[nProc].ParamInt[nPropCy, rgb];
+				int cx = Procedure[nProc].ParamInt[nPropCx, req];
+				int cy = Procedure[nProc].ParamInt[nPropCy, req];
 
 				tbl.Connect(t1.Tbl, t2.Tbl, (byte)cx, (byte)cy);
 
 				for (int i = 0; i < PROC_MAX; i++)
 				{
-					Procedure[nProc].TableExpand[nPropDstT, rgb, i] = (byte)tbl.Tbl[i];
+					Procedure[nProc].TableExpand[nPropDstT, req, i] = tbl.Tbl[i];
 				}
 
-				Procedure[nProc].ParamTable[nPropDstT, rgb, 1] = -1;
-				Procedure[nProc].ParamTable[nPropT1, rgb, 1] = -1;
-				Procedure[nProc].ParamTable[nPropT2, rgb, 1] = -1;
+				Procedure[nProc].ParamTable[nPropDstT, req, 1] = -1;
+				Procedure[nProc].ParamTable[nPropT1, req, 1] = -1;
+				Procedure[nProc].ParamTable[nPropT2, req, 1] = -1;
 			}
 		}
 
@@ -1108,7 +1108,7 @@ namespace BRANENO.Vp.Score
 			int indexBaseProc = -1;
 			if (data.CodeProp >= CodeProp_BrushTop && data.CodeProp <= CodeProp_BrushBottom && data.IndexBaseProc > 0)
 			{
-				if (System.Math.Abs(Procedure[data.IndexBaseProc-1].ProcedureCode) == 12)
+				if (System.Math.Abs(Procedure[data.IndexBaseProc-1].ProcedureCode) == PROC_BRUSH)
 				{
 					indexBaseProc = data.IndexBaseProc;
 					data.IndexBaseProc--;
@@ -1313,7 +1313,7 @@ namespace BRANENO.Vp.Score
 							if (Procedure[np].TableExpand[npr, 1, i] != data.Table.Tbl[i])
 							{
 								isChange = true;
-								Procedure[np].TableExpand[npr, 1, i] = (byte)data.Table.Tbl[i];
+								Procedure[np].TableExpand[npr, 1, i] = data.Table.Tbl[i];
 							}
 						}
 						break;
@@ -1570,9 +1570,9 @@ namespace BRANENO.Vp.Score
 					//**************
 					for (int npi = 0; npi < Procedure[pI].NumberOfTable; npi++)
 					{
-						for (int rgba = 0; rgba < 4; rgba++)
+						for (int curveParam = 0; curveParam < 4; curveParam++)
 						{
-							Procedure[pI].ParamTable[npi, 1, rgba] = Procedure[pI].ParamTable[npi, 0, rgba] = Procedure[pI].ParamTable[npi, 2, rgba] = ScoreWriter.GetBlock(layer, 1, false) - ValueResolution;
+							Procedure[pI].ParamTable[npi, 1, curveParam] = Procedure[pI].ParamTable[npi, 0, curveParam] = Procedure[pI].ParamTable[npi, 2, curveParam] = ScoreWriter.GetBlock(layer, 1, false) - ValueResolution;
 						}
 
 						for (int i = 0; i < PROC_MAX; i++)
@@ -1614,11 +1614,11 @@ namespace BRANENO.Vp.Score
 			{
 				int code = System.Math.Abs(Procedure[indexProc].ProcedureCode);
 
-				if (code == 13 || code == 14)
+				if (code == PROC_BRUSH_WIPE || code == PROC_BRUSH_TRACE)
 				{
 					// ブラシ削除
 					int indexBrushProc = indexProc - 1;
-					if (System.Math.Abs(Procedure[indexBrushProc].ProcedureCode) != 12)
+					if (System.Math.Abs(Procedure[indexBrushProc].ProcedureCode) != PROC_BRUSH)
 					{
 						Console.WriteLine("DeleteClass invalid");
 						return;
@@ -1631,7 +1631,7 @@ namespace BRANENO.Vp.Score
 					for (int i=0; i<NumberOfProcedure; i++)
 					{
 						code = System.Math.Abs(Procedure[i].ProcedureCode);
-						if (code == 12)
+						if (code == PROC_BRUSH)
 						{
 							int s = Procedure[i].ParamInt[1, 1];
 							if (s > sBrush)
@@ -1706,7 +1706,7 @@ namespace BRANENO.Vp.Score
 
 				VpProcManager.VpProcSt newProc = new VpProcManager.VpProcSt();
 
-				if (codeProc == 13 || codeProc == 14)
+				if (codeProc == PROC_BRUSH_WIPE || codeProc == PROC_BRUSH_TRACE)
 				{
 					bool foundSameClass = false;
 					sameClass = 1;
@@ -1715,7 +1715,7 @@ namespace BRANENO.Vp.Score
 					for (np=0; np<NumberOfProcedure; np++)
 					{
 						int code = System.Math.Abs(Procedure[np].ProcedureCode);
-						if (code == 12)
+						if (code == PROC_BRUSH)
 						{
 							sameClass++;
 						}
@@ -1733,15 +1733,15 @@ namespace BRANENO.Vp.Score
 						for (np=0; np<NumberOfProcedure; np++)
 						{
 							int code = System.Math.Abs(Procedure[np].ProcedureCode);
-							if (code == 10 || code == 15 || (code == 9 && Procedure[np].ParamInt[0, 1] == 1))
+							if (code == PROC_BLOT || code == PROC_DETAIL || (code == PROC_RENDER && Procedure[np].ParamInt[0, 1] == 1))
 							{
 								pointInsert = np;
 								Console.WriteLine(string.Format("このコードの前に入れる:{0} {1}", code, Procedure[np].NameProc));
 								break;
 							}
-							if (code == 14 && np > 0)	// ブラシの前
+							if (code == PROC_BRUSH_TRACE && np > 0)	// ブラシの前
 							{
-								if (System.Math.Abs(Procedure[np-1].ProcedureCode) == 12)
+								if (System.Math.Abs(Procedure[np-1].ProcedureCode) == PROC_BRUSH)
 								{
 									pointInsert = np-1;
 									Console.WriteLine("このコードの前に入れる(PROC_BRUSH)");
@@ -1752,7 +1752,7 @@ namespace BRANENO.Vp.Score
 					}
 
 					VpProcManager.VpProcSt newProcBrush = new VpProcManager.VpProcSt();
-					newProcBrush.ProcedureCode = 12;
+					newProcBrush.ProcedureCode = PROC_BRUSH;
 					Default(newProcBrush);
 					newProcBrush.ParamInt[1, 1] = sameClass;
 
@@ -1801,13 +1801,13 @@ namespace BRANENO.Vp.Score
 		//********************
 		public void TrimProcedureWithScore()
 		{
-			int[] num = new int[16];
+			int[] num = new int[PROC_NUM];
 
 			while (true)
 			{
 				bool isDeleted = false;
 
-				for (int i=0; i<16; i++)
+				for (int i=0; i<PROC_NUM; i++)
 				{
 					num[i] = 0;
 				}
@@ -1820,7 +1820,7 @@ namespace BRANENO.Vp.Score
 
 					if (DetectedInstance[code]>=0)
 					{
-						if (code==13 || code==14)
+						if (code==PROC_BRUSH_WIPE || code==PROC_BRUSH_TRACE)
 						{
 							if (num[code]>DetectedInstance[code])
 							{
@@ -1863,10 +1863,10 @@ namespace BRANENO.Vp.Score
 		//********************
 		public void CorrectBrushScalePower()
 		{
-			int[] num = new int[16];
-			int[] sum = new int[16];
+			int[] num = new int[PROC_NUM];
+			int[] sum = new int[PROC_NUM];
 
-			for (int i=0; i<16; i++)
+			for (int i=0; i<PROC_NUM; i++)
 			{
 				sum[i] = 0;
 			}
@@ -1878,7 +1878,7 @@ namespace BRANENO.Vp.Score
 				sum[code]++;
 			}
 
-			for (int i=0; i<16; i++)
+			for (int i=0; i<PROC_NUM; i++)
 			{
 				num[i] = 0;
 			}
@@ -1887,16 +1887,16 @@ namespace BRANENO.Vp.Score
 			{
 				int code = System.Math.Abs(Procedure[np].ProcedureCode);
 
-				if (code==13 || code==14)
+				if (code==PROC_BRUSH_WIPE || code==PROC_BRUSH_TRACE)
 				{
 					if (sum[code]>1 && np>0)
 					{
 						VpProcManager.VpProcSt bProc = Procedure[np-1];
-						if (System.Math.Abs(bProc.ProcedureCode) == 12)
+						if (System.Math.Abs(bProc.ProcedureCode) == PROC_BRUSH)
 						{
 							int prop = 6;
 							int fmin = bProc.ParamInt[prop, 1];
-							if (code == 14)
+							if (code == PROC_BRUSH_TRACE)
 							{
 								fmin = 950;
 							}
@@ -2664,11 +2664,11 @@ namespace BRANENO.Vp.Score
 						//**********
 						// Int型プロパティ
 						//**********
-						const int wc = 1;
+						const int req = REQUEST_NORMAL;
 
 						for (int pa = 0; pa < Procedure[pi].NumberOfInt; pa++)
 						{
-							ScoreWriter.SetBlock( Procedure[pi].ParamInt[pa, wc], 2, icHead == 0, false);
+							ScoreWriter.SetBlock( Procedure[pi].ParamInt[pa, req], 2, icHead == 0, false);
 						}
 
 						//**********
@@ -2676,15 +2676,15 @@ namespace BRANENO.Vp.Score
 						//**********
 						for (int pa = 0; pa < Procedure[pi].NumberOfTable; pa++)
 						{
-							for (int rgba = 0; rgba < 4; rgba++)
+							for (int curveParam = 0; curveParam < 4; curveParam++)
 							{
-								int v = Procedure[pi].ParamTable[pa, wc, rgba] + ValueResolution;
+								int v = Procedure[pi].ParamTable[pa, req, curveParam] + ValueResolution;
 								ScoreWriter.SetBlock(v, 1, icHead == 0, false);
 							}
 
 							for (int i = 0; i < PROC_MAX; i++)
 							{
-								ScoreWriter.SetBlock( Procedure[pi].TableExpand[pa, wc, i], 1, icHead == 0, false);
+								ScoreWriter.SetBlock( Procedure[pi].TableExpand[pa, req, i], 1, icHead == 0, false);
 							}
 						}
 					}
@@ -2812,7 +2812,7 @@ namespace BRANENO.Vp.Score
 
 				ResetFlagProcedureCode();
 
-				for (int i=0; i<16; i++)
+				for (int i=0; i<PROC_NUM; i++)
 				{
 					DetectedInstance[i] = -1;
 				}
@@ -2894,7 +2894,7 @@ namespace BRANENO.Vp.Score
 						//********************
 						if (!IsSkeletonModified)
 						{
-							if (DetectedInstance[13]>=0 || DetectedInstance[14]>=0)
+							if (DetectedInstance[PROC_BRUSH_WIPE]>=0 || DetectedInstance[PROC_BRUSH_TRACE]>=0)
 							{
 								TrimProcedureWithScore();
 							}
@@ -3162,7 +3162,7 @@ namespace BRANENO.Vp.Score
 
 							if (IndexProcedure < 0 && IndexClass != 0)
 							{
-								if (IndexClass == 13 || IndexClass == 14)
+								if (IndexClass == PROC_BRUSH_WIPE || IndexClass == PROC_BRUSH_TRACE)
 								{
 									Console.WriteLine(string.Format("現Proc[]には存在しないパートのスコアを追加します)：ProcCode:{0} SuffixClass:{1}", IndexClass, SuffixClass));
 									AddProcedure(IndexClass);
@@ -3440,17 +3440,17 @@ namespace BRANENO.Vp.Score
 					CoreRect boundObj = new CoreRect();
 					int val = 123;
 
-					int found = SearchPropertyPict(bound);
-					if (found >= 0)
+					int codeProp = SearchPropertyPict(bound);
+					if (codeProp >= 0)
 					{
-						found++;
+						codeProp++;
 
 						int proc = IndexProcedure;
-						if (found == 3)
+						if (codeProp == CodeProp_Cmp)
 						{
 							for (int np=0; np<NumberOfProcedure; np++)
 							{
-								if (System.Math.Abs(Procedure[np].ProcedureCode) == 2)
+								if (System.Math.Abs(Procedure[np].ProcedureCode) == PROC_COLOR)
 								{
 									proc = np;
 									break;
@@ -3472,17 +3472,17 @@ namespace BRANENO.Vp.Score
 						{
 							data.CodeProc = System.Math.Abs(Procedure[proc].ProcedureCode);
 						}
-						data.CodeProp = found;
+						data.CodeProp = codeProp;
 						data.IndexBaseProc = proc;
-						data.IndexBaseProp = OverridePropertyIndex[found];
+						data.IndexBaseProp = OverridePropertyIndex[codeProp];
 						data.Layer = null;
 						data.Bound = null;
 
-						switch(OverridePropertyType[found])
+						switch(OverridePropertyType[codeProp])
 						{
 							case OrType.Volume:
 							{
-								int div = OverridePropertyDivide[found];
+								int div = OverridePropertyDivide[codeProp];
 								if (System.Math.Abs(div) > ValueResolution)
 								{
 									div = ValueResolution * CoreMath.Sign(div);
@@ -3552,33 +3552,33 @@ namespace BRANENO.Vp.Score
 
 		private bool SearchPropertyRect(CoreRect bound, CoreRect boundObj)
 		{
-			byte cs = FlagClass | FlagProperty;
+			byte flagBorder = FlagClass | FlagProperty;
 			int x, y;
-			int mu1, mu2, mv1, mv2, ix, iy;
+			int maxX1, maxX2, maxY1, maxY2, ix, iy;
 			int cx1, cx2, cy1, cy2;
-			int[] cu1, cu2, cv1, cv2;
+			int[] borderX1, borderX2, borderY1, borderY2;
 
 			try
 			{
-				cu1 = new int[bound.Width()];
-				cu2 = new int[bound.Width()];
-				cv1 = new int[bound.Height()];
-				cv2 = new int[bound.Height()];
+				borderX1 = new int[bound.Width()];
+				borderX2 = new int[bound.Width()];
+				borderY1 = new int[bound.Height()];
+				borderY2 = new int[bound.Height()];
 
 				boundObj.InitBound();
 
 				cx2 = cx1 = cy2 = cy1 = 0;
 
 				ix = iy = 0;
-				mu1 = mu2 = mv1 = mv2 = 0;
+				maxX1 = maxX2 = maxY1 = maxY2 = 0;
 				for (x=0; x<bound.Width(); x++)
 				{
-					cu1[x] = cu2[x] = 0;
+					borderX1[x] = borderX2[x] = 0;
 				}
 
 				for (y=0; y<bound.Height(); y++)
 				{
-					cv1[y] = cv2[y] = 0;
+					borderY1[y] = borderY2[y] = 0;
 				}
 
 				unsafe
@@ -3596,39 +3596,39 @@ namespace BRANENO.Vp.Score
 
 								if (*(bt+LayerFlag) == 0)
 								{
-									if (*(bt+LayerFlag-BitmapScoore.SizeP) == cs)
+									if (*(bt+LayerFlag-BitmapScoore.SizeP) == flagBorder)
 									{
-										cu1[ix]++;
-										if (cu1[ix] > mu1)
+										borderX1[ix]++;
+										if (borderX1[ix] > maxX1)
 										{
-											mu1 = cu1[ix];
+											maxX1 = borderX1[ix];
 											cx1 = x;
 										}
 									}
-									if (*(bt+LayerFlag+BitmapScoore.SizeP) == cs)
+									if (*(bt+LayerFlag+BitmapScoore.SizeP) == flagBorder)
 									{
-										cu2[ix]++;
-										if (cu2[ix] > mu2)
+										borderX2[ix]++;
+										if (borderX2[ix] > maxX2)
 										{
-											mu2 = cu2[ix];
+											maxX2 = borderX2[ix];
 											cx2 = x;
 										}
 									}
-									if (*(bt+LayerFlag-BitmapScoore.SizeL) == cs)
+									if (*(bt+LayerFlag-BitmapScoore.SizeL) == flagBorder)
 									{
-										cv1[iy]++;
-										if (cv1[iy] > mv1)
+										borderY1[iy]++;
+										if (borderY1[iy] > maxY1)
 										{
-											mv1 = cv1[iy];
+											maxY1 = borderY1[iy];
 											cy1 = y;
 										}
 									}
-									if (*(bt+LayerFlag+BitmapScoore.SizeL) == cs)
+									if (*(bt+LayerFlag+BitmapScoore.SizeL) == flagBorder)
 									{
-										cv2[iy]++;
-										if (cv2[iy] > mv2)
+										borderY2[iy]++;
+										if (borderY2[iy] > maxY2)
 										{
-											mv2 = cv2[iy];
+											maxY2 = borderY2[iy];
 											cy2 = y;
 										}
 									}
@@ -3644,7 +3644,7 @@ namespace BRANENO.Vp.Score
 							byte *bt = pBits + BitmapScoore.GetIndex(boundObj.x1, boundObj.y1, 0);
 							for (x=boundObj.x1; x < boundObj.x2; x++)
 							{
-								if (*(bt+LayerFlag) == 0 && *(bt+LayerFlag-BitmapScoore.SizeL) == cs)
+								if (*(bt+LayerFlag) == 0 && *(bt+LayerFlag-BitmapScoore.SizeL) == flagBorder)
 								{
 									cnt++;
 								}
@@ -3654,7 +3654,7 @@ namespace BRANENO.Vp.Score
 							bt = pBits + BitmapScoore.GetIndex(boundObj.x1, boundObj.y2-1, 0);
 							for (x=boundObj.x1; x < boundObj.x2; x++)
 							{
-								if (*(bt+LayerFlag) == 0 && *(bt+LayerFlag+BitmapScoore.SizeL) == cs)
+								if (*(bt+LayerFlag) == 0 && *(bt+LayerFlag+BitmapScoore.SizeL) == flagBorder)
 								{
 									cnt++;
 								}
@@ -3664,7 +3664,7 @@ namespace BRANENO.Vp.Score
 							bt = pBits + BitmapScoore.GetIndex(boundObj.x1, boundObj.y1, 0);
 							for (y=boundObj.y1; y < boundObj.y2; y++)
 							{
-								if (*(bt+LayerFlag) == 0 && *(bt+LayerFlag-BitmapScoore.SizeP) == cs)
+								if (*(bt+LayerFlag) == 0 && *(bt+LayerFlag-BitmapScoore.SizeP) == flagBorder)
 								{
 									cnt++;
 								}
@@ -3674,7 +3674,7 @@ namespace BRANENO.Vp.Score
 							bt = pBits + BitmapScoore.GetIndex(boundObj.x2-1, boundObj.y1, 0);
 							for (y=boundObj.y1; y < boundObj.y2; y++)
 							{
-								if (*(bt+LayerFlag) == 0 && *(bt+LayerFlag+BitmapScoore.SizeP) == cs)
+								if (*(bt+LayerFlag) == 0 && *(bt+LayerFlag+BitmapScoore.SizeP) == flagBorder)
 								{
 									cnt++;
 								}
@@ -3794,7 +3794,7 @@ namespace BRANENO.Vp.Score
 				int ix, iy;
 				int width, height;
 
-				int[] iy1 = new int[PROC_MAX];
+				int[] decodedY = new int[PROC_MAX];
 
 				if (layer == null)
 				{
@@ -3827,9 +3827,9 @@ namespace BRANENO.Vp.Score
 
 				for (x=0; x<PROC_MAX; x++)
 				{
-					iy1[x] = -1;
+					decodedY[x] = -1;
 				}
-				int ys1 = -1;
+				int lastY = -1;
 
 				unsafe
 				{
@@ -3848,25 +3848,25 @@ namespace BRANENO.Vp.Score
 
 							ix = CoreMath.Min(PROC_MAX*(x-bound.x1) / width, 255);
 							iy = CoreMath.Min(PROC_MAX*(y-bound.y1) / height, 255);
-							iy1[ix] = iy;
+							decodedY[ix] = iy;
 
-							if (ys1 < 0)
+							if (lastY < 0)
 							{
-								ys1 = iy;
+								lastY = iy;
 							}
 						}
 
 						// 未検出点は直前の値で埋める
 						for (x=0; x<PROC_MAX; x++)
 						{
-							if (iy1[x] >= 0)
+							if (decodedY[x] >= 0)
 							{
-								data.Table.Tbl[x] = (byte)iy1[x];
-								ys1 = iy1[x];
+								data.Table.Tbl[x] = (byte)decodedY[x];
+								lastY = decodedY[x];
 							}
 							else
 							{
-								data.Table.Tbl[x] = (byte)ys1;
+								data.Table.Tbl[x] = (byte)lastY;
 							}
 						}
 
@@ -3875,7 +3875,7 @@ namespace BRANENO.Vp.Score
 						{
 							for (x=254; x>0; x--)
 							{
-								if (iy1[x] < 0)
+								if (decodedY[x] < 0)
 								{
 									data.Table.Tbl[x] = (byte)((data.Table.Tbl[x-1] + data.Table.Tbl[x+1]) /2 );
 								}
@@ -3982,8 +3982,7 @@ namespace BRANENO.Vp.Score
 						int px, py;
 						if (GetScoreProperty(isCalcSize, i, j, isFull, type, layerProp, x, y, out px, out py))
 						{
-							ref int dw = ref numProp[i, sc];
-							dw++;
+							numProp[i, sc]++;
 							w = System.Math.Max(w, px);
 							h = System.Math.Max(h, py);
 						}
@@ -4051,7 +4050,7 @@ namespace BRANENO.Vp.Score
 						}
 
 						int cnt = 0;
-						int tft = 0;
+						int besideCount = 0;
 
 						//**************
 						// パートの配置を特定
@@ -4068,16 +4067,16 @@ namespace BRANENO.Vp.Score
 
 								if (type == OrType.Volume || type == OrType.Table)
 								{
-									if ((x-xo+px) <= ScoreSizeX && cnt < numProp[i, sc] && tft < 1)
+									if ((x-xo+px) <= ScoreSizeX && cnt < numProp[i, sc] && besideCount < 1)
 									{
 										x += px-ScoreSpace*3;
-										tft++;
+										besideCount++;
 										continue;
 									}
 								}
 								y += py;
 								x = xo;
-								tft = 0;
+								besideCount = 0;
 							}
 						}
 					}
@@ -4116,7 +4115,7 @@ namespace BRANENO.Vp.Score
 			for (int i = 0; i < NumberOfFlow; i++)
 			{
 				int code = OverrideClassPict[i];
-				bool isP = false;
+				bool isPlay = false;
 
 				if (rectClass[i].Width() > 0 && rectClass[i].Height() > 0)
 				{
@@ -4135,7 +4134,7 @@ namespace BRANENO.Vp.Score
 						}
 						if (code == 0)
 						{
-							isP = true;
+							isPlay = true;
 							isHead = true;
 						}
 					}
@@ -4170,7 +4169,7 @@ namespace BRANENO.Vp.Score
 							}
 
 							int cnt = 0;
-							int tft = 0;
+							int besideCount = 0;
 
 							//**************
 							// パートの配置を特定
@@ -4180,26 +4179,26 @@ namespace BRANENO.Vp.Score
 								int px, py;
 								if (GetScoreProperty(isCalcSize, i, j, isFull, type, layerProp, x, y, out px, out py))
 								{
-									isP = true;
+									isPlay = true;
 									cnt++;
 
 									if (type == OrType.Volume || type == OrType.Table)
 									{
-										if ((x-rectClass[i].x1+px) <= ScoreSizeX && cnt < numProp[i, sc] && tft < 1)
+										if ((x-rectClass[i].x1+px) <= ScoreSizeX && cnt < numProp[i, sc] && besideCount < 1)
 										{
 											x += px-ScoreSpace*3;
-											tft++;
+											besideCount++;
 											continue;
 										}
 									}
 									y -= py;
 									x = rectClass[i].x1;
-									tft = 0;
+									besideCount = 0;
 								}
 							}
 						}
 					}
-					if (isP)
+					if (isPlay)
 					{
 						y -= ScoreSpace;
 					}
@@ -4211,8 +4210,8 @@ namespace BRANENO.Vp.Score
 		{
 			VpScoreInterface data = ScoreData;
 
-			int supC = OverrideClassPict[nProc];
-			int supA = OverridePropertyPict[supC][nProp];
+			int codeClass = OverrideClassPict[nProc];
+			int codeProp = OverridePropertyPict[codeClass][nProp];
 
 			//******
 			// Get値
@@ -4231,9 +4230,9 @@ namespace BRANENO.Vp.Score
 
 			if (data.IsModified || isFull)
 			{
-				if (OverridePropertyType[supA] == type)
+				if (OverridePropertyType[codeProp] == type)
 				{
-					switch(OverridePropertyType[supA])
+					switch(OverridePropertyType[codeProp])
 					{
 						case OrType.Bitmap:
 						{
@@ -4261,7 +4260,7 @@ namespace BRANENO.Vp.Score
 							break;
 						}
 					}
-					EncodeAddProperty(isCalcSize, supA, layerProp, posX, posY, out sizeX, out sizeY);
+					EncodeAddProperty(isCalcSize, codeProp, layerProp, posX, posY, out sizeX, out sizeY);
 					return true;
 				}
 			}
