@@ -127,8 +127,8 @@ namespace WellaRen.Tests
                 recipe.Default(st);
                 for (int i = 0; i < st.NumberOfInt; i++)
                 {
-                    int v = st.ProcedureCode == VpProcManager.REGION ? new[] { 3, 1 }[i]
-                          : st.ProcedureCode == VpProcManager.FILTER && st.NameInt[i] == "SlickLen" ? 8 : st.ParamInt[i, 1];
+                    int v = st.ProcedureCode == VpProcManager.PROC_REGION ? new[] { 3, 1 }[i]
+                          : st.ProcedureCode == VpProcManager.PROC_FILTER && st.NameInt[i] == "SlickLen" ? 8 : st.ParamInt[i, 1];
                     st.ParamInt[i, 0] = st.ParamInt[i, 1] = st.ParamInt[i, 2] = v;
                 }
                 recipe.Add(st);
@@ -296,7 +296,7 @@ namespace WellaRen.Tests
             Func<int, int, CoreBitmapLayer> paint = (noise, shadow) =>
             {
                 var recipe = new VpProcEditor();
-                foreach (int code in new[] { VpProcManager.REGION, VpProcManager.PLANE, VpProcManager.RENDER })
+                foreach (int code in new[] { VpProcManager.PROC_REGION, VpProcManager.PROC_PLANE, VpProcManager.PROC_RENDER })
                 {
                     var st = new VpProcManager.VpProcSt { ProcedureCode = code };
                     recipe.Default(st);

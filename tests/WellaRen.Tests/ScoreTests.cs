@@ -59,8 +59,8 @@ namespace WellaRen.Tests
             {
                 // a painter's recipe, written by the editor and installed as slot 1 the way a regular painter is
                 var recipe = new VpProcEditor();
-                foreach (int code in new[] { VpProcManager.AWARE, VpProcManager.COLOR, VpProcManager.FORM, VpProcManager.GROUND,
-                                             VpProcManager.BRUSH, VpProcManager.BRUSHWIPE, VpProcManager.BRUSH, VpProcManager.BRUSHWIPE })
+                foreach (int code in new[] { VpProcManager.PROC_AWARE, VpProcManager.PROC_COLOR, VpProcManager.PROC_FORM, VpProcManager.PROC_GROUND,
+                                             VpProcManager.PROC_BRUSH, VpProcManager.PROC_BRUSH_WIPE, VpProcManager.PROC_BRUSH, VpProcManager.PROC_BRUSH_WIPE })
                 {
                     var st = new VpProcManager.VpProcSt { ProcedureCode = code };
                     recipe.Default(st);
@@ -165,14 +165,14 @@ namespace WellaRen.Tests
             {
                 // Wipes first and after a Color, while the score showed no Wipe class: neither can go with its brush
                 VpProcScore m = App(dir).Manager;
-                foreach (int code in new[] { VpProcManager.BRUSHWIPE, VpProcManager.COLOR, VpProcManager.BRUSHWIPE })
+                foreach (int code in new[] { VpProcManager.PROC_BRUSH_WIPE, VpProcManager.PROC_COLOR, VpProcManager.PROC_BRUSH_WIPE })
                 {
                     var st = new VpProcManager.VpProcSt { ProcedureCode = code };
                     m.Default(st);
                     m.Add(st);
                 }
                 for (int i = 0; i < m.DetectedInstance.Length; i++) m.DetectedInstance[i] = -1;
-                m.DetectedInstance[VpProcManager.BRUSHWIPE] = 0;
+                m.DetectedInstance[VpProcManager.PROC_BRUSH_WIPE] = 0;
                 Assert.True(Task.Run(() => m.TrimProcedureWithScore()).Wait(10000), "the trim did not end");
             }
             finally

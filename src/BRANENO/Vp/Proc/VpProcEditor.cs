@@ -64,22 +64,22 @@ namespace BRANENO.Vp.Proc {
 		/// <param name="param">構造体（パラメータ配列は初期化されているものとする）</param>
 		public void		EnumProcType(int index,VpProcSt param) {
 			switch(index) {
-				case(0):	param.ProcedureCode=VpProcManager.AWARE;		param.NameProc="Aware";		break;
-				case(1):	param.ProcedureCode=VpProcManager.COLOR;		param.NameProc="Color";		break;
-				case(2):	param.ProcedureCode=VpProcManager.FORM;			param.NameProc="Form";		break;
-				case(3):	param.ProcedureCode=VpProcManager.GROUND;		param.NameProc="Ground";	break;
-				case(4):	param.ProcedureCode=VpProcManager.LOW;			param.NameProc="Low";		break;
-				case(5):	param.ProcedureCode=VpProcManager.REGION;		param.NameProc="Region";	break;
-				case(6):	param.ProcedureCode=VpProcManager.PLANE;		param.NameProc="Plane";		break;
-				case(7):	param.ProcedureCode=VpProcManager.LINE;			param.NameProc="Line";		break;
-				case(8):	param.ProcedureCode=VpProcManager.RENDER;		param.NameProc="Render";	break;
-				case(9):	param.ProcedureCode=VpProcManager.BLOT;			param.NameProc="Blot";		break;
-				case(10):	param.ProcedureCode=VpProcManager.FILTER;		param.NameProc="Filter";	break;
-				case(11):	param.ProcedureCode=VpProcManager.BRUSH;		param.NameProc="Brush";		break;
-				case(12):	param.ProcedureCode=VpProcManager.BRUSHWIPE;	param.NameProc="BrushWipe";	break;
-				case(13):	param.ProcedureCode=VpProcManager.BRUSHTRACE;	param.NameProc="BrushTrace";break;
-				case(14):	param.ProcedureCode=VpProcManager.DETAIL;		param.NameProc="Detail";	break;
-				default:	param.ProcedureCode=VpProcManager.UNKNOWN;		param.NameProc="invalid";	break;
+				case(0):	param.ProcedureCode=VpProcManager.PROC_AWARE;		param.NameProc="Aware";		break;
+				case(1):	param.ProcedureCode=VpProcManager.PROC_COLOR;		param.NameProc="Color";		break;
+				case(2):	param.ProcedureCode=VpProcManager.PROC_FORM;			param.NameProc="Form";		break;
+				case(3):	param.ProcedureCode=VpProcManager.PROC_GROUND;		param.NameProc="Ground";	break;
+				case(4):	param.ProcedureCode=VpProcManager.PROC_LOW;			param.NameProc="Low";		break;
+				case(5):	param.ProcedureCode=VpProcManager.PROC_REGION;		param.NameProc="Region";	break;
+				case(6):	param.ProcedureCode=VpProcManager.PROC_PLANE;		param.NameProc="Plane";		break;
+				case(7):	param.ProcedureCode=VpProcManager.PROC_LINE;			param.NameProc="Line";		break;
+				case(8):	param.ProcedureCode=VpProcManager.PROC_RENDER;		param.NameProc="Render";	break;
+				case(9):	param.ProcedureCode=VpProcManager.PROC_BLOT;			param.NameProc="Blot";		break;
+				case(10):	param.ProcedureCode=VpProcManager.PROC_FILTER;		param.NameProc="Filter";	break;
+				case(11):	param.ProcedureCode=VpProcManager.PROC_BRUSH;		param.NameProc="Brush";		break;
+				case(12):	param.ProcedureCode=VpProcManager.PROC_BRUSH_WIPE;	param.NameProc="BrushWipe";	break;
+				case(13):	param.ProcedureCode=VpProcManager.PROC_BRUSH_TRACE;	param.NameProc="BrushTrace";break;
+				case(14):	param.ProcedureCode=VpProcManager.PROC_DETAIL;		param.NameProc="Detail";	break;
+				default:	param.ProcedureCode=VpProcManager.PROC_INVALID;		param.NameProc="invalid";	break;
 			}
 		}
 		/// <summary>指定した手続きの初期値を返す
@@ -91,21 +91,21 @@ namespace BRANENO.Vp.Proc {
 			ctable=new CoreTable();
 			// 指定された手続きの初期値を入れる
 			switch(param.ProcedureCode) {
-				case(VpProcManager.AWARE):	DefaultAware(param);break;
-				case(VpProcManager.COLOR):	DefaultColor(param);break;
-				case(VpProcManager.FORM):	DefaultForm(param);break;
-				case(VpProcManager.GROUND):	DefaultGround(param);break;
-				case(VpProcManager.LOW):	DefaultLow(param);break;
-				case(VpProcManager.REGION):	DefaultRegion(param);break;
-				case(VpProcManager.PLANE):	DefaultPlane(param);break;
-				case(VpProcManager.LINE):	DefaultLine(param);break;
-				case(VpProcManager.RENDER):	DefaultRender(param);break;
-				case(VpProcManager.BLOT):	DefaultBlot(param);break;
-				case(VpProcManager.FILTER):	DefaultFilter(param);break;
-				case(VpProcManager.BRUSH):	DefaultBrush(param);break;
-				case(VpProcManager.BRUSHWIPE):	DefaultBrushWipe(param);break;
-				case(VpProcManager.BRUSHTRACE):	DefaultBrushTrace(param);break;
-				case(VpProcManager.DETAIL):	DefaultDetail(param);break;
+				case(VpProcManager.PROC_AWARE):	DefaultAware(param);break;
+				case(VpProcManager.PROC_COLOR):	DefaultColor(param);break;
+				case(VpProcManager.PROC_FORM):	DefaultForm(param);break;
+				case(VpProcManager.PROC_GROUND):	DefaultGround(param);break;
+				case(VpProcManager.PROC_LOW):	DefaultLow(param);break;
+				case(VpProcManager.PROC_REGION):	DefaultRegion(param);break;
+				case(VpProcManager.PROC_PLANE):	DefaultPlane(param);break;
+				case(VpProcManager.PROC_LINE):	DefaultLine(param);break;
+				case(VpProcManager.PROC_RENDER):	DefaultRender(param);break;
+				case(VpProcManager.PROC_BLOT):	DefaultBlot(param);break;
+				case(VpProcManager.PROC_FILTER):	DefaultFilter(param);break;
+				case(VpProcManager.PROC_BRUSH):	DefaultBrush(param);break;
+				case(VpProcManager.PROC_BRUSH_WIPE):	DefaultBrushWipe(param);break;
+				case(VpProcManager.PROC_BRUSH_TRACE):	DefaultBrushTrace(param);break;
+				case(VpProcManager.PROC_DETAIL):	DefaultDetail(param);break;
 			}
 			// リクエストを設定
 			for(f=0;f<param.NumberOfInt;f++) {
@@ -950,7 +950,7 @@ namespace BRANENO.Vp.Proc {
 		/// </summary>
 		public int		ProcCode(string procName) {
 			int	i;
-			for(i=UNKNOWN+1;i<DETAIL+1;i++) {
+			for(i=PROC_INVALID+1;i<PROC_DETAIL+1;i++) {
 				if(string.Compare(NameProc[i],procName)==0) {return CodeProc[i];}
 			}
 			return	CodeProc[0];

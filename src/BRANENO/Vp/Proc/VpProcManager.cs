@@ -144,24 +144,6 @@ namespace BRANENO.Vp.Proc
         public const int PROC_BRUSH_TRACE = 14;
         public const int PROC_DETAIL = 15;
 
-        // 手続きコードの別名 (VpProcEditor が使う名前、番号は PROC_* と同じ)
-        public const int UNKNOWN = PROC_INVALID;
-        public const int AWARE = PROC_AWARE;
-        public const int COLOR = PROC_COLOR;
-        public const int FORM = PROC_FORM;
-        public const int GROUND = PROC_GROUND;
-        public const int LOW = PROC_LOW;
-        public const int REGION = PROC_REGION;
-        public const int PLANE = PROC_PLANE;
-        public const int LINE = PROC_LINE;
-        public const int RENDER = PROC_RENDER;
-        public const int BLOT = PROC_BLOT;
-        public const int FILTER = PROC_FILTER;
-        public const int BRUSH = PROC_BRUSH;
-        public const int BRUSHWIPE = PROC_BRUSH_WIPE;
-        public const int BRUSHTRACE = PROC_BRUSH_TRACE;
-        public const int DETAIL = PROC_DETAIL;
-
         public const int REQUEST_RANGE = 3;
         public const int REQUEST_SUBTLE = 0;
         public const int REQUEST_NORMAL = 1;
